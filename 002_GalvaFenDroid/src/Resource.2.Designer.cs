@@ -1,0 +1,42 @@
+#pragma warning disable 1591
+
+namespace GalvaFen.Droid {
+	
+	
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
+	public partial class Resource {
+		
+		public partial class Attribute {
+			
+			static Attribute() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Attribute() {
+			}
+		}
+		
+		public class Boolean {
+			
+			// aapt resource value: 0x7f010000
+			public const int abc_action_bar_embed_tabs = 2130968576;
+			
+			// aapt resource value: 0x7f010001
+			public const int abc_config_actionMenuItemAllCaps = 2130968577;
+			
+			// aapt resource value: 0x7f010002
+			public const int config_materialPreferenceIconSpaceReserved = 2130968578;
+			
+			// aapt resource value: 0x7f010003
+			public const int mtrl_btn_textappearance_all_caps = 2130968579;
+			
+			static Boolean() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Boolean() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591

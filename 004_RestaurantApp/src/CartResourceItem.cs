@@ -1,0 +1,132 @@
+namespace RestaurantApp {
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using RestaurantApp.Model;
+	using Newtonsoft.Json.Linq;
+
+	/// <summary>
+	/// A booked resource period in a cart, with optional extras and a percentage discount over the
+	/// whole total.
+	/// </summary>
+	public class CartResourceItem : GenericObject {
+		public Guid Id { get; private set; }
+
+		public Guid CartID { get; set; }
+
+		public RestaurantApp.Model.ResourceMatrix resourceMatrix { get; private set; }
+
+		private long resourceMatrixID;
+
+		public long ResourceMatrixID {
+			get { return this.resourceMatrix.ResourceMatrixID; }
+			set { this.resourceMatrixID = value; }
+		}
+
+		public RestaurantApp.Model.ResourcePeriod ResourcePeriod { get; private set; }
+
+		private long resourcePeriodID;
+
+		public long ResourcePeriodID {
+			get { return this.ResourcePeriod.ResourcePeriodID; }
+			set { this.resourcePeriodID = value; }
+		}
+
+		private Cart cart;
+
+		public decimal? UnitPrice { get; set; }
+
+		/// <summary>
+		/// Setting the discount copies the same percentage to every extra already added; extras
+		/// added later keep their own value.
+		/// </summary>
+		private decimal discount;
+		public decimal Discount {
+			get {
+				return discount;
+			}
+
+			set {
+				discount = value;
+				if (Extras != null && Extras.Count > 0) {
+					foreach (var X in this.Extras) {
+						X.Discount = this.discount;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Without a unit price only the extras are charged, once. Otherwise both are charged per
+		/// started day: 1.5 days counts as 2, so 10.00 price plus 2.00 extras gives 24.00 before
+		/// discount.
+		/// </summary>
+		public decimal Total {
+			get {
+				decimal Extra = 0;
+				if (Extras != null && Extras.Count > 0) {
+					Extra = Extras.Select(x => x.Resource.Price.Value * x.Quantity).Sum();
+				}
+
+				decimal Val = 0;
+				if (this.UnitPrice == null) {
+					Val = Extra;
+				} else {
+					var TD = (EndingTime.Subtract(StartingTime));
+					Val = ((int)TD.TotalDays + 1) * Extra + ((int)TD.TotalDays + 1) * this.UnitPrice.Value;
+				}
+				// Discount is a percentage; 10 on 24.00 leaves 21.60.
+				return Val - ((Val * this.Discount) / 100);
+			}
+		}
+
+		public DateTime StartingTime { get; set; }
+
+		public DateTime EndingTime { get; set; }
+
+		public List<CartResourceExtra> Extras { get; set; }
+		public CartResourceItem() {
+			this.Extras = new List<CartResourceExtra>();
+		}
+
+		public CartResourceItem(Cart cart,
+			RestaurantApp.Model.ResourceMatrix resourceMatrix,
+			RestaurantApp.Model.ResourcePeriod resourcePeriod,
+			DateTime startingTime, DateTime endingTime, decimal? unitprice) {
+			this.Extras = new List<CartResourceExtra>();
+			this.Id = Guid.NewGuid();
+			this.cart = cart;
+			this.resourceMatrix = resourceMatrix;
+			this.ResourcePeriod = resourcePeriod;
+			this.StartingTime = startingTime;
+			this.EndingTime = endingTime;
+			this.UnitPrice = unitprice;
+		}
+
+		public void Load(Cart cart) {
+
+		}
+
+		public void AddExtra(CartResourceExtra extra) {
+			this.Extras.Add(extra);
+		}
+	}
+
+	public class CartResourceExtra {
+		public RestaurantApp.Model.ResourceExtra Resource { get; set; }
+		public int Quantity { get; set; }
+		public decimal Discount { get; set; }
+		public decimal Price {
+			get {
+				if (this.Resource.Price == null) {
+					return 0;
+				}
+
+				// Returns the discount share of the resource price, not the discounted price; a
+				// missing price gives 0.
+				return this.Resource.Price.Value * (this.Discount) / 100;
+			}
+		}
+	}
+
+}
