@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+
+namespace RestaurantApp.Model
+{
+    /// <summary>
+    /// An order of the user, as the transaction history returns it.
+    /// </summary>
+    public class Transaction
+    {
+        public long StoreID { get; set; }
+        public DateTime Transaction_Date { get; set; }
+        public List<TransactionItem> Products { get; set; }
+    }
+
+    /// <summary>
+    /// One line of an order; a sub-line (menu choice, ingredient, packaging) names its parent in
+    /// ParentLine.
+    /// </summary>
+    public class TransactionItem
+    {
+        public int Line { get; set; }
+        public int? ParentLine { get; set; }
+        public long ProductId { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Total { get; set; }
+    }
+
+    public class TableDetails
+    {
+    }
+
+    /// <summary>
+    /// One requested line of a table's accumulator.
+    /// </summary>
+    public class TableDetailsLine
+    {
+        public int Quantity { get; set; }
+        public int? parentId { get; set; }
+    }
+
+    /// <summary>
+    /// A payment method accepted by a store.
+    /// </summary>
+    public class PaymentMethodStore
+    {
+        public enum PayMethodType
+        {
+            CREDIT_CARD_SIBS,
+            MBWAY_DPG
+        }
+
+        public long StoreId { get; set; }
+        public int? MethodTypeId { get; set; }
+        public PayMethodType MethodType { get; set; }
+        public string ExternalAPI { get; set; }
+        public string ExternalAPIKey { get; set; }
+        public decimal? MinimumValueForPurchases { get; set; }
+    }
+}
