@@ -49,14 +49,14 @@ namespace RestaurantApp.Model
         }
 
         /// <summary>
-        /// Returns the cached store unless a full store is asked for and the cached one is not
-        /// full. A failed load returns the cached store, or null when there is none.
+        /// Returns the cached store when it is already full and no update is forced; else loads the
+        /// full store. A failed load returns the cached store, or null when there is none.
         /// </summary>
-        public static StoreObject GetStore(Manager manager, long storeId, bool full)
+        public static StoreObject GetStore(Manager manager, long storeId, bool forceUpdate)
         {
             StoreObject cached;
             manager._STORES_.TryGetValue(storeId, out cached);
-            if (cached != null && (!full || cached.full))
+            if (cached != null && cached.full && !forceUpdate)
                 return cached;
 
             var url = string.Format("api/query/GetStore?storeID={0}&languageID={1}", storeId, manager.CurrentLanguage.LanguageID);
@@ -66,7 +66,7 @@ namespace RestaurantApp.Model
         /// <summary>
         /// Loads the full store that a QR code (or external id) points to; null on failure.
         /// </summary>
-        public static StoreObject GetStore(Manager manager, string qrCode, bool full)
+        public static StoreObject GetStore(Manager manager, string qrCode, bool forceUpdate)
         {
             var url = string.Format("api/query/GetStore?qrCode={0}&languageID={1}", System.Net.WebUtility.UrlEncode(qrCode), manager.CurrentLanguage.LanguageID);
             return Load(manager, url);
