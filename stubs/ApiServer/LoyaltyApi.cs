@@ -18,7 +18,7 @@ namespace ApiServer
         // Loyalty field names of LoyaltyClient (request bodies) and the card fields they set.
         static readonly (string From, string To)[] ProfileFields =
         {
-            ("Nome", "NOME"), ("Email", "EMAIL"), ("Telemovel", "TELEFONE"), ("INDICATIVO_PAIS", "INDICATIVO_PAIS"),
+            ("Nome", "NOME"), ("Email", "EMAIL"), ("Telemovel", "TELEFONE"),
             ("Contribuinte", "NUMCONTR"), ("Dn", "DATA_NASCIMENTO"), ("Sexo", "SEXO"), ("CP", "COD_POSTAL"),
             ("Localidade", "LOCALIDADE"), ("Rua", "RUA"), ("Facebook", "Facebook"), ("Instagram", "Instagram"), ("Twitter", "Twitter"),
         };
@@ -288,7 +288,10 @@ namespace ApiServer
                 var property = typeof(Card).GetProperty(to);
                 property.SetValue(card, value.Type == JTokenType.Null ? null : value.ToObject(property.PropertyType));
             }
-            card.INDICATIVO_PAIS = State.CountryCode(card.INDICATIVO_PAIS);
+            // The card info calls do not return the country code, so an update without one keeps it.
+            var countryCode = State.CountryCode((string)body["INDICATIVO_PAIS"]);
+            if (countryCode != null)
+                card.INDICATIVO_PAIS = countryCode;
             // No birth date comes as DateTime.MinValue, no tax number is kept as "0".
             if (card.DATA_NASCIMENTO == DateTime.MinValue)
                 card.DATA_NASCIMENTO = null;
