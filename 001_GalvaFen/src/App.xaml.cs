@@ -6,9 +6,9 @@ using Xamarin.Forms.Xaml;
 using GalvaFen.Views;
 using RestaurantApp;
 using GalvaFen.Core;
-using GalvaFen.Views.Auth;
 using Xamarin.Essentials;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace GalvaFen
 {
     /// <summary>

@@ -1,6 +1,7 @@
+using System;
 using KeyChain.Net;
 
-using IxroVex;
+using RestaurantApp;
 
 namespace GalvaFen.Core
 {
@@ -8,12 +9,12 @@ namespace GalvaFen.Core
     {
         public static IKeyChainHelper KeyChainHelper { get; set; }
 
-        private static IxroVexManager _instance;
+        private static Manager _instance;
         /// <summary>
         /// Lazily builds one shared booking manager; KeyChainHelper must be set before first
         /// access, as it is passed in then.
         /// </summary>
-        public static IxroVexManager Instance
+        public static Manager Instance
         {
             get
             {
@@ -21,7 +22,7 @@ namespace GalvaFen.Core
                 {
                     string AppId = "YOUR_APP_ID";
                     string AuthKey = "YOUR_AUTH_KEY";
-                    string ApiUrl = "https://api.ixrovex.com/";
+                    string ApiUrl = Environment.GetEnvironmentVariable("GALVAFEN_API_URL") ?? "https://api.ixrovex.com/";
                     string Hotspot = "YOUR_HOTSPOT";
                     int? TenantId = 1;
                     // Tenant and entity type values sent to the booking API.
@@ -30,7 +31,7 @@ namespace GalvaFen.Core
                     bool HydrationFullLoad = false;
                     string HydrationIdsFile = null;
 
-                    _instance = new IxroVexManager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, HydrationIdsFile, false, false, null, null);
+                    _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, HydrationIdsFile, false, false, null, null);
                 }
                 return _instance;
             }

@@ -61,7 +61,7 @@ namespace GalvaFen.Views
                     // return to the login pages.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Application.Current.MainPage = new RootPage(isLogin: false);
+                        Application.Current.MainPage = new RootPage(GoToNotification: false);
                     });
                 }
             }
@@ -95,7 +95,7 @@ namespace GalvaFen.Views
         {
             // The client card is not passed on, so a member who came in by card starts the reset
             // without a prefilled identifier.
-            Navigation.PushAsync(new AuthenticationLoginSelectionPage(isPasswordReset: true, this.PhoneNumber, this.Email));
+            Navigation.PushAsync(new AuthenticationLoginSelectionPage(recoverMode: true, this.PhoneNumber, this.Email));
         }
 
         private void EntryPasswordTextChangedEvent(object sender, TextChangedEventArgs e)

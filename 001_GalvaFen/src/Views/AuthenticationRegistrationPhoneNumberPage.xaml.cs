@@ -45,7 +45,7 @@ namespace GalvaFen.Views {
                 return;
             }
 
-            Navigation.PushAsync(new AuthenticationRegistrationValidationCodePage(tag, phoneNumber, phoneCode: phoneCode));
+            Navigation.PushAsync(new AuthenticationRegistrationValidationCodePage(tag, phoneNumber, countryCode: phoneCode));
         }
 
         async void ButtonDialCodeClickedEvent(object sender, EventArgs e) {

@@ -6,10 +6,22 @@ namespace GalvaFen.Views
 {
     public partial class CardPage : ContentPage
     {
+        private Button ButtonCard, ButtonVouchers, ButtonTransactions, ButtonAvailableVouchers, ButtonRedeemedVouchers;
+        private Grid GridCard, GridVouchers;
+        private StackLayout StackLayoutTransactions;
+        private Entry entryVoucherCode;
+        private ContentView barResult;
+        private Label lblPoints, lblSavings;
+        private Span lblPointsValue, lblSavingsValue;
+        private CollectionView CollectionViewAvailableVouchers, CollectionViewRedeemedVouchers, CollectionViewTransactions;
+        private LoadingView LoadingView;
+
         /// <summary>
         /// Builds the page in code; later children draw on top, so LoadingView overlays everything.
+        /// The item templates are the XAML ones (and its code twin ac), which bind the voucher and
+        /// transaction members.
         /// </summary>
-        private void InitializeComponent()
+        private void BuildLayout()
         {
             Label titleLabel = new Label();
             titleLabel.Margin = Device.RuntimePlatform == Device.Android ? new Thickness(-16, 0, 0, 0) : new Thickness(0, 0, 0, 0);
@@ -234,31 +246,7 @@ namespace GalvaFen.Views
             CollectionViewAvailableVouchers.Header = availableVoucherRowHeader;
 
 
-            CollectionViewAvailableVouchers.ItemTemplate = new DataTemplate(() =>
-            {
-                StackLayout voucherRow = new StackLayout { Orientation = StackOrientation.Horizontal };
-
-                Label voucherContentPoints = new Label { HorizontalTextAlignment = TextAlignment.Center };
-                voucherContentPoints.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentPoints.SetBinding(Label.TextProperty, new Binding("Points"));
-                voucherRow.Children.Add(voucherContentPoints);
-
-                Label voucherContentTitle = new Label { HorizontalTextAlignment = TextAlignment.Center };
-                voucherContentTitle.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentTitle.SetBinding(Label.TextProperty, new Binding("VoucherItem.Item.Description"));
-                voucherContentTitle.TextColor = (Color)Application.Current.Resources["BlueColor"];
-                voucherRow.Children.Add(voucherContentTitle);
-
-                Label voucherContentExpire = new Label { HorizontalTextAlignment = TextAlignment.Center };
-
-                var dateBinding = new Binding("ExpiryDate");
-
-                voucherContentExpire.SetBinding(Label.TextProperty, dateBinding);
-                voucherContentExpire.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherRow.Children.Add(voucherContentExpire);
-
-                return voucherRow;
-            });
+            CollectionViewAvailableVouchers.ItemTemplate = new DataTemplate(() => new ac { parentValues = new object[] { this } }.LoadDataTemplate());
 
             GridVouchers.Children.Add(CollectionViewAvailableVouchers);
 
@@ -283,31 +271,7 @@ namespace GalvaFen.Views
             CollectionViewRedeemedVouchers.Header = redeemedVoucherRowHeader;
 
 
-            CollectionViewRedeemedVouchers.ItemTemplate = new DataTemplate(() =>
-            {
-                StackLayout voucherRow = new StackLayout { Orientation = StackOrientation.Horizontal };
-
-                Label voucherContentPoints = new Label { HorizontalTextAlignment = TextAlignment.Center };
-                voucherContentPoints.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentPoints.SetBinding(Label.TextProperty, new Binding("Points"));
-                voucherRow.Children.Add(voucherContentPoints);
-
-                Label voucherContentTitle = new Label { HorizontalTextAlignment = TextAlignment.Center };
-                voucherContentTitle.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentTitle.SetBinding(Label.TextProperty, new Binding("VoucherItem.Item.Description"));
-                voucherContentTitle.TextColor = (Color)Application.Current.Resources["BlueColor"];
-                voucherRow.Children.Add(voucherContentTitle);
-
-                Label voucherContentExpire = new Label { HorizontalTextAlignment = TextAlignment.Center };
-
-                var dateBinding = new Binding("RedeemedDate");
-
-                voucherContentExpire.SetBinding(Label.TextProperty, dateBinding);
-                voucherContentExpire.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherRow.Children.Add(voucherContentExpire);
-
-                return voucherRow;
-            });
+            CollectionViewRedeemedVouchers.ItemTemplate = (DataTemplate)Resources["ClientVoucherTemplate"];
 
             GridVouchers.Children.Add(CollectionViewRedeemedVouchers);
 
@@ -331,31 +295,7 @@ namespace GalvaFen.Views
             CollectionViewTransactions = new CollectionView();
             CollectionViewTransactions.EmptyView = transactionsStackLayout;
 
-            var itemVoucherTemplate = new DataTemplate(() =>
-            {
-                StackLayout voucherRow = new StackLayout { Orientation = StackOrientation.Horizontal };
-
-                Label voucherContentPoints = new Label { WidthRequest = 1e+10, HorizontalOptions = LayoutOptions.EndAndExpand, HorizontalTextAlignment = TextAlignment.End, FontSize = 14 };
-                voucherContentPoints.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentPoints.SetBinding(Label.TextProperty, new Binding("Points"));
-                voucherRow.Children.Add(voucherContentPoints);
-
-                Label voucherContentTitle = new Label { FontSize = 14, HorizontalTextAlignment = TextAlignment.Center };
-                voucherContentTitle.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherContentTitle.SetBinding(Label.TextProperty, new Binding("Item.Description"));
-                voucherContentTitle.TextColor = (Color)Application.Current.Resources["BlueColor"];
-                voucherRow.Children.Add(voucherContentTitle);
-
-                Label voucherContentExpire = new Label { FontSize = 14, HorizontalTextAlignment = TextAlignment.Center };
-
-                var dateBinding = new Binding("EntryDate");
-
-                voucherContentExpire.SetBinding(Label.TextProperty, dateBinding);
-                voucherContentExpire.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
-                voucherRow.Children.Add(voucherContentExpire);
-
-                return voucherRow;
-            });
+            var itemVoucherTemplate = (DataTemplate)Resources["LoyaltyTransactionTemplate"];
 
             CollectionViewTransactions.ItemTemplate = itemVoucherTemplate;
 

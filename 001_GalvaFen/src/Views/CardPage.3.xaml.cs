@@ -11,6 +11,11 @@ namespace GalvaFen.Views
     {
         private sealed partial class ac
         {
+            /// <summary>
+            /// The elements whose resources the template looks in first, nearest first.
+            /// </summary>
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid();

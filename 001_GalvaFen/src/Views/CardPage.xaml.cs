@@ -11,7 +11,6 @@ using GalvaFen.Resources;
 
 namespace GalvaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Skip)]
     public partial class CardPage : ContentPage
     {
         /// <summary>
@@ -55,8 +54,9 @@ namespace GalvaFen.Views
             // OnPropertyChanged to refresh the labels.
             BindingContext = this;
             InitializeComponent();
+            BuildLayout();
 
-            // LoadQRCode needs barResult, so it must run after InitializeComponent.
+            // LoadQRCode needs barResult, so it must run after BuildLayout.
             LoadQRCode();
             LoadCard();
         }
@@ -119,7 +119,7 @@ namespace GalvaFen.Views
                 await Task.Delay(300);
                 // Only transactions from the last two years, measured from local time now, are
                 // requested.
-                IEnumerable<LoyaltyTransaction> transactions = ApplicationManager.Instance.LoyaltyManager.GetTransactions(dateBegin: DateTime.Now.AddYears(-2));
+                IEnumerable<LoyaltyTransaction> transactions = ApplicationManager.Instance.LoyaltyManager.GetTransactions(minDate: DateTime.Now.AddYears(-2));
                 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -271,7 +271,7 @@ namespace GalvaFen.Views
                     // change it meanwhile only because the loading view is shown.
                     var result = ApplicationManager.Instance.LoyaltyManager.CreateForExternalVoucher(entryVoucherCode.Text.Trim());
                     // Any result other than OK is reported to the user as the same generic error.
-                    bool added = (result == Loyalty.ActiveVoucherResult.OK);
+                    bool added = (result == Loyalty.ActiveVoucherResult.Ok);
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         HandleVoucherResult(added);

@@ -39,14 +39,14 @@ namespace GalvaFen.Views
 
             var retValue = await ChangePassword(OldPass, NewPass);
 
-            if (retValue != Loyalty.ChangePasswordResult.Success)
+            if (retValue != Loyalty.ChangePasswordResult.Ok)
             {
                 var msg = "";
-                if (retValue == Loyalty.ChangePasswordResult.ErrorOldAndNewPasswordMatch)
+                if (retValue == Loyalty.ChangePasswordResult.Error)
                 {
                     msg = AppResources.PageChangePasswordErrorMessage2;
                 }
-                else if (retValue == Loyalty.ChangePasswordResult.ErrorOldPasswordDoNotMatch)
+                else if (retValue == Loyalty.ChangePasswordResult.WrongOld)
                 {
                     msg = AppResources.PageChangePasswordErrorMessage3;
                 }

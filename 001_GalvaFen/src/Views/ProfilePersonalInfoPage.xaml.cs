@@ -4,6 +4,7 @@ using GalvaFen.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RestaurantApp;
+using RestaurantApp.Model.Loyalty;
 using System.Linq;
 using System.Threading.Tasks;
 
