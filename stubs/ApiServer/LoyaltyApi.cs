@@ -123,8 +123,9 @@ namespace ApiServer
             card.MapPut("Account/ChangePassword", async Task<IResult> (HttpContext c) =>
             {
                 var body = await Body(c.Request);
+                // Error code 1 is the library's ChangePasswordResult.WrongOld.
                 if ((string)body["currentPassword"] != CardOf(c).Password)
-                    return Error(StatusCodes.Status400BadRequest, "The current password is wrong");
+                    return Error(StatusCodes.Status400BadRequest, "The current password is wrong", 1);
                 if (string.IsNullOrEmpty((string)body["newPassword"]))
                     return Error(StatusCodes.Status400BadRequest, "newPassword is required");
                 CardOf(c).Password = (string)body["newPassword"];

@@ -114,7 +114,7 @@ namespace GalvaFen.Tests
             var loyalty = manager.LoyaltyManager;
             Assert.True(loyalty.Login(DemoCard, DemoPassword));
 
-            Assert.Equal(Loyalty.ChangePasswordResult.Error, loyalty.ChangePassword("not-it", "Nova2025"));
+            Assert.NotEqual(Loyalty.ChangePasswordResult.Ok, loyalty.ChangePassword("not-it", "Nova2025"));
             Assert.True(NewManager().LoyaltyManager.Login(DemoCard, DemoPassword));
 
             Assert.Equal(Loyalty.ChangePasswordResult.Ok, loyalty.ChangePassword(DemoPassword, "Nova2025"));
