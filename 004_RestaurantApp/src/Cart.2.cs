@@ -64,7 +64,7 @@ namespace RestaurantApp
                     {
                         var productsPackages = transaction.Products.Where(x => x.ParentLine == product.Line);
                         var productIngredients = GetIngredientsForReorder(productsPackages,prod);
-                        this.Add(prod, product.Quantity, validate: true, productIngredients: productIngredients);
+                        this.Add(prod, product.Quantity, ingredients: productIngredients);
                     }
                     
                     else 
@@ -91,7 +91,7 @@ namespace RestaurantApp
                             {
                                 var productsPackages = transaction.Products.Where(x => x.ParentLine == product.Line);
                                 var productIngredients = GetIngredientsForReorder(productsPackages, prod);
-                                this.Add(prod, product.Quantity, validate: false, productIngredients: productIngredients);
+                                this.Add(prod, product.Quantity, ingredients: productIngredients);
 
                                 for (int i = 0; i < subProds.Count(); i++)
                                 {
@@ -102,7 +102,7 @@ namespace RestaurantApp
                                     productIngredients = GetIngredientsForReorder(productsPackages2, menuItem);
                                     // Each component takes the quantity of the menu line, not its
                                     // own recorded quantity.
-                                    this.Add(menuItem, product.Quantity, validate: false, productIngredients: productIngredients);
+                                    this.Add(menuItem, product.Quantity, ingredients: productIngredients);
 
                                 }
                             }
@@ -128,7 +128,7 @@ namespace RestaurantApp
                     {
                         // Lines are added to manager.CurrentCart, so it should be the empty cart
                         // for the new store before this is called.
-                        manager.CurrentCart.Add(prod, item.Quantity, validate: true, productIngredients: item.ProductIngredients);
+                        manager.CurrentCart.Add(prod, item.Quantity, ingredients: item.ProductIngredients);
 
                     }
                     else
@@ -149,11 +149,11 @@ namespace RestaurantApp
 
                                 if (menuItemOk)
                                 {
-                                manager.CurrentCart.Add(prod, item.Quantity, validate: false, productIngredients: item.ProductIngredients);
+                                manager.CurrentCart.Add(prod, item.Quantity, ingredients: item.ProductIngredients);
 
                                     foreach (var subProd in subProds)
                                     {
-                                        manager.CurrentCart.Add(subProd.Product, item.Quantity, validate: false, productIngredients: subProd.ProductIngredients);
+                                        manager.CurrentCart.Add(subProd.Product, item.Quantity, ingredients: subProd.ProductIngredients);
                                 }
                                 }
                             }
@@ -166,7 +166,7 @@ namespace RestaurantApp
         {
             // Adds one unit at the given price with no stock or limit check and no CartChanged
             // event.
-            var line_p = new CartItem(null, product, 1, stockId: null, MenuId: null, MenuLevel: null, ParentId: null, cart: this, WineRestId: null)
+            var line_p = new CartItem(null, product, 1, parentMenuId: null, menuId: null, parentLevel: null, level: null, cart: this, observations: null)
             {
                 UnitPrice = PVPvalue,
                 PVPvalue = PVPvalue
@@ -277,9 +277,9 @@ namespace RestaurantApp
 
                 if (removeLinkedLines)
                 {
-                    // Lines linked through LinkProduct are removed only on request, recursively
+                    // Lines linked through LinkedLineId are removed only on request, recursively
                     // with the same flag.
-                    List<CartItem> followers = this.Lines.Where(x => x.LinkProduct.HasValue && x.LinkProduct.Value == item.Id).ToList();
+                    List<CartItem> followers = this.Lines.Where(x => x.LinkedLineId.HasValue && x.LinkedLineId.Value == item.Id).ToList();
                     if (followers != null && followers.Any())
                     {
                         foreach (var follower in followers)
@@ -292,7 +292,7 @@ namespace RestaurantApp
                 // Pending suggestions tied to the removed line are dropped along with it.
                 if (this.SuggestionProductsPending.Count > 0)
                 {
-                    foreach (var suggestionItem in this.SuggestionProductsPending.Where(x => x.Key.Id == item.Id).ToList())
+                    foreach (var suggestionItem in this.SuggestionProductsPending.Where(x => x.Key.product.ProductID == item.ProductId).ToList())
                     {
                             this.SuggestionProductsPending.Remove(suggestionItem);
                     }
@@ -355,7 +355,7 @@ namespace RestaurantApp
                         Lines.RemoveAt(Lines.Count - 1);
                         if (this.SuggestionProductsPending.Count > 0)
                         {
-                            foreach (var suggestionItem in this.SuggestionProductsPending.Where(x => x.Key.Id == itemToRemove.Id).ToList())
+                            foreach (var suggestionItem in this.SuggestionProductsPending.Where(x => x.Key.product.ProductID == itemToRemove.ProductId).ToList())
                                 this.SuggestionProductsPending.Remove(suggestionItem);
                         }
                     }
@@ -366,7 +366,7 @@ namespace RestaurantApp
                     Lines.RemoveAt(Lines.Count - 1);
                     if (this.SuggestionProductsPending.Count > 0)
                     {
-                        foreach (var itemToRemove in this.SuggestionProductsPending.Where(x => x.Key.Id == item.Id).ToList())
+                        foreach (var itemToRemove in this.SuggestionProductsPending.Where(x => x.Key.product.ProductID == item.ProductId).ToList())
                             this.SuggestionProductsPending.Remove(itemToRemove);
                     }
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net;
 using Newtonsoft.Json.Linq;
-using InterfacesPCL;
 
 namespace RestaurantApp
 {
@@ -177,27 +176,6 @@ namespace RestaurantApp
             return ValidationResult.OK;
         }
 
-        public enum ValidationResult
-        {
-            OK,
-            CartNull,
-            ErrorUser,
-            ErrorReservation,
-            ErrorReservationBusinessHour,
-            PaymentFailed,
-            DeliveryTypeNotDefined,
-            InvalidZipCode,
-            InvalidProducts,
-            CommunicationFailure, 
-            StoreCommunicationFailure,
-            InvalidQRCode,
-            PropertiesNotDefine,
-            ProductNotAvailable,
-            LoyaltyProductNotAvailable,
-            LoyaltyVoucherUsed,
-			MaxRerquests
-
-        }
         /// <summary>
         /// Validates cart and fills all properties
         /// </summary>

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestaurantApp.Model;
-using RestaurantApp.Model.Response;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -155,7 +154,7 @@ namespace RestaurantApp
                     return null;
             }
 
-            return SymeLioRequest;
+            return WinRestRequest;
         }
         public ValidationResult OrderAndPayMBWAYToken(string token)
         {
@@ -364,9 +363,9 @@ namespace RestaurantApp
             {
                 // A missing process id counts as 0, which is saved only when the accumulator token
                 // differs from the QR code.
-                long newID = res.SymeLioProcessID ?? 0;
+                long newID = res.WinRestProcessID ?? 0;
                 if (this.manager.GetAccumulatorToken() != manager.QRCode || newID > 0)
-                    this.manager.SaveSymeLioProcessID(newID);
+                    this.manager.SaveWinRestProcessID(newID);
                 // The accumulator token is always cleared afterwards, so the next order starts
                 // without it.
                 this.manager.SaveAccumulatorToken(null);

@@ -17,7 +17,7 @@ namespace RestaurantApp
         /// payment flag adds PaymentCode and the card token; a null orderTime means fifteen minutes
         /// from now.
         /// </summary>
-        private string GetJson(bool payment, DateTime? orderTime, string token, long? clientID, bool IsClientUser, int? workstation)
+        private string GetJson(bool payment, DateTime? orderTime, string token, long? clientID, bool IsClientUser, int? workstation = null)
         {
             string ret = "";
             if (orderTime == null) orderTime = DateTime.Now.AddMinutes(15);

@@ -2,20 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RestaurantApp.Model;
-using RestaurantApp.WebSocket;
 using RestaurantApp;
-using RestaurantApp.Helpers;
-using RestaurantApp.Model.WebService;
-using Flurl;
-using Flurl.Http;
-using Xamarin.Essentials;
-using StripeWalletDomain;
 using static RestaurantApp.Model.SectionProductSuggestion;
-using StripeStandard.Model;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using global::RestaurantApp.Model.Orders.Events;
-using static global::RestaurantApp.Model.Orders.OrderSubstitutions;
 
 namespace RestaurantApp
 {
@@ -54,6 +44,7 @@ namespace RestaurantApp
         {
             Products = 0,
             Resources = 1,
+            Delivery = 2,
         }
 
         public enum PaymentResult : int

@@ -2,10 +2,8 @@ namespace RestaurantApp {
 	using System;
 	using RestaurantApp.Model;
 	using System.Linq;
-	using RestaurantApp.Repository;
 	using System.Collections.Generic;
 	using PCLStorage;
-	using Flurl.Http;
 
 	/// <summary>
 	/// A single order line in a cart; menu choices are child lines linked through ParentId, and

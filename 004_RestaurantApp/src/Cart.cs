@@ -1,6 +1,3 @@
-using Flurl;
-using Flurl.Http;
-using RestaurantApp.Exceptions;
 using RestaurantApp.Model;
 using Newtonsoft.Json;
 using PCLStorage;
@@ -13,7 +10,6 @@ namespace RestaurantApp
     public partial class Cart : GenericObject
     {
         CartReservation reservation;
-        public enum DeliveryTypeEnum { Store, Delivery }
         public DeliveryTypeEnum DeliveryType;
         private string ResponseToken;
         internal Manager manager;
@@ -44,13 +40,12 @@ namespace RestaurantApp
         public bool IsClientUser { get; private set; }
 
         public int? Workstation { get; private set; }
-        public enum DiscountTypeEnum { None, FreeProduct, Reward, Percentage};
         public DiscountTypeEnum DiscountType { get; set; }
 
         public bool UseLoyaltyTaxNumber { get; set; }
 
-        public string SymeLioRequest { get; set; }
-        public string SymelioAccumulator { get; set; }
+        public string WinRestRequest { get; set; }
+        public string WinrestAccumulator { get; set; }
 
         public long? ProcessID { get; set; }
         public int ItemsID { get; set; }
@@ -80,7 +75,6 @@ namespace RestaurantApp
                 storeId = value;
             }
         }
-        public enum CartTypeEnum { Products, Resources }
         public CartTypeEnum CartType
         {
             get
@@ -184,7 +178,6 @@ namespace RestaurantApp
 
         public PaymentMethodStore PayMethod { get; set; }
 
-        public enum StatusCartEnum { InProgress, WaitingForPayment, Completed, PaymentBegins, MarkEdited }
         public StatusCartEnum StatusCart { get; private set; }
         public long? RequestNumber { get; private set; }
         public long? TransactionId { get; set; }
@@ -341,7 +334,7 @@ namespace RestaurantApp
         {
             {
                 // Cleared on every add attempt, including attempts that are later refused.
-                SymeLioRequest = null;
+                WinRestRequest = null;
                 levelDescription = "";
                 productsAllow = null;
                 maxProducts = 1;
@@ -639,7 +632,7 @@ namespace RestaurantApp
         /// </summary>
         public void Add(List<SectionProductObject> products, decimal quantity, out List<SectionProductObject> productsAllow, out string levelDescription, out int minProducts, out int maxProducts , string observations = null)
         {
-            SymeLioRequest = null;
+            WinRestRequest = null;
             List<SectionProductObject> suggestionProducts = null;
             if (products.Count == 1)
             {

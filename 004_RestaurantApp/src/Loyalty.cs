@@ -12,7 +12,7 @@ namespace RestaurantApp
 {
     public class Loyalty
     {
-        private const string url = "https://api.loyalty.example/";
+        private static readonly string url = Environment.GetEnvironmentVariable("GALVAFEN_LOYALTY_URL") ?? "https://api.loyalty.example/";
 
         private readonly string TokenApp;
         private readonly int StoreExternalId;
@@ -1231,7 +1231,7 @@ namespace RestaurantApp
                 var mbway = http.getRestResponse("Card/GetCardMBway");
                 // The flag is deserialised only when there is a body. A null body gives null,
                 // which means unknown, not false.
-                return mbway != null ? Utils.Utils.Deserialize<bool>(mbway) : (bool?)null;
+                return mbway != null ? Utils.Deserialize<bool>(mbway) : (bool?)null;
             }
             catch
             {

@@ -1,4 +1,4 @@
-using RestaurantApp.Cart;
+using static RestaurantApp.Cart;
 
 
 namespace RestaurantApp

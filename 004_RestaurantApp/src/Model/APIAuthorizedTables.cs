@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 
-using RESTclientPCL;
 
 namespace RestaurantApp.Model
 {

@@ -1,4 +1,3 @@
-using RESTclientPCL;
 
 namespace RestaurantApp.Model
 {

@@ -64,7 +64,7 @@ namespace RestaurantApp.Model
 
                     };
                     // The card is saved locally only after the server returned a non-empty reply.
-                    manager.SaveCard(newCard);
+                    manager.SaveCard(newCard, null);
 
                     return new AlticePayNewCardResponse()
                     {
