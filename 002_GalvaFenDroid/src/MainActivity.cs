@@ -99,7 +99,7 @@ namespace GalvaFen.Droid
                     {
                         err = "This device is not supported";
                     }
-                    DialogUtils.ShowDialog(new DialogUtils.DialogOptions(this)
+                    IxroVex.Unified.UnifiedDroidUtils.ShowDialog(new IxroVex.Unified.UnifiedDroidUtils.DialogOptions(this)
                     {
                         Title = "Notificações desactivadas",
                         Message = err

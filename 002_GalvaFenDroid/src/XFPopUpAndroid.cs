@@ -1,10 +1,8 @@
 using Android.App;
 using Android.Content;
-using Android.Gestures;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 using System;
 using GalvaFen.Core;

@@ -88,17 +88,6 @@ namespace FFImageLoading
     }
 }
 
-namespace FFImageLoading.Cache
-{
-    public enum CacheType
-    {
-        All,
-        Memory,
-        Disk,
-        None,
-    }
-}
-
 namespace FFImageLoading.Views
 {
     public class ImageViewAsync : Android.Widget.ImageView

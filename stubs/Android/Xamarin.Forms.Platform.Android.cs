@@ -254,7 +254,24 @@ namespace Xamarin.Forms.Platform.Android
 
         public AView View => this;
 
-        internal override string Describe() => Element.GetType().Name;
+        /// <summary>
+        /// The element's type and the texts of its labels and buttons, e.g. "PopUpView: Hi | Fechar".
+        /// </summary>
+        internal override string Describe()
+        {
+            var texts = new List<string>();
+            void Collect(Element element)
+            {
+                if (element is Label label && !string.IsNullOrEmpty(label.Text))
+                    texts.Add(label.Text);
+                if (element is Button button && !string.IsNullOrEmpty(button.Text))
+                    texts.Add(button.Text);
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    Collect(child);
+            }
+            Collect(Element);
+            return Element.GetType().Name + (texts.Count == 0 ? "" : ": " + string.Join(" | ", texts));
+        }
     }
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element

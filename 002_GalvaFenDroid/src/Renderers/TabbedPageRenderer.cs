@@ -42,6 +42,29 @@ namespace GalvaFen.Droid.Renderers
             return childs;
         }
 
+        /// <summary>
+        /// Gives every icon in the bottom tab bar the desired size in pixels.
+        /// </summary>
+        private void ArrangeTabbar()
+        {
+            var density = Context.Resources.DisplayMetrics.Density;
+            foreach (var view in GetChildsFromView(this))
+            {
+                if (!(view is BottomNavigationView tabbar))
+                    continue;
+
+                foreach (var child in GetChildsFromView(tabbar))
+                {
+                    if (child is ImageView icon)
+                    {
+                        icon.LayoutParameters.Width = (int)(DesiredIconWidthInDP * density);
+                        icon.LayoutParameters.Height = (int)(DesiredIconHeightInDP * density);
+                        icon.RequestLayout();
+                    }
+                }
+            }
+        }
+
         protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<TabbedPage> e)
         {
             base.OnElementChanged(e);

@@ -17,7 +17,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.App;
 using FFImageLoading;
-using FFImageLoading.Cache;
 using FFImageLoading.Transformations;
 using FFImageLoading.Views;
 using FFImageLoading.Work;
