@@ -1,0 +1,25 @@
+#!/usr/bin/env bash
+# Starts the API stand-in (stubs/ApiServer) and the app on the phone stand-in (stubs/AndroidHost),
+# with the app's settings pointing at the server. Arguments go to the app as intent extras, e.g.
+#   ./start.sh title="Hello" message="A notification"
+# Ctrl+C stops both.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+URL="http://127.0.0.1:5080"
+HOSTPORT="${URL#http://}"
+
+dotnet build stubs/AndroidHost/AndroidHost.csproj -nologo -v q -clp:NoSummary
+dotnet build stubs/ApiServer/ApiServer.csproj -nologo -v q -clp:NoSummary
+
+dotnet run --no-build --project stubs/ApiServer -- --urls "$URL" &
+SERVER=$!
+trap 'kill $SERVER 2>/dev/null || true' EXIT
+
+until (exec 3<>"/dev/tcp/${HOSTPORT%:*}/${HOSTPORT#*:}") 2>/dev/null; do
+    kill -0 $SERVER 2>/dev/null || { echo "The API stand-in did not start." >&2; exit 1; }
+    sleep 0.2
+done
+echo "API stand-in listening on $URL"
+
+GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" dotnet run --no-build --project stubs/AndroidHost -- "$@"
