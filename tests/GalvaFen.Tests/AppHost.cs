@@ -77,23 +77,31 @@ namespace GalvaFen.Tests
         {
             filesDir = filesDir ?? Directory.CreateDirectory(Path.Combine(filesRoot, Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("ANDROID_FILES_DIR", filesDir);
+            // A new process has no manager built yet, no pending notification, no subscriptions.
             typeof(ApplicationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             App.PendingNotification = null;
             var clear = typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
             clear.Invoke(clear.IsStatic ? null : MessagingCenter.Instance, null);
             Screen.Clear();
             Xamarin.Essentials.DeviceRequests.Clear();
-            GoogleApiAvailability.Instance.State = ConnectionResult.Success;
 
             var host = new AppHost(filesDir);
-            host.Run(() =>
+            try
             {
-                var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
-                foreach (var extra in extras ?? new Dictionary<string, string>())
-                    intent.PutExtra(extra.Key, extra.Value);
-                host.Activity = new MainActivity { Intent = intent };
-                new Instrumentation().CallActivityOnCreate(host.Activity, null);
-            });
+                host.Run(() =>
+                {
+                    var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
+                    foreach (var extra in extras ?? new Dictionary<string, string>())
+                        intent.PutExtra(extra.Key, extra.Value);
+                    host.Activity = new MainActivity { Intent = intent };
+                    new Instrumentation().CallActivityOnCreate(host.Activity, null);
+                });
+            }
+            catch
+            {
+                host.Dispose();
+                throw;
+            }
             return host;
         }
 
@@ -167,10 +175,14 @@ namespace GalvaFen.Tests
             }
         }
 
+        /// <summary>
+        /// Stops the main thread. A Play services state that the test set is put back to available.
+        /// </summary>
         public void Dispose()
         {
             looper.Quit();
             mainThread.Join(Timeout);
+            GoogleApiAvailability.Instance.State = ConnectionResult.Success;
         }
     }
 }
