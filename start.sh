@@ -9,8 +9,13 @@ cd "$(dirname "$0")"
 URL="http://127.0.0.1:5080"
 HOSTPORT="${URL#http://}"
 
-dotnet build stubs/AndroidHost/AndroidHost.csproj -nologo -v q -clp:NoSummary
-dotnet build stubs/ApiServer/ApiServer.csproj -nologo -v q -clp:NoSummary
+# The build's output is shown only when it fails.
+build() {
+    local log
+    log=$(dotnet build "$1" -nologo -v q 2>&1) || { echo "$log" >&2; exit 1; }
+}
+build stubs/AndroidHost/AndroidHost.csproj
+build stubs/ApiServer/ApiServer.csproj
 
 dotnet run --no-build --project stubs/ApiServer -- --urls "$URL" &
 SERVER=$!
@@ -20,6 +25,5 @@ until (exec 3<>"/dev/tcp/${HOSTPORT%:*}/${HOSTPORT#*:}") 2>/dev/null; do
     kill -0 $SERVER 2>/dev/null || { echo "The API stand-in did not start." >&2; exit 1; }
     sleep 0.2
 done
-echo "API stand-in listening on $URL"
 
-GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" dotnet run --no-build --project stubs/AndroidHost -- "$@"
+GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll "$@"
