@@ -80,12 +80,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 }
 
@@ -115,8 +109,8 @@ namespace Android.Content.Res
     public class Resources
     {
         // The system dimensions, in dp, that the phone answers for with GetIdentifier(name, "dimen", "android").
-        static readonly string[] systemDimensions = { "status_bar_height", "navigation_bar_height" };
-        static readonly int[] systemDimensionDps = { 24, 48 };
+        static readonly string[] systemDimensions = { "status_bar_height" };
+        static readonly int[] systemDimensionDps = { 24 };
         const int systemDimensionBase = 0x01050000;
 
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics

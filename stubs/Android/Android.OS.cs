@@ -23,9 +23,9 @@ namespace Android.OS
 
         public static Looper MainLooper { get; private set; }
 
-        public Thread Thread { get; }
+        internal Thread Thread { get; }
 
-        public bool IsCurrentThread => Thread == Thread.CurrentThread;
+        internal bool IsCurrentThread => Thread == Thread.CurrentThread;
 
         /// <summary>
         /// Makes the calling thread the main thread, with a SynchronizationContext that posts to its

@@ -61,8 +61,6 @@ namespace Android.Widget
     public enum ScrollState
     {
         Idle = 0,
-        TouchScroll = 1,
-        Fling = 2,
     }
 
     public class AbsListView : ViewGroup
