@@ -536,6 +536,18 @@ namespace RestaurantApp
 
                 var res = http.putRestResponse("Account/ChangePassword", httpContent, false);
             }
+            catch (HTTPException httpexception)
+            {
+                // A wrong current password is answered with ErrorCode 1; any other failure is Error.
+                try
+                {
+                    return (int)JObject.Parse(httpexception.MessageException)["ErrorCode"] == (int)ChangePasswordResult.WrongOld ? ChangePasswordResult.WrongOld : ChangePasswordResult.Error;
+                }
+                catch
+                {
+                    return ChangePasswordResult.Error;
+                }
+            }
             catch (Exception)
             {
                 return ChangePasswordResult.Error;
