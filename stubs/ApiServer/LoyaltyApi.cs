@@ -128,6 +128,8 @@ namespace ApiServer
                     return Error(StatusCodes.Status400BadRequest, "The current password is wrong", 1);
                 if (string.IsNullOrEmpty((string)body["newPassword"]))
                     return Error(StatusCodes.Status400BadRequest, "newPassword is required");
+                if ((string)body["newPassword"] == CardOf(c).Password)
+                    return Error(StatusCodes.Status400BadRequest, "The new password is the current one");
                 CardOf(c).Password = (string)body["newPassword"];
                 return Json(true);
             });
