@@ -394,7 +394,7 @@ namespace RestaurantApp
             {
                 var url = $"AccountWithPhone/SecurityValidationCode?telemovel={phone}";
                 if (!string.IsNullOrEmpty(countryCode))
-                    url = url + $"&countrycode={countryCode}";
+                    url = url + $"&countrycode={WebUtility.UrlEncode(countryCode)}";
                 if (!string.IsNullOrEmpty(hash))
                     url = url + $"&hash={hash}";
                 // pinSize is only added when it differs from 4, so 4 is the size the server uses
@@ -425,7 +425,7 @@ namespace RestaurantApp
             validationCode = "";
             try
             {
-                var res = http.getRestResponse("Account/SecurityValidationCode?email=" + email);
+                var res = http.getRestResponse("Account/SecurityValidationCode?email=" + WebUtility.UrlEncode(email));
 
                 if (res.Replace("\"", "") == "0")
                     return true;
@@ -618,7 +618,7 @@ namespace RestaurantApp
 
         public bool LoginWithEmail(string email, string password)
         {
-            var url = $"Card/GetCardForEmail?Email={email}";
+            var url = $"Card/GetCardForEmail?Email={WebUtility.UrlEncode(email)}";
             try
             {
                 var res = http.getRestResponse(url)
@@ -638,7 +638,7 @@ namespace RestaurantApp
         {
             var url = $"Card/GetCardForPhone?Phone={Phone}";
             if (!String.IsNullOrEmpty(CountryCode))
-                url = $"{url}&CountryCode={CountryCode}";
+                url = $"{url}&CountryCode={WebUtility.UrlEncode(CountryCode)}";
 
             try
             {
@@ -674,7 +674,7 @@ namespace RestaurantApp
         {
             string url = $"Account/ResetPasswordCardSMS?phone={phone}";
             if (!String.IsNullOrEmpty(CountryCode))
-                url = $"{url}&CountryCode={CountryCode}";
+                url = $"{url}&CountryCode={WebUtility.UrlEncode(CountryCode)}";
 
             try
             {
@@ -689,7 +689,7 @@ namespace RestaurantApp
 
         public bool UserResetPasswordEmail(string email)
         {
-            string url = $"Account/ResetPassword?email={email}";
+            string url = $"Account/ResetPassword?email={WebUtility.UrlEncode(email)}";
 
             try
             {
@@ -729,7 +729,7 @@ namespace RestaurantApp
         {
             var url = $"Card/GetCardForPhone?Phone={phone}";
             if (!String.IsNullOrEmpty(countrycode))
-                url = url + $"&CountryCode={countrycode}";
+                url = url + $"&CountryCode={WebUtility.UrlEncode(countrycode)}";
             try
             {
                 var res = http.getRestResponse(url)
@@ -744,7 +744,7 @@ namespace RestaurantApp
 
         public string GetCardForEmail(string email)
         {
-            var url = $"Card/GetCardForEmail?Email={email}";
+            var url = $"Card/GetCardForEmail?Email={WebUtility.UrlEncode(email)}";
 
             try
             {

@@ -103,10 +103,10 @@ namespace ApiServer
             return token != null && PlatformTokens.TryGetValue(token, out var clientId) ? Clients.FirstOrDefault(c => c.ClientID == clientId) : null;
         }
 
-        /// <summary>"+351", "351" and " 351" (a "+" read from a query string) are the same code.</summary>
+        /// <summary>"+351" and "351" are the same code.</summary>
         public static string CountryCode(string countryCode)
         {
-            countryCode = countryCode?.Trim().TrimStart('+');
+            countryCode = countryCode?.TrimStart('+');
             return string.IsNullOrEmpty(countryCode) ? null : countryCode;
         }
 
