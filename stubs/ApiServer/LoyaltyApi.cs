@@ -49,7 +49,9 @@ namespace ApiServer
 
             loyalty.MapGet("Card/Login", (HttpContext c) =>
             {
-                var found = State.CardByCodeOrPhone(Query(c, "card"));
+                // The card page takes the number the card tab shows: the card's last nine digits.
+                var number = Query(c, "card");
+                var found = State.CardByCodeOrPhone(number) ?? State.Cards.FirstOrDefault(x => number?.Length == 9 && x.COD_CARTAO.EndsWith(number));
                 if (found?.Password == null || found.Password != Query(c, "password"))
                     return Error(StatusCodes.Status401Unauthorized, "Wrong card or password");
                 return Json(new { found.AccessToken, CodCard = found.COD_CARTAO });
