@@ -27,9 +27,11 @@ namespace GalvaFen.Tests
             using (var app = AppHost.Start())
             {
                 var phonePage = OpenLogin<AuthenticationLoginPhoneNumberPage>(app, "ButtonPhoneNumber");
+                var flag = phonePage.FindByName<Image>("ImagePhoneNumberIndicative");
+                var shownFlag = flag.Source;
                 app.Answer("Portugal (+351)");
                 app.Run(() => Find<Button>(phonePage, b => b.Text == null).SendClicked());
-                app.WaitUntil(() => app.Shown.Any(s => s.Kind == "action sheet"), "the dial codes");
+                app.WaitUntil(() => app.Run(() => flag.Source) != shownFlag, "the chosen dial code's flag");
                 Next(app, phonePage, "EntryPhoneNumber", DemoPhone);
 
                 EnterPassword(app, DemoPassword);
