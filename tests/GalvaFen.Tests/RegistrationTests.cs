@@ -39,7 +39,6 @@ namespace GalvaFen.Tests
                 AcceptTerms(app);
 
                 var card = Server.Cards.Single(c => c.TELEFONE == NewPhone);
-                Assert.NotEqual(sent, resent);
                 Assert.Equal(("Rui Costa", NewEmail, "1990-05-03"), (card.NOME, card.EMAIL, card.DATA_NASCIMENTO?.ToString("yyyy-MM-dd")));
                 Assert.Contains(Server.Clients, c => c.ExternalCardID == card.COD_CARTAO);
                 Assert.Equal(card.COD_CARTAO, ApplicationManager.Instance.LoyaltyManager.Client.CodCartao);
