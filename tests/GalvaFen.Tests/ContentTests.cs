@@ -38,7 +38,7 @@ namespace GalvaFen.Tests
                 // The news item's own (text-less) button.
                 ClickItemButton(app, carousel.ItemTemplate, news[1], null);
                 var details = app.WaitForPage<NewsDetailsPage>();
-                Assert.Same(news[1], details.BindingContext);
+                Assert.Equal(expected[1].Texts[locale].Content, ((HtmlWebViewSource)All<WebView>(details).Single().Source).Html);
 
                 app.Run(() => ((IButtonController)All<ImageButton>(details).Single()).SendClicked());
                 app.WaitUntil(() => DeviceRequests.Made.Any(), "the share request");
