@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -77,7 +78,9 @@ namespace GalvaFen.Tests
         {
             filesDir = filesDir ?? Directory.CreateDirectory(Path.Combine(filesRoot, Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("ANDROID_FILES_DIR", filesDir);
-            // A new process has no manager built yet, no pending notification, no subscriptions.
+            // A new process has no manager built yet, no pending notification, no subscriptions, and
+            // the system's culture (NewsPage sets the default one).
+            CultureInfo.DefaultThreadCurrentCulture = null;
             typeof(ApplicationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             App.PendingNotification = null;
             var clear = typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
