@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 using Newtonsoft.Json.Linq;
 using static ApiServer.ApiHost;
 
@@ -21,20 +22,13 @@ namespace ApiServer
 
         static State State => ApiHost.State;
 
-        static Client ClientOf(HttpContext context) => (Client)context.Items[nameof(Client)];
+        internal static Client ClientOf(HttpContext context) => (Client)context.Items[nameof(Client)];
 
         public static void Map(WebApplication app)
         {
             var api = app.MapGroup("api");
             // The signed-in client's calls carry its platform token as a bearer token.
-            var client = api.MapGroup("client").AddEndpointFilter(async (filter, next) =>
-            {
-                var found = State.ClientByToken(Bearer(filter.HttpContext));
-                if (found == null)
-                    return Error(StatusCodes.Status401Unauthorized, "Unknown or missing bearer token");
-                filter.HttpContext.Items[nameof(Client)] = found;
-                return await next(filter);
-            });
+            var client = SignedIn(api.MapGroup("client"));
 
             api.MapGet("query/GetLanguages", () => Json(State.Languages));
             api.MapGet("query/GetInit", (HttpContext c) =>
@@ -195,19 +189,33 @@ namespace ApiServer
             });
         }
 
-        static string Bearer(HttpContext context)
+        /// <summary>The group's calls carry the signed-in client's platform token as a bearer token.</summary>
+        internal static RouteGroupBuilder SignedIn(RouteGroupBuilder group)
+        {
+            group.AddEndpointFilter(async (filter, next) =>
+            {
+                var found = State.ClientByToken(Bearer(filter.HttpContext));
+                if (found == null)
+                    return Error(StatusCodes.Status401Unauthorized, "Unknown or missing bearer token");
+                filter.HttpContext.Items[nameof(Client)] = found;
+                return await next(filter);
+            });
+            return group;
+        }
+
+        internal static string Bearer(HttpContext context)
         {
             var header = context.Request.Headers.Authorization.ToString();
             return header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header.Substring(7).Trim() : null;
         }
 
-        static int? LanguageID(HttpContext context)
+        internal static int? LanguageID(HttpContext context)
         {
             return int.TryParse(Query(context, "languageID"), out var id) ? id : null;
         }
 
         /// <summary>A new platform token for the client, as the library's UserLogin reads it (exp in Unix seconds).</summary>
-        static object Login(Client client)
+        internal static object Login(Client client)
         {
             var token = State.NewToken();
             State.PlatformTokens[token] = client.ClientID;
@@ -223,12 +231,12 @@ namespace ApiServer
             };
         }
 
-        static List<Store> Published()
+        internal static List<Store> Published()
         {
             return State.Stores.Where(s => (bool?)s.Row["Published"] != false).OrderBy(s => (int?)s.Row["Position"]).ToList();
         }
 
-        static double Distance(Store store, double lat, double lon)
+        internal static double Distance(Store store, double lat, double lon)
         {
             var dLat = (double)store.Row["Latitude"] - lat;
             var dLon = ((double)store.Row["Longitude"] - lon) * Math.Cos(lat * Math.PI / 180);
@@ -241,7 +249,7 @@ namespace ApiServer
         }
 
         /// <summary>The stores as flat rows with their related rows in flat lists, each naming its store.</summary>
-        static object StoreResult(IEnumerable<Store> stores, Language language)
+        internal static object StoreResult(IEnumerable<Store> stores, Language language)
         {
             stores = stores.ToList();
             return new
@@ -261,7 +269,7 @@ namespace ApiServer
         }
 
         /// <summary>One store in full, shaped as the library's StoreObject.</summary>
-        static object StoreObject(Store s, Language language)
+        internal static object StoreObject(Store s, Language language)
         {
             return new
             {

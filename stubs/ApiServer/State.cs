@@ -16,7 +16,7 @@ namespace ApiServer
     /// The servers' data, in memory. It starts from the seed file; every change made by a request
     /// stays here until the process ends or Reset loads the seed again.
     /// </summary>
-    public class State
+    public partial class State
     {
         public List<AppKey> Apps { get; set; } = new List<AppKey>();
         public decimal PointValue { get; set; }
