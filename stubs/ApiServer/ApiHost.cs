@@ -61,6 +61,7 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            ReservationApi.Map(app);
             return app;
         }
 

@@ -82,12 +82,28 @@ namespace RestaurantApp.Model
         public string Content { get; set; }
     }
 
+    /// <summary>
+    /// A queue of a store (e.g. tables, take-away) that hands out ticket numbers.
+    /// </summary>
     public class QueueZone
     {
+        public long QueueZoneID { get; set; }
+        public long StoreID { get; set; }
+        public string Name { get; set; }
     }
 
+    /// <summary>
+    /// A ticket taken in a queue; Position is its place among the tickets still waiting (0 once called).
+    /// </summary>
     public class QueueTicket
     {
+        public long QueueTicketID { get; set; }
+        public long QueueZoneID { get; set; }
+        public long StoreID { get; set; }
+        public int Number { get; set; }
+        public int? People { get; set; }
+        public DateTime Date { get; set; }
+        public int Position { get; set; }
     }
 
     public class Language

@@ -13,6 +13,20 @@ namespace RestaurantApp.Model
     /// </summary>
     public class Reservation
     {
+        public long ReservationID { get; set; }
+        public long StoreID { get; set; }
+        public string Name { get; set; }
+        public DateTime Date { get; set; }
+        public short People { get; set; }
+        public string Notes { get; set; }
+        public string Phone { get; set; }
+        public string Confirmation { get; set; }
+        public bool Cancelled { get; set; }
+        /// <summary>
+        /// The order booked with the table, if any.
+        /// </summary>
+        public long? TransactionID { get; set; }
+
         public enum ReservationResult
         {
             OK,
@@ -128,6 +142,11 @@ namespace RestaurantApp.Model
     /// </summary>
     public class ResourceReservation
     {
+        public long ResourceReservationID { get; set; }
+        public long StoreID { get; set; }
+        public DateTime Date { get; set; }
+        public List<NewReservationDetail> Details { get; set; }
+
         /// <summary>
         /// Null on failure.
         /// </summary>
@@ -206,8 +225,19 @@ namespace RestaurantApp.Model
         }
     }
 
+    /// <summary>
+    /// One detail of a resource reservation: a resource (matrix place) for a period between two dates.
+    /// </summary>
     public class NewReservationDetail
     {
+        public long ResourceReservationDetailID { get; set; }
+        public long ResourceReservationID { get; set; }
+        public long ResourceMatrixID { get; set; }
+        public long ResourcePeriodID { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+        public decimal? Price { get; set; }
+        public bool Cancelled { get; set; }
     }
 
     /// <summary>
@@ -257,8 +287,17 @@ namespace RestaurantApp.Model
         public decimal? Price { get; set; }
     }
 
+    /// <summary>
+    /// A delivery slot type of a store: its daily window and the least order total it takes.
+    /// </summary>
     public class DeliverySlots
     {
+        public int DeliverySlotTypeId { get; set; }
+        public string Name { get; set; }
+        public string StartTime { get; set; }
+        public string EndTime { get; set; }
+        public decimal MinimumTotal { get; set; }
+
         public static List<DeliverySlots> GetDeliverySlots(Manager manager, StoreObject store)
         {
             var url = string.Format("api/query/GetDeliverySlots?storeID={0}&languageID={1}", store.store.StoreID, manager.CurrentLanguage.LanguageID);
