@@ -1617,6 +1617,16 @@ namespace RestaurantApp
 
         public bool UserChangePassword(string oldPassword, string newPassword)
         {
+            try
+            {
+                var content = new StringContent(new ChangePasswordObj() { currentPassword = oldPassword, newPassword = newPassword }.Serialize(), Encoding.UTF8, "application/json");
+                http.putRestResponse("api/client/changepassword", content, false);
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+
             return true;
         }
 

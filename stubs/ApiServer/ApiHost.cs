@@ -61,6 +61,7 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            AccountApi.Map(app);
             return app;
         }
 

@@ -135,6 +135,27 @@ namespace ApiServer
                 CardOf(c).Password = (string)body["newPassword"];
                 return Json(true);
             });
+            // Free when no card has this number.
+            loyalty.MapGet("Card/CardAvailable", (HttpContext c) =>
+            {
+                var number = Query(c, "card");
+                if (string.IsNullOrWhiteSpace(number))
+                    return Error(StatusCodes.Status400BadRequest, "card is required");
+                return State.CardByCode(number) != null ? Error(StatusCodes.Status409Conflict, "The card number is taken") : Json(true);
+            });
+            // The card takes a free number; the platform clients linked to it follow.
+            card.MapPost("Card/ChangeCardNumber", (HttpContext c) =>
+            {
+                var number = Query(c, "newCardNumber");
+                if (string.IsNullOrWhiteSpace(number))
+                    return Error(StatusCodes.Status400BadRequest, "newCardNumber is required");
+                if (State.CardByCode(number) != null)
+                    return Error(StatusCodes.Status409Conflict, "The card number is taken");
+                foreach (var linked in State.Clients.Where(x => x.ExternalCardID == CardOf(c).COD_CARTAO))
+                    linked.ExternalCardID = number;
+                CardOf(c).COD_CARTAO = number;
+                return Json(number);
+            });
             card.MapPost("Card/ForgetCard", (HttpContext c) =>
             {
                 State.Cards.Remove(CardOf(c));
@@ -217,7 +238,7 @@ namespace ApiServer
         /// "0" when the phone or e-mail already has a card; otherwise a new code of pinSize digits
         /// (4 unless asked), the one the SMS or e-mail would carry, kept for the registration.
         /// </summary>
-        static IResult ValidationCode(bool registered, string key, string pinSize)
+        internal static IResult ValidationCode(bool registered, string key, string pinSize)
         {
             if (registered)
                 return Json("0");

@@ -67,8 +67,15 @@ namespace RestaurantApp.Model
     {
     }
 
+    /// <summary>
+    /// An image a client submitted for a store.
+    /// </summary>
     public class ClientStoreImage
     {
+        public long ClientStoreImageID { get; set; }
+        public long StoreID { get; set; }
+        public string ImagePath { get; set; }
+        public DateTime Date { get; set; }
     }
 
     /// <summary>
