@@ -62,6 +62,7 @@ namespace ApiServer
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
             ReservationApi.Map(app);
+            AccountApi.Map(app);
             return app;
         }
 
