@@ -61,6 +61,8 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            RatingApi.Map(app);
+            PlacesApi.Map(app);
             return app;
         }
 

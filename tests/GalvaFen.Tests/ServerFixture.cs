@@ -8,8 +8,8 @@ namespace GalvaFen.Tests
 {
     /// <summary>
     /// One API server stand-in for the whole test run, on a free loopback port. It starts when the
-    /// test assembly loads, so both settings point at it before any library type reads them (the
-    /// loyalty address is read once per process).
+    /// test assembly loads, so the settings point at it before any library type reads them (the
+    /// loyalty and outside services' addresses are read once per process).
     /// </summary>
     public static class ServerFixture
     {
@@ -21,6 +21,13 @@ namespace GalvaFen.Tests
             Address = ApiServer.ApiHost.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("GALVAFEN_API_URL", Address);
             Environment.SetEnvironmentVariable("GALVAFEN_LOYALTY_URL", Address);
+            // The outside services' stand-ins, each under its own path.
+            Environment.SetEnvironmentVariable("GALVAFEN_FACEBOOK_URL", Address + "facebook/");
+            Environment.SetEnvironmentVariable("GALVAFEN_FOURSQUARE_URL", Address + "foursquare/");
+            Environment.SetEnvironmentVariable("GALVAFEN_GOOGLE_MAPS_URL", Address + "googlemaps/");
+            Environment.SetEnvironmentVariable("GALVAFEN_GOOGLE_APIS_URL", Address + "googleapis/");
+            Environment.SetEnvironmentVariable("GALVAFEN_YELP_URL", Address + "yelp/");
+            Environment.SetEnvironmentVariable("GALVAFEN_ZOMATO_URL", Address + "zomato/");
         }
     }
 

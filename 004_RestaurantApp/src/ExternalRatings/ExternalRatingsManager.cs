@@ -19,6 +19,13 @@ namespace RestaurantApp.ExternalRatings
 
 		#region Manage API Keys
 
+		// The services' addresses: each setting, when set, takes the place of the service's own host.
+		static readonly string FacebookUrl = Environment.GetEnvironmentVariable("GALVAFEN_FACEBOOK_URL") ?? "https://graph.facebook.com/";
+		static readonly string FoursquareUrl = Environment.GetEnvironmentVariable("GALVAFEN_FOURSQUARE_URL") ?? "https://api.foursquare.com/";
+		static readonly string GoogleMapsUrl = Environment.GetEnvironmentVariable("GALVAFEN_GOOGLE_MAPS_URL") ?? "https://maps.googleapis.com/";
+		static readonly string YelpUrl = Environment.GetEnvironmentVariable("GALVAFEN_YELP_URL") ?? "https://api.yelp.com/";
+		static readonly string ZomatoUrl = Environment.GetEnvironmentVariable("GALVAFEN_ZOMATO_URL") ?? "https://developers.zomato.com/";
+
 		// Used this documentation https://developers.facebook.com/docs/places/web/search
 		static string FacebookAccessToken => "YOUR_FACEBOOK_ACCESS_TOKEN";
 
@@ -231,7 +238,7 @@ namespace RestaurantApp.ExternalRatings
 
 			// The search covers a distance of 1000 around the point and names the returned fields
 			// explicitly, so any field not listed will not be present.
-			var requestUri = $"https://graph.facebook.com/v2.10/search?type=place&q={restaurantName}&center={restaurantLatitudeString},{restaurantLongitudeString}&distance=1000&access_token={FacebookAccessToken}&fields=bio,category,current_location,description,is_unclaimed,link,location,name,overall_star_rating,rating_count,verification_status";
+			var requestUri = $"{FacebookUrl}v2.10/search?type=place&q={restaurantName}&center={restaurantLatitudeString},{restaurantLongitudeString}&distance=1000&access_token={FacebookAccessToken}&fields=bio,category,current_location,description,is_unclaimed,link,location,name,overall_star_rating,rating_count,verification_status";
 
 			HttpResponseMessage response = null;
 			try
@@ -292,7 +299,7 @@ namespace RestaurantApp.ExternalRatings
 
 			// Client id, secret, mode and version are sent on every Foursquare request, search and
 			// details alike.
-			var requestUri = $"https://api.foursquare.com/v2/venues/search?ll={restaurantLatitudeString},{restaurantLongitudeString}&query={restaurantName}&client_id={FoursquareClientId}&client_secret={FoursquareClientSecret}&m={FoursquareMode}&v={FoursquareVersion}";
+			var requestUri = $"{FoursquareUrl}v2/venues/search?ll={restaurantLatitudeString},{restaurantLongitudeString}&query={restaurantName}&client_id={FoursquareClientId}&client_secret={FoursquareClientSecret}&m={FoursquareMode}&v={FoursquareVersion}";
 
 			HttpResponseMessage response = null;
 			try
@@ -333,7 +340,7 @@ namespace RestaurantApp.ExternalRatings
 
 			#region Query HTTP II
 
-			requestUri = $"https://api.foursquare.com/v2/venues/{restaurant.Id}?sort=recent&client_id={FoursquareClientId}&client_secret={FoursquareClientSecret}&m={FoursquareMode}&v={FoursquareVersion}";
+			requestUri = $"{FoursquareUrl}v2/venues/{restaurant.Id}?sort=recent&client_id={FoursquareClientId}&client_secret={FoursquareClientSecret}&m={FoursquareMode}&v={FoursquareVersion}";
 
 			try
 			{
@@ -390,7 +397,7 @@ namespace RestaurantApp.ExternalRatings
 			var restaurantLongitudeString = restaurantLongitude.ToString(CultureInfo.InvariantCulture);
 
 			// The search is limited to a radius of 1000 and to places of type restaurant.
-			var requestUri = $"https://maps.googleapis.com/maps/api/place/nearbysearch/json?key={GoogleKey}&location={restaurantLatitudeString},{restaurantLongitudeString}&radius={1000}&type=restaurant&name={restaurantName}";
+			var requestUri = $"{GoogleMapsUrl}maps/api/place/nearbysearch/json?key={GoogleKey}&location={restaurantLatitudeString},{restaurantLongitudeString}&radius={1000}&type=restaurant&name={restaurantName}";
 
 			HttpResponseMessage response = null;
 			try
@@ -431,7 +438,7 @@ namespace RestaurantApp.ExternalRatings
 
 			#region Query HTTP II
 
-			requestUri = $"https://maps.googleapis.com/maps/api/place/details/json?key={GoogleKey}&placeid={restaurant.Id}";
+			requestUri = $"{GoogleMapsUrl}maps/api/place/details/json?key={GoogleKey}&placeid={restaurant.Id}";
 
 			try
 			{
@@ -479,7 +486,7 @@ namespace RestaurantApp.ExternalRatings
 			var restaurantLatitudeString = restaurantLatitude.ToString(CultureInfo.InvariantCulture);
 			var restaurantLongitudeString = restaurantLongitude.ToString(CultureInfo.InvariantCulture);
 
-			var requestUri = $"https://api.yelp.com/v3/businesses/search?term={restaurantName}&latitude={restaurantLatitudeString}&longitude={restaurantLongitudeString}";
+			var requestUri = $"{YelpUrl}v3/businesses/search?term={restaurantName}&latitude={restaurantLatitudeString}&longitude={restaurantLongitudeString}";
 
 			HttpResponseMessage response = null;
 			try
@@ -526,7 +533,7 @@ namespace RestaurantApp.ExternalRatings
 
 			// The reviews request uses the id of the chosen business, so it depends on the match
 			// above.
-			requestUri = $"https://api.yelp.com/v3/businesses/{restaurant.Id}/reviews";
+			requestUri = $"{YelpUrl}v3/businesses/{restaurant.Id}/reviews";
 
 			try
 			{
@@ -575,7 +582,7 @@ namespace RestaurantApp.ExternalRatings
 			var restaurantLatitudeString = restaurantLatitude.ToString(CultureInfo.InvariantCulture);
 			var restaurantLongitudeString = restaurantLongitude.ToString(CultureInfo.InvariantCulture);
 
-			var requestUri = $"https://developers.zomato.com/api/v2.1/search?q={restaurantName}&lat={restaurantLatitudeString}&lon={restaurantLongitudeString}";
+			var requestUri = $"{ZomatoUrl}api/v2.1/search?q={restaurantName}&lat={restaurantLatitudeString}&lon={restaurantLongitudeString}";
 
 			HttpResponseMessage response = null;
 			try
@@ -621,7 +628,7 @@ namespace RestaurantApp.ExternalRatings
 			#region Query HTTP II
 
 			// res_id takes the Zomato restaurant id from the search result.
-			requestUri = $"https://developers.zomato.com/api/v2.1/reviews?res_id={restaurant.Id}";
+			requestUri = $"{ZomatoUrl}api/v2.1/reviews?res_id={restaurant.Id}";
 
 			try
 			{

@@ -236,11 +236,13 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 	#region FrmGooglePlaces
 	public class GooglePlaces
 	{
-		const string strAutoCompleteGoogleApi = @"https://maps.googleapis.com/maps/api/place/autocomplete/json?&language=pt&input=";
-		const string strPlaceDetailsGoogleApi = "https://maps.googleapis.com/maps/api/place/details/json?&language=pt&placeid=";
+		static readonly string strGoogleMapsUrl = Environment.GetEnvironmentVariable("GALVAFEN_GOOGLE_MAPS_URL") ?? "https://maps.googleapis.com/";
+		static readonly string strGoogleApisUrl = Environment.GetEnvironmentVariable("GALVAFEN_GOOGLE_APIS_URL") ?? "https://www.googleapis.com/";
+		static readonly string strAutoCompleteGoogleApi = strGoogleMapsUrl + "maps/api/place/autocomplete/json?&language=pt&input=";
+		static readonly string strPlaceDetailsGoogleApi = strGoogleMapsUrl + "maps/api/place/details/json?&language=pt&placeid=";
 		const string strGoogleApiKey = @"YOUR_GOOGLE_API_KEY";
-		const string strGeoCodingUrl = "https://maps.googleapis.com/maps/api/geocode/json?key=" + strGoogleApiKey;
-		const string strLocateUrl = "https://www.googleapis.com/geolocation/v1/geolocate?key=" + strGoogleApiKey;
+		static readonly string strGeoCodingUrl = strGoogleMapsUrl + "maps/api/geocode/json?key=" + strGoogleApiKey;
+		static readonly string strLocateUrl = strGoogleApisUrl + "geolocation/v1/geolocate?key=" + strGoogleApiKey;
 
 		#region locationfuncs
 		/// <summary>

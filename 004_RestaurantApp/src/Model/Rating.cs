@@ -12,6 +12,22 @@ namespace RestaurantApp.Model
     /// </summary>
     public class Rating
     {
+        public long RatingID { get; set; }
+        public int RatingType { get; set; }
+        /// <summary>
+        /// The rated item's id.
+        /// </summary>
+        public long ID { get; set; }
+        public long ClientID { get; set; }
+        /// <summary>
+        /// The rate given, or the mean of the criteria's rates.
+        /// </summary>
+        public decimal Value { get; set; }
+        public List<Rate> Rates { get; set; }
+        public string Title { get; set; }
+        public string Comment { get; set; }
+        public DateTime Date { get; set; }
+
         public static bool Rate(Manager manager, string comment, int ratingType, long id, string title, int rate)
         {
             return Send(manager, new JObject { { "Rate", rate } }, comment, ratingType, id, title);
@@ -92,9 +108,13 @@ namespace RestaurantApp.Model
     /// </summary>
     public class Rate
     {
+        public string Name { get; set; }
+        public int Value { get; set; }
     }
 
     public class RatingOverall
     {
+        public decimal? AverageRating { get; set; }
+        public int TotalVotes { get; set; }
     }
 }

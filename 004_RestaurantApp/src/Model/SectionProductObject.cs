@@ -144,8 +144,6 @@ namespace RestaurantApp.Model
 
         public bool RateProductSimple(int stars, string text, string title)
         {
-            // The 2 passed here is the same value given to Unrate; GetRatingsOverall passes 1
-            // instead.
             return Rating.Rate(_manager, text, 2, product.ProductID, title, stars);
         }
         public bool RateProduct(List<Rate> rates, string text, string title = "")
@@ -221,7 +219,7 @@ namespace RestaurantApp.Model
         {
             // Ratings are fetched once and cached; later calls never refresh them.
             if (ratingOverall == null)
-                ratingOverall = Rating.GetRatingsOverall(_manager, 1, product.ProductID);
+                ratingOverall = Rating.GetRatingsOverall(_manager, 2, product.ProductID);
             return ratingOverall;
         }
 
