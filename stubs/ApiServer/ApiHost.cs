@@ -63,6 +63,8 @@ namespace ApiServer
             PlatformApi.Map(app);
             ReservationApi.Map(app);
             AccountApi.Map(app);
+            RatingApi.Map(app);
+            PlacesApi.Map(app);
             return app;
         }
 
