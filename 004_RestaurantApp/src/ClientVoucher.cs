@@ -20,5 +20,11 @@ namespace RestaurantApp
     /// </summary>
     public class PromotionVoucher
     {
+        public long COD_VALE { get; set; }
+        public int COD_TIPOVALE { get; set; }
+        public decimal VALOR { get; set; }
+        public string DESCRICAO { get; set; }
+        public DateTime DATA { get; set; }
+        public DateTime DATA_VALIDADE { get; set; }
     }
 }

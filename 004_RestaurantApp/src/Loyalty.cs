@@ -772,7 +772,17 @@ namespace RestaurantApp
 
         public bool UpdateClientInformation()
         {
-            return false;
+            try
+            {
+                // Reads the card again, so the saved card and the cached name take what the server
+                // holds now; false without a card or when the read fails.
+                ClientName = GetCardInfo().Nome;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
 

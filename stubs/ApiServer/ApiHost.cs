@@ -61,6 +61,7 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            LoyaltyCardsApi.Map(app);
             return app;
         }
 

@@ -1,13 +1,15 @@
 // Stands in for the loyalty API server: cards and accounts, validation codes, vouchers,
-// transactions, card figures and its CMS, at the paths and with the headers the client library's
-// Loyalty class uses.
+// transactions, card figures, prizes, challenges, stores, brands, surveys and its CMS, at the paths
+// and with the headers the client library's Loyalty class uses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 using Newtonsoft.Json.Linq;
 using static ApiServer.ApiHost;
 
@@ -195,6 +197,240 @@ namespace ApiServer
                 CardOf(c).Vouchers.Add(voucher);
                 return Json(voucher);
             });
+
+            MapExtras(loyalty, card);
+        }
+
+        /// <summary>
+        /// The calls the app does not make: account e-mail and password by code, points, ranking,
+        /// challenges, receipt QR codes, promotion vouchers and voucher activation, prizes, the
+        /// loyalty side's stores and brands, external cards, MB Way and surveys.
+        /// </summary>
+        static void MapExtras(RouteGroupBuilder loyalty, RouteGroupBuilder card)
+        {
+            card.MapGet("Account/ChangeAccountEmail", (HttpContext c) =>
+            {
+                var email = Query(c, "NewEmail")?.Trim();
+                if (string.IsNullOrEmpty(email))
+                    return Error(StatusCodes.Status400BadRequest, "NewEmail is required");
+                if (State.CardByEmail(email, CardOf(c)) != null)
+                    return Error(StatusCodes.Status409Conflict, "Another card has this e-mail");
+                CardOf(c).EMAIL = email;
+                return Json(true);
+            });
+            // The e-mail with the link that ties the e-mail account to its card carries this token.
+            loyalty.MapPost("Account/SendLinkEmailAccountToken", async Task<IResult> (HttpContext c) =>
+            {
+                var email = (string)(await Body(c.Request))["email"];
+                if (State.CardByEmail(email) == null)
+                    return Error(StatusCodes.Status404NotFound, "No card has this e-mail");
+                State.ValidationCodes["link:" + email.Trim().ToLowerInvariant()] = State.NewToken();
+                return Json(true);
+            });
+            // The code is the one the password reset SMS carried.
+            loyalty.MapPut("Account/ChangePasswordWithCode", async Task<IResult> (HttpContext c) =>
+            {
+                var body = await Body(c.Request);
+                var found = State.CardByCode((string)body["codCard"]);
+                if (found == null)
+                    return Error(StatusCodes.Status404NotFound, "No card found");
+                if (!State.ValidationCodes.TryGetValue("reset:" + found.COD_CARTAO, out var code) || code != (string)body["currentPassword"])
+                    return Error(StatusCodes.Status400BadRequest, "Wrong or expired code");
+                if (string.IsNullOrEmpty((string)body["newPassword"]))
+                    return Error(StatusCodes.Status400BadRequest, "newPassword is required");
+                found.Password = (string)body["newPassword"];
+                State.ValidationCodes.Remove("reset:" + found.COD_CARTAO);
+                return Json(true);
+            });
+
+            card.MapGet("GetPoints", (HttpContext c) => Json((int)CardOf(c).Points));
+            card.MapGet("card/CardStatistic", (HttpContext c) => Json(new { Discount = CardOf(c).Transactions.Sum(t => t.Valor_compra - t.Valor_pago) }));
+            card.MapGet("Ranking/Position", (HttpContext c) => Json(new
+            {
+                Position = State.Cards.Count(x => x.Points > CardOf(c).Points) + 1,
+                CardOf(c).Points,
+                Total = State.Cards.Count,
+            }));
+            card.MapGet("Challenges/ChallengesV2", (HttpContext c) => Json(State.Challenges.Select(x => Challenge(x, CardOf(c)))));
+            card.MapPost("Challenges/GetChallengeByTrophieId", async Task<IResult> (HttpContext c) =>
+            {
+                var trophies = JArray.Parse(await new StreamReader(c.Request.Body).ReadToEndAsync()).Select(t => (long)t).ToList();
+                return Json(State.Challenges.Where(x => trophies.Contains(x.TrophyId)).Select(x => Challenge(x, CardOf(c))));
+            });
+            // StatusCode 0: the receipt's purchase and points are on the card; 1: unknown code; 2: registered before.
+            card.MapPost("Transactions", (HttpContext c) =>
+            {
+                var receipt = State.TransactionQRCodes.FirstOrDefault(r => r.Id == Query(c, "id"));
+                if (receipt == null || receipt.RegisteredBy != null)
+                    return Json(new { StatusCode = receipt == null ? 1 : 2 });
+                var found = CardOf(c);
+                found.Transactions.Add(new CardTransaction
+                {
+                    ID = State.Cards.SelectMany(x => x.Transactions).Select(t => t.ID).DefaultIfEmpty(0).Max() + 1,
+                    DATAHORA = receipt.DATAHORA,
+                    LOJA = receipt.LOJA,
+                    Valor_compra = receipt.Valor_compra,
+                    Valor_pago = receipt.Valor_pago,
+                });
+                found.Points += receipt.Points;
+                receipt.RegisteredBy = found.COD_CARTAO;
+                return Json(new { StatusCode = 0 });
+            });
+
+            // The offers still valid that the card has not activated.
+            card.MapGet("Vouchers/PromotionVoucherClientList", (HttpContext c) => Json(State.PromotionVouchers
+                .Where(p => p.DATA_VALIDADE >= DateTime.Today && !p.ActivatedBy.Contains(CardOf(c).COD_CARTAO))
+                .Select(p => new { p.COD_VALE, p.COD_TIPOVALE, p.VALOR, p.DESCRICAO, p.DATA, p.DATA_VALIDADE })));
+            card.MapPost("Vouchers/ActivePromotionVoucher", (HttpContext c) =>
+            {
+                var offer = State.PromotionVouchers.FirstOrDefault(p => p.COD_VALE.ToString() == Query(c, "codVale") && p.DATA_VALIDADE >= DateTime.Today);
+                if (offer == null)
+                    return Error(StatusCodes.Status404NotFound, "No such promotion voucher");
+                if (offer.ActivatedBy.Contains(CardOf(c).COD_CARTAO))
+                    return Error(StatusCodes.Status409Conflict, "The card activated this promotion voucher before");
+                offer.ActivatedBy.Add(CardOf(c).COD_CARTAO);
+                CardOf(c).Vouchers.Add(new CardVoucher
+                {
+                    COD_VALE = State.Cards.SelectMany(x => x.Vouchers).Select(v => v.COD_VALE).DefaultIfEmpty(0).Max() + 1,
+                    COD_TIPOVALE = offer.COD_TIPOVALE,
+                    VALOR = offer.VALOR,
+                    DESCRICAO = offer.DESCRICAO,
+                    DATA = DateTime.Now,
+                    DATA_VALIDADE = offer.DATA_VALIDADE,
+                    ATIVO = true,
+                });
+                return Json(true);
+            });
+            // An activated voucher is spent: it moves to the redeemed list.
+            card.MapPost("Vouchers/ActiveVoucher", (HttpContext c) =>
+            {
+                var voucher = CardOf(c).Vouchers.FirstOrDefault(v => v.COD_VALE.ToString() == Query(c, "codVale"));
+                if (voucher == null)
+                    return Error(StatusCodes.Status404NotFound, "The card has no such voucher");
+                if (voucher.DATA_RESGATE != null || voucher.DATA_VALIDADE < DateTime.Today)
+                    return Error(StatusCodes.Status409Conflict, "The voucher was used or has expired");
+                voucher.ATIVO = true;
+                voucher.DATA_RESGATE = DateTime.Now;
+                return Json(true);
+            });
+            // The usable vouchers, and the one the points are building.
+            card.MapGet("Vouchers/VoucherClientListVitaminas", (HttpContext c) => Json(new
+            {
+                Vouchers = CardOf(c).Vouchers.Where(v => v.DATA_RESGATE == null && v.DATA_VALIDADE >= DateTime.Today).OrderBy(v => v.DATA_VALIDADE),
+                VoucherUnderConstruction = new { VALOR = State.MoneyBalance(CardOf(c)), PONTOS = CardOf(c).Points },
+            }));
+
+            loyalty.MapGet("Prizes/ListAll", () => Json(State.Prizes.Select(p => new
+            {
+                p.CodPremio, p.Nome, p.Pontos, p.Stock, p.ExternalReference, isSoldOff = p.Stock <= 0, p.Date_Start,
+            })));
+            // All or nothing: every prize in stock and the card's points enough for them all.
+            card.MapPost("Prizes/RedeemPrizes", async Task<IResult> (HttpContext c) =>
+            {
+                var body = await Body(c.Request);
+                var lines = (body["Prizes"] as JArray ?? new JArray()).Select(p => (Code: (long)p["CodPremio"], Quantity: (int)p["Quantidade"])).ToList();
+                if (lines.Count == 0 || lines.Any(l => l.Quantity <= 0))
+                    return Error(StatusCodes.Status400BadRequest, "No prizes to redeem");
+                var prizes = lines.Select(l => (Line: l, Prize: State.Prizes.FirstOrDefault(p => p.CodPremio == l.Code))).ToList();
+                if (prizes.Any(p => p.Prize == null))
+                    return Error(StatusCodes.Status404NotFound, "No such prize");
+                if (prizes.Any(p => p.Prize.Stock < p.Line.Quantity))
+                    return Error(StatusCodes.Status409Conflict, "Not enough prizes in stock");
+                if (prizes.Sum(p => p.Prize.Pontos * p.Line.Quantity) > CardOf(c).Points)
+                    return Error(StatusCodes.Status409Conflict, "Not enough points");
+                foreach (var (line, prize) in prizes)
+                {
+                    prize.Stock -= line.Quantity;
+                    CardOf(c).Points -= prize.Pontos * line.Quantity;
+                    State.PrizeRedemptions.Add(new PrizeRedemption
+                    {
+                        COD_CARTAO = CardOf(c).COD_CARTAO,
+                        CodPremio = prize.CodPremio,
+                        Quantidade = line.Quantity,
+                        Pontos = prize.Pontos * line.Quantity,
+                        Nome = (string)body["Nome"],
+                        Morada = (string)body["Morada"],
+                        CodPostal = (string)body["CodPostal"],
+                        Localidade = (string)body["Localidade"],
+                        CodLoja = (string)body["CodLoja"],
+                        Date = DateTime.Now,
+                    });
+                }
+                return Json(true);
+            });
+
+            loyalty.MapGet("Stores/v2/all", (HttpContext c) => Json(new
+            {
+                Items = State.LoyaltyStores.Where(s => Query(c, "codEmpresa") == null || s.CodEmpresa.ToString() == Query(c, "codEmpresa"))
+                    .Take(Number(c, "perPage", 10)).Select(s => new { s.COD_LOJA, s.NOME, s.booking_loja_id }),
+            }));
+            loyalty.MapGet("Brands/getall", (HttpContext c) => Json(new
+            {
+                Items = State.LoyaltyBrands.Select(b => new { b.Id, b.Name, Description = Text(b.Descriptions, Query(c, "idioma")), b.Image }),
+            }));
+
+            card.MapGet("card/ExternalCardList", (HttpContext c) =>
+                Json(State.ExternalCardLinks.Where(l => l.COD_CARTAO == CardOf(c).COD_CARTAO).Select(l => new { l.CodCard, l.Date })));
+            card.MapPost("card/LinkExternalCard", (HttpContext c) =>
+            {
+                var number = Query(c, "externalCard")?.Trim();
+                if (string.IsNullOrEmpty(number))
+                    return Error(StatusCodes.Status400BadRequest, "externalCard is required");
+                if (State.ExternalCardLinks.Any(l => l.CodCard == number))
+                    return Error(StatusCodes.Status409Conflict, "The external card is linked already");
+                State.ExternalCardLinks.Add(new ExternalCardLink { COD_CARTAO = CardOf(c).COD_CARTAO, CodCard = number, Date = DateTime.Now });
+                return Json(true);
+            });
+
+            card.MapGet("Card/GetCardMBway", (HttpContext c) => Json(State.MBWayCards.Contains(CardOf(c).COD_CARTAO)));
+            card.MapPost("Card/SetCardMBway", (HttpContext c) =>
+            {
+                if (!bool.TryParse(Query(c, "MbWay"), out var on))
+                    return Error(StatusCodes.Status400BadRequest, "MbWay must be true or false");
+                if (on)
+                    State.MBWayCards.Add(CardOf(c).COD_CARTAO);
+                else
+                    State.MBWayCards.Remove(CardOf(c).COD_CARTAO);
+                return Json(true);
+            });
+
+            loyalty.MapGet("Surveys", (HttpContext c) =>
+            {
+                var survey = State.Surveys.FirstOrDefault(s => s.Id.ToString() == Query(c, "id"));
+                if (survey == null)
+                    return Error(StatusCodes.Status404NotFound, "No such survey");
+                return Json(new { Perguntas = survey.Perguntas.Select(p => new { p.Id, Texto = Text(p.Textos, Query(c, "idioma")) }) });
+            });
+            card.MapPost("Surveys/Bulk", async Task<IResult> (HttpContext c) =>
+            {
+                var body = await Body(c.Request);
+                if ((string)body["CodCartao"] != CardOf(c).COD_CARTAO)
+                    return Error(StatusCodes.Status403Forbidden, "CodCartao is not the AccessToken's card");
+                var answers = (body["Respostas"] as JArray ?? new JArray()).Select(r => new SurveyAnswer
+                {
+                    COD_CARTAO = CardOf(c).COD_CARTAO,
+                    IdPergunta = (long)r["IdPergunta"],
+                    Texto = (string)r["Texto"],
+                    Date = DateTime.Now,
+                }).ToList();
+                if (answers.Count == 0 || answers.Any(a => !State.Surveys.SelectMany(s => s.Perguntas).Any(p => p.Id == a.IdPergunta)))
+                    return Error(StatusCodes.Status400BadRequest, "An answer names no survey question");
+                State.SurveyAnswers.AddRange(answers);
+                return Json(true);
+            });
+        }
+
+        /// <summary>The challenge with the card's progress: points held or purchases made.</summary>
+        static object Challenge(CardChallenge challenge, Card card)
+        {
+            var progress = challenge.Type == 2 ? card.Points : challenge.Type == 3 ? card.Transactions.Count : 0;
+            return new { challenge.Id, challenge.TrophyId, challenge.Type, challenge.Name, challenge.Description, challenge.Target, Progress = Math.Min(progress, challenge.Target) };
+        }
+
+        /// <summary>The text in the locale asked for, else the first there is.</summary>
+        static string Text(Dictionary<string, string> texts, string locale)
+        {
+            return texts.FirstOrDefault(t => string.Equals(t.Key, locale, StringComparison.OrdinalIgnoreCase)).Value ?? texts.Values.FirstOrDefault();
         }
 
         static int Number(HttpContext context, string name, int byDefault)
@@ -317,6 +553,8 @@ namespace ApiServer
                 CountryCode = found.INDICATIVO_PAIS,
                 Date = DateTime.Now,
             });
+            // The SMS carries a code that sets a new password (Account/ChangePasswordWithCode).
+            State.ValidationCodes["reset:" + found.COD_CARTAO] = State.NewCode(6);
             return Json(true);
         }
     }

@@ -30,7 +30,10 @@ namespace ApiServer
         public List<Client> Clients { get; set; } = new List<Client>();
         public List<ExternalVoucherCode> ExternalVoucherCodes { get; set; } = new List<ExternalVoucherCode>();
 
-        /// <summary>Validation codes sent, by "phone:{number}" or "email:{address}".</summary>
+        /// <summary>
+        /// Validation codes sent, by "phone:{number}" or "email:{address}"; password reset and
+        /// identity codes by "reset:{card}" and "identity:{card}", e-mail link tokens by "link:{address}".
+        /// </summary>
         public Dictionary<string, string> ValidationCodes { get; } = new Dictionary<string, string>();
         /// <summary>Platform access tokens and the client each was issued to.</summary>
         public Dictionary<string, long> PlatformTokens { get; set; } = new Dictionary<string, long>();

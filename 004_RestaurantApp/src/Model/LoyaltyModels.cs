@@ -111,8 +111,15 @@ namespace RestaurantApp.Model
         public List<StoreL> Items { get; set; }
     }
 
+    /// <summary>
+    /// A brand of the loyalty programme; Description in the language asked for.
+    /// </summary>
     public class BrandL
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Image { get; set; }
     }
 
     public class BrandsResponse
@@ -130,8 +137,13 @@ namespace RestaurantApp.Model
         public List<LoyaltyTransaction> Transactions { get; set; }
     }
 
+    /// <summary>
+    /// The voucher the card's points are building: PONTOS points worth VALOR so far.
+    /// </summary>
     public class VoucherUnderConstruction
     {
+        public decimal VALOR { get; set; }
+        public decimal PONTOS { get; set; }
     }
 
     /// <summary>
@@ -144,16 +156,37 @@ namespace RestaurantApp.Model
         public DateTime CacheTime { get; set; }
     }
 
+    /// <summary>
+    /// A card of another programme linked to the loyalty card, and when it was linked.
+    /// </summary>
     public class ExternalCard
     {
+        public string CodCard { get; set; }
+        public DateTime Date { get; set; }
     }
 
+    /// <summary>
+    /// A challenge of the card: Progress counts towards Target; completing it gives the trophy.
+    /// </summary>
     public class LoyaltyChallenge
     {
+        public long Id { get; set; }
+        public long TrophyId { get; set; }
+        public RestaurantApp.Loyalty.challengeTypeEnum Type { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public decimal Target { get; set; }
+        public decimal Progress { get; set; }
     }
 
+    /// <summary>
+    /// The card's place among the programme's cards by points.
+    /// </summary>
     public class Ranking
     {
+        public int Position { get; set; }
+        public decimal Points { get; set; }
+        public int Total { get; set; }
     }
 
     public class RegisterTransactionResponse
@@ -166,12 +199,22 @@ namespace RestaurantApp.Model
         public List<Pergunta> Perguntas { get; set; }
     }
 
+    /// <summary>
+    /// A survey question, in the language asked for.
+    /// </summary>
     public class Pergunta
     {
+        public long Id { get; set; }
+        public string Texto { get; set; }
     }
 
+    /// <summary>
+    /// The answer to one survey question.
+    /// </summary>
     public class Resposta
     {
+        public long IdPergunta { get; set; }
+        public string Texto { get; set; }
     }
 
     public class SurveyAnswerBulk
