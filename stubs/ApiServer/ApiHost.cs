@@ -65,6 +65,7 @@ namespace ApiServer
             AccountApi.Map(app);
             RatingApi.Map(app);
             PlacesApi.Map(app);
+            LoyaltyCardsApi.Map(app);
             return app;
         }
 
