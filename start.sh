@@ -26,4 +26,4 @@ until (exec 3<>"/dev/tcp/${HOSTPORT%:*}/${HOSTPORT#*:}") 2>/dev/null; do
     sleep 0.2
 done
 
-GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll "$@"
+GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" GALVAFEN_SOCKET_URL="ws://$HOSTPORT" dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll "$@"

@@ -41,9 +41,17 @@ namespace ApiServer
             builder.WebHost.UseUrls(url);
             var app = builder.Build();
 
-            // One request at a time, so each answer sees and leaves a whole state.
+            // One request at a time, so each answer sees and leaves a whole state. An update socket
+            // stays open as long as the app keeps it and takes no turn: it only sends what the
+            // requests that change the state give it.
+            app.UseWebSockets();
             app.Use(async (context, next) =>
             {
+                if (context.WebSockets.IsWebSocketRequest)
+                {
+                    await next(context);
+                    return;
+                }
                 await gate.WaitAsync();
                 try
                 {
@@ -61,6 +69,8 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            KioskApi.Map(app);
+            MiscApi.Map(app);
             return app;
         }
 

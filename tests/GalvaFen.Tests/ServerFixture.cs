@@ -8,7 +8,7 @@ namespace GalvaFen.Tests
 {
     /// <summary>
     /// One API server stand-in for the whole test run, on a free loopback port. It starts when the
-    /// test assembly loads, so both settings point at it before any library type reads them (the
+    /// test assembly loads, so the settings point at it before any library type reads them (the
     /// loyalty address is read once per process).
     /// </summary>
     public static class ServerFixture
@@ -21,6 +21,7 @@ namespace GalvaFen.Tests
             Address = ApiServer.ApiHost.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("GALVAFEN_API_URL", Address);
             Environment.SetEnvironmentVariable("GALVAFEN_LOYALTY_URL", Address);
+            Environment.SetEnvironmentVariable("GALVAFEN_SOCKET_URL", "ws" + Address.TrimEnd('/').Substring(4));
         }
     }
 
@@ -40,7 +41,7 @@ namespace GalvaFen.Tests
         protected static Manager NewManager()
         {
             return new Manager("YOUR_APP_ID", "YOUR_AUTH_KEY", new MemoryKeyChain(), Environment.GetEnvironmentVariable("GALVAFEN_API_URL"),
-                1, 1009, "YOUR_HOTSPOT", true, false, null, false, false, null, null);
+                1, 1009, "YOUR_HOTSPOT", true, false, Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL"), false, false, null, null);
         }
     }
 

@@ -29,9 +29,9 @@ namespace GalvaFen.Core
                     int? EntityType = 1009;
                     bool HydrationWaitForRefresh = true;
                     bool HydrationFullLoad = false;
-                    string HydrationIdsFile = null;
+                    string SocketUrl = Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL");
 
-                    _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, HydrationIdsFile, false, false, null, null);
+                    _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, SocketUrl, false, false, null, null);
                 }
                 return _instance;
             }

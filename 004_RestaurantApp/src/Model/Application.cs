@@ -24,8 +24,14 @@ namespace RestaurantApp.Model
         public long? SectionParentID { get; set; }
     }
 
+    /// <summary>
+    /// A session of the app on a device, sent to be kept for analytics.
+    /// </summary>
     public class ApplicationAnalyticsSession
     {
+        public string DeviceUID { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
     }
 
     public class ConfigurationValue
@@ -46,10 +52,17 @@ namespace RestaurantApp.Model
 
     public class BusinessDirectory
     {
+        public long BusinessDirectoryId { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
     }
 
     public class BusinessDirectoryDepartment
     {
+        public long BusinessDirectoryDepartmentId { get; set; }
+        public long BusinessDirectoryId { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
     }
 
     /// <summary>
@@ -63,8 +76,18 @@ namespace RestaurantApp.Model
         public string Text { get; set; }
     }
 
+    /// <summary>
+    /// A message of the chat about one thing, named by Tags and ExternalId; ClientID is the
+    /// client who sent it (none for the store's own).
+    /// </summary>
     public class ChatMessage
     {
+        public long ChatMessageID { get; set; }
+        public long? ClientID { get; set; }
+        public string Tags { get; set; }
+        public long ExternalId { get; set; }
+        public string Message { get; set; }
+        public DateTime Date { get; set; }
     }
 
     public class ClientStoreImage
