@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using RestaurantApp;
 using RestaurantApp.Model;
 using Xunit;
@@ -54,22 +55,22 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
-        public void Advertising_AllForTheAppsLanguageAndForAShopping()
+        public async Task Advertising_AllForTheAppsLanguageAndForAShopping()
         {
             var manager = NewManager();
 
-            Assert.Equal(3, manager.GetAdvertising().Result.Count);
+            Assert.Equal(3, (await manager.GetAdvertising()).Count);
             Assert.Equal("galvafen/ads/outono-pt.png", manager.GetAdvertisingForApp().Path);
-            Assert.Equal(3, manager.GetAdvertisingForShopping(1).Result.Id);
-            Assert.Null(manager.GetAdvertisingForShopping(2).Result);
+            Assert.Equal(3, (await manager.GetAdvertisingForShopping(1)).Id);
+            Assert.Null(await manager.GetAdvertisingForShopping(2));
         }
 
         [Fact]
-        public void SaveApplicationAnalyticsSession_IsKept()
+        public async Task SaveApplicationAnalyticsSession_IsKept()
         {
             var start = DateTime.Now.AddMinutes(-5);
 
-            NewManager().SaveApplicationAnalyticsSession(new ApplicationAnalyticsSession { DeviceUID = "device-1", StartDate = start, EndDate = DateTime.Now }).Wait();
+            await NewManager().SaveApplicationAnalyticsSession(new ApplicationAnalyticsSession { DeviceUID = "device-1", StartDate = start, EndDate = DateTime.Now });
 
             var session = Assert.Single(ApiServer.ApiHost.State.AnalyticsSessions);
             Assert.Equal("device-1", (string)session["DeviceUID"]);
@@ -77,7 +78,7 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
-        public void SendLogFiles_UploadsTheLoggedFailures_AndDeletesTheFiles()
+        public async Task SendLogFiles_UploadsTheLoggedFailures_AndDeletesTheFiles()
         {
             var logPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             // As a caller that logs failed calls builds it.
@@ -87,7 +88,7 @@ namespace GalvaFen.Tests
             {
                 Assert.Null(manager.GetChatMessages("store", 1));
 
-                Assert.True(manager.SendLogFiles().Result);
+                Assert.True(await manager.SendLogFiles());
 
                 Assert.Contains("api/chat/GetChat", Assert.Single(ApiServer.ApiHost.State.UploadedLogs).Content);
                 Assert.Empty(Directory.GetFiles(Path.Combine(logPath, "HTTP_LOGS")));
