@@ -28,6 +28,7 @@ namespace GalvaFen.Tests
             Environment.SetEnvironmentVariable("GALVAFEN_GOOGLE_APIS_URL", Address + "googleapis/");
             Environment.SetEnvironmentVariable("GALVAFEN_YELP_URL", Address + "yelp/");
             Environment.SetEnvironmentVariable("GALVAFEN_ZOMATO_URL", Address + "zomato/");
+            Environment.SetEnvironmentVariable("GALVAFEN_SOCKET_URL", "ws" + Address.TrimEnd('/').Substring(4));
         }
     }
 
@@ -47,7 +48,7 @@ namespace GalvaFen.Tests
         protected static Manager NewManager()
         {
             return new Manager("YOUR_APP_ID", "YOUR_AUTH_KEY", new MemoryKeyChain(), Environment.GetEnvironmentVariable("GALVAFEN_API_URL"),
-                1, 1009, "YOUR_HOTSPOT", true, false, null, false, false, null, null);
+                1, 1009, "YOUR_HOTSPOT", true, false, Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL"), false, false, null, null);
         }
     }
 

@@ -29,7 +29,7 @@ namespace GalvaFen.Core
                     int? EntityType = 1009;
                     bool HydrationWaitForRefresh = true;
                     bool HydrationFullLoad = false;
-                    string HydrationIdsFile = null;
+                    string HydrationIdsFile = Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL");
 
                     _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, HydrationIdsFile, false, false, null, null);
                 }
