@@ -345,7 +345,14 @@ namespace RestaurantApp
 
         public CompanyObject GetCompany()
         {
-            return new CompanyObject();
+            try
+            {
+                return Utils.Deserialize<CompanyObject>(http.getRestResponse("api/query/GetCompany")) ?? new CompanyObject();
+            }
+            catch (Exception ex)
+            {
+                return new CompanyObject();
+            }
         }
 
         public Agent GetStoreAgent(long storeID)
@@ -796,6 +803,7 @@ namespace RestaurantApp
 
         public List<SectionProductFamilyObject> GetAllFamilies(long storeID)
         {
+            GetProducts(GetStore(storeID));
             return this._PRODUCT_ALL_FAMILY_[storeID];
         }
 
@@ -975,7 +983,7 @@ namespace RestaurantApp
         /// <returns></returns>
         public List<SectionProductObject> GetProductForFamily(long productFamilyID, long storeID, bool filterAvailable = false)
         {
-            var products = this._PRODUCTS_[storeID];
+            var products = GetProducts(GetStore(storeID));
             products = GetFiterExclusionsProducts(storeID, products, (int?)CurrentCart?.DeliveryType, filterAvailable);
             return products.Where(x => x.product.ProductFamilyID == productFamilyID).ToList();
         }

@@ -61,6 +61,8 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            StoresApi.Map(app);
+            CatalogueApi.Map(app);
             return app;
         }
 

@@ -3,7 +3,6 @@
 // paths the client library's Manager and model loaders use.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -34,17 +33,14 @@ namespace ApiServer
             api.MapGet("query/GetInit", (HttpContext c) =>
             {
                 var language = State.Language(LanguageID(c), Query(c, "languageLocate"));
-                var stores = Published();
                 // With the device's position the stores come nearest first.
-                if (double.TryParse(Query(c, "curretnLat"), NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
-                    && double.TryParse(Query(c, "curretnLon"), NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
-                    stores = stores.OrderBy(s => Distance(s, lat, lon)).ToList();
+                var stores = StoresApi.Near(c);
                 return Json(new
                 {
                     NewStores = StoreResult(stores, language),
                     StoresWithShadow = StoreResult(stores.Where(s => (bool?)s.Row["Shadows"] == true), language),
-                    Shoppings = new object[0],
-                    SuggestedProducts = new JObject(),
+                    Shoppings = StoresApi.Shoppings(),
+                    SuggestedProducts = CatalogueApi.Suggested(language),
                     State.Languages,
                 });
             });

@@ -9,6 +9,8 @@ namespace RestaurantApp.Model
 
     public class Application
     {
+        public long ApplicationID { get; set; }
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -30,18 +32,27 @@ namespace RestaurantApp.Model
 
     public class ConfigurationValue
     {
+        public string Name { get; set; }
+        public string Value { get; set; }
     }
 
     public class CompanyObject
     {
+        public long CompanyID { get; set; }
+        public string Name { get; set; }
     }
 
     public class ShoppingObject
     {
+        public long ShoppingId { get; set; }
+        public string Name { get; set; }
     }
 
     public class Brand
     {
+        public long BrandID { get; set; }
+        public string Name { get; set; }
+        public string Image { get; set; }
     }
 
     public class BusinessDirectory

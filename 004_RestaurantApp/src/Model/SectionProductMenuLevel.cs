@@ -21,7 +21,7 @@ namespace RestaurantApp.Model
         {
             // No LanguageId filter is applied, so the first row matching the menu and level is
             // used. Returns null when none exists.
-            return manager._MENUS_[storeID].SectionProductMenuLevel.Where(x => x.ProductMenuID == productMenuID && x.Level == currentLevelMenu).FirstOrDefault();
+            return Menus.Get(manager, storeID).SectionProductMenuLevel.Where(x => x.ProductMenuID == productMenuID && x.Level == currentLevelMenu).FirstOrDefault();
         }
     }
 }

@@ -289,8 +289,9 @@ namespace RestaurantApp.Model
         public int? GetTimeToReady()
         {
             // Looks the product up again in the manager cache rather than using this instance, so
-            // cached values are read.
-            var product = this._manager._PRODUCTS_[this.productStore.StoreID].Where(x => x.product.ProductID == this.product.ProductID).FirstOrDefault();
+            // cached values are read; this instance when the store's products are not cached.
+            List<SectionProductObject> cached;
+            var product = (this._manager._PRODUCTS_.TryGetValue(this.productStore.StoreID, out cached) ? cached.FirstOrDefault(x => x.product.ProductID == this.product.ProductID) : null) ?? this;
             if (product.product.ProductionTimeType == null || product.product.ProductionTime == null) return null;
 
             // Type 1 means a fixed time in minutes; any other type counts down to
