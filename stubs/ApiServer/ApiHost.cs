@@ -76,6 +76,8 @@ namespace ApiServer
             LoyaltyCardsApi.Map(app);
             KioskApi.Map(app);
             MiscApi.Map(app);
+            StoresApi.Map(app);
+            CatalogueApi.Map(app);
             return app;
         }
 
