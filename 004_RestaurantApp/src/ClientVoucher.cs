@@ -8,6 +8,7 @@ namespace RestaurantApp
     /// </summary>
     public class ClientVoucher
     {
+        public long COD_VALE { get; set; }
         public decimal VALOR { get; set; }
         public int COD_TIPOVALE { get; set; }
         public DateTime DATA { get; set; }

@@ -1481,11 +1481,6 @@ namespace RestaurantApp
                 list = list.Where(x => !string.IsNullOrEmpty(x.ExternalReference) && !x.isSoldOff)?.OrderBy(x => x.Date_Start)?.ToList();
                 list.AddRange(available);
 
-                // This reorders the whole combined list by Date_Start, which undoes the
-                // in-stock-first grouping built above. The result is every referenced prize,
-                // ordered only by start date.
-                list = list.Where(x => !string.IsNullOrEmpty(x.ExternalReference))?.OrderBy(x => x.Date_Start)?.ToList();
-
                 return list;
             }
             return new List<PrizeResponse>();

@@ -113,6 +113,18 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
+        public void TimeToReady_OfAProductMadeInRuns_CountsTheWholeWaitForTheNextRun()
+        {
+            var server = ApiServer.ApiHost.State;
+            server.CatalogueRows("Products").Single(p => (long)p["ProductID"] == 101)["ProductionTimeType"] = 2;
+            // The next run in a day, two hours and five and a half minutes.
+            server.ProductStore(1, 101)["ProductionNextTime"] = DateTime.Now.AddMinutes(24 * 60 + 125.5);
+            var manager = NewManager();
+
+            Assert.Equal(24 * 60 + 125, manager.GetProduct(manager.GetStore(1), 101).GetTimeToReady());
+        }
+
+        [Fact]
         public void Stock_DailyAndProduction_IsTheStockTheServerHolds()
         {
             var manager = NewManager();

@@ -147,12 +147,14 @@ namespace GalvaFen.Tests
             var building = loyalty.VoucherUnderConstruction();
             Assert.Equal((12.80m, 1280m), (building.VALOR, building.PONTOS));
 
-            Assert.True(loyalty.ActiveVoucher(501));
+            var code = loyalty.GetVoucherClientList().Single(v => v.VALOR == 5m).COD_VALE;
+
+            Assert.True(loyalty.ActiveVoucher(code));
 
             Assert.Equal(new[] { 10m }, loyalty.GetClientVouchers(true).Select(v => v.VALOR));
             var used = loyalty.GetVoucherClientListRedeemed().First();
-            Assert.Equal((5m, DateTime.Today), (used.VALOR, used.DATA_RESGATE.Value.Date));
-            Assert.False(loyalty.ActiveVoucher(501));
+            Assert.Equal((code, 5m, DateTime.Today), (used.COD_VALE, used.VALOR, used.DATA_RESGATE.Value.Date));
+            Assert.False(loyalty.ActiveVoucher(code));
         }
 
         [Fact]
@@ -160,22 +162,37 @@ namespace GalvaFen.Tests
         {
             var manager = SignedIn();
             var loyalty = manager.LoyaltyManager;
-            Assert.Equal(3, loyalty.GetAvailablePrizes().Count);
+            var prizes = loyalty.GetAvailablePrizes();
+            Assert.Equal(3, prizes.Count);
             Assert.Equal(new[] { "GF-SOB-01", "GF-JAN-02" }, loyalty.GetReferenceAvailablePrizes().Select(p => p.ExternalReference));
+            var dinner = prizes.Single(p => p.Nome == "Jantar para dois");
+            var dessert = prizes.Single(p => p.Nome == "Sobremesa caseira");
 
             // The dinner for two takes 2500 points; the card has 1280.
-            manager.AddToLoyaltyPrizesSelect(2, 1);
+            Assert.Equal(2500m, dinner.Pontos);
+            manager.AddToLoyaltyPrizesSelect(dinner.CodPremio, 1);
             Assert.False(loyalty.RedeemPrizes("Marta Ribeiro", "Rua dos Remédios 12", "1100-441", "Lisboa"));
             Assert.Equal(1280, loyalty.Getpoints());
 
             manager.ResetLoyaltyPrizesSelect();
-            manager.AddToLoyaltyPrizesSelect(1, 1);
-            manager.AddToLoyaltyPrizesSelect(1, 2);
-            Assert.Equal(2, manager.GetLoyaltyPrizesSelect(1));
+            manager.AddToLoyaltyPrizesSelect(dessert.CodPremio, 1);
+            manager.AddToLoyaltyPrizesSelect(dessert.CodPremio, 2);
+            Assert.Equal(2, manager.GetLoyaltyPrizesSelect(dessert.CodPremio));
             Assert.True(loyalty.RedeemPrizes("Marta Ribeiro", "Rua dos Remédios 12", "1100-441", "Lisboa"));
 
             Assert.Equal(680, loyalty.Getpoints());
-            Assert.Equal(18, Server.Prizes.Single(p => p.CodPremio == 1).Stock);
+            Assert.Equal(18, Server.Prizes.Single(p => p.CodPremio == dessert.CodPremio).Stock);
+        }
+
+        [Fact]
+        public void ReferencePrizes_InStockFirst_ThenTheSoldOut()
+        {
+            // The dessert starts earlier than the dinner but is sold out.
+            Server.Prizes.Single(p => p.ExternalReference == "GF-SOB-01").Stock = 0;
+
+            var prizes = NewManager().LoyaltyManager.GetReferenceAvailablePrizes();
+
+            Assert.Equal(new[] { "GF-JAN-02", "GF-SOB-01" }, prizes.Select(p => p.ExternalReference));
         }
 
         [Fact]

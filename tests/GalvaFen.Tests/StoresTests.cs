@@ -108,6 +108,18 @@ namespace GalvaFen.Tests
             Assert.Null(manager.GetStagingMessage(manager.GetStore(2).store, 3));
         }
 
+        [Fact]
+        public void AStoreOpenPastMidnight_IsOpenEarlySundayFromSaturdayNight()
+        {
+            // Noite opens at 20:00 for 12 hours every day; without its own Sunday-morning window.
+            ApiServer.ApiHost.State.Stores.Single(s => s.StoreID == 3).BusinessHours.RemoveAll(h => h.DayOfWeek == 0 && h.TimeOpen == "00:00:00");
+            var noite = NewManager().GetStore(3);
+            var sunday = DateTime.Today.AddDays(7 - (int)DateTime.Today.DayOfWeek);
+
+            Assert.True(noite.isOpenOnDate(sunday.AddHours(3)));
+            Assert.False(noite.isOpenOnDate(sunday.AddHours(9)));
+        }
+
         static IEnumerable<long> Ids(IEnumerable<StoreObject> stores)
         {
             return stores.Select(s => s.store.StoreID);

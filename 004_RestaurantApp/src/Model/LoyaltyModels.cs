@@ -225,6 +225,9 @@ namespace RestaurantApp.Model
 
     public class PrizeResponse
     {
+        public long CodPremio { get; set; }
+        public string Nome { get; set; }
+        public decimal Pontos { get; set; }
         public string ExternalReference { get; set; }
         public bool isSoldOff { get; set; }
         public DateTime? Date_Start { get; set; }

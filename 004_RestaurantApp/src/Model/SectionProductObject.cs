@@ -300,11 +300,10 @@ namespace RestaurantApp.Model
             }
             else
             {
-                // Hours and Minutes of the gap are combined and days ignored; a gap of 1 day 2 h 5
-                // min gives 125. Seconds are dropped, so 30 s gives 0.
+                // The whole gap in minutes; a gap of 1 day 2 h 5 min gives 1565. Seconds are
+                // dropped, so 30 s gives 0.
                 if (product.productStore.ProductionNextTime.Value > DateTime.Now)
-                    return product.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).Hours * 60 +
-                        product.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).Minutes;
+                    return (int)product.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).TotalMinutes;
                 return null;
             }
         }

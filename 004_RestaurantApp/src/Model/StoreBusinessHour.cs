@@ -156,9 +156,8 @@ namespace RestaurantApp.Model
                 }
                 // Covers a window that runs past midnight from the previous day. For example,
                 // Friday 22:00 for 240 minutes ends at 26:00, so Saturday 01:00 matches because
-                // 01:00 + 24h = 25:00 <= 26:00. Saturday (6) never wraps to Sunday (0), because
-                // Sunday minus 1 is never 6.
-                if (timeOpen > new TimeSpan(0, 0, 0) && timeOpen.Add(new TimeSpan(24, 0, 0)) <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == businessHour.DayOfWeek + 1)
+                // 01:00 + 24h = 25:00 <= 26:00. Saturday (6) wraps to Sunday (0).
+                if (timeOpen > new TimeSpan(0, 0, 0) && timeOpen.Add(new TimeSpan(24, 0, 0)) <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == (businessHour.DayOfWeek + 1) % 7)
                 {
                     return businessHour;
                 }
