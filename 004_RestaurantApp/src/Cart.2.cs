@@ -359,6 +359,8 @@ namespace RestaurantApp
                                 this.SuggestionProductsPending.Remove(suggestionItem);
                         }
                     }
+                    item.Remove();
+                    Lines.Remove(item);
                 }
                 else
                 {

@@ -351,6 +351,8 @@ namespace RestaurantApp
                 foreach (Newtonsoft.Json.Linq.JObject item in (Newtonsoft.Json.Linq.JArray)wRet["Products"])
                 {
                     CartItem wItem = new CartItem();
+                    // The line's ID as sent, which ApplyLinesParssed matches the cart's lines by.
+                    wItem.Id = int.Parse(item["ID"].ToString());
                     wItem.ProductId = long.Parse(item["ProductId"].ToString());
                     wItem.Quantity = decimal.Parse(item["Quantity"].ToString());
                     // The server sends a line total in Value, so the unit price is derived by

@@ -103,8 +103,16 @@ namespace RestaurantApp {
 			this.UnitPrice = unitprice;
 		}
 
+		/// <summary>
+		/// Rebinds a deserialized resource line to its cart: the resource and period come from the
+		/// cart's line of the same ids, or are rebuilt from the stored ids.
+		/// </summary>
 		public void Load(Cart cart) {
-
+			this.cart = cart;
+			this.CartID = cart.ID;
+			var same = cart.Resources.FirstOrDefault(x => x != this && x.resourceMatrix?.ResourceMatrixID == this.resourceMatrixID && x.ResourcePeriod?.ResourcePeriodID == this.resourcePeriodID);
+			this.resourceMatrix = same?.resourceMatrix ?? new RestaurantApp.Model.ResourceMatrix { ResourceMatrixID = this.resourceMatrixID, Zone = new RestaurantApp.Model.ResourceZone() };
+			this.ResourcePeriod = same?.ResourcePeriod ?? new RestaurantApp.Model.ResourcePeriod { ResourcePeriodID = this.resourcePeriodID, Price = this.UnitPrice };
 		}
 
 		public void AddExtra(CartResourceExtra extra) {

@@ -1972,7 +1972,7 @@ namespace RestaurantApp
         /// <param name="storeId">ID of the store on which the purchase will take place</param>
         public void DeleteCart(long storeId)
         {
-            currentCart.Clean();
+            currentCart?.Clean();
         }
 
         /// <summary>
@@ -3163,6 +3163,8 @@ namespace RestaurantApp
 
         public async Task<string> SetLoyaltyCard(string codCard, long storeId)
         {
+            if (currentCart == null)
+                CreateCart(storeId);
             await currentCart.SetLoyaltyCard(codCard, false);
             return "";
         }

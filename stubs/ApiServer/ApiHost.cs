@@ -69,6 +69,7 @@ namespace ApiServer
 
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
+            OrdersApi.Map(app);
             ReservationApi.Map(app);
             AccountApi.Map(app);
             RatingApi.Map(app);

@@ -63,29 +63,7 @@ namespace ApiServer
                             CardNumber = card.COD_CARTAO,
                         });
                 }
-                var transaction = Open(store, card.COD_CARTAO);
-                return Json(new
-                {
-                    CardNumber = card.COD_CARTAO,
-                    MoneyBalance = State.MoneyBalance(card),
-                    PointsBalance = (int)card.Points,
-                    Vouchers = card.Vouchers.Where(v => v.DATA_RESGATE == null && v.DATA_VALIDADE >= DateTime.Today).Select(v => new
-                    {
-                        ID = v.COD_VALE.ToString(),
-                        Value = v.VALOR,
-                        Description = v.DESCRICAO,
-                        ValidFrom = v.DATA.ToString("yyyy-MM-dd"),
-                        ValidTo = v.DATA_VALIDADE.ToString("yyyy-MM-dd"),
-                        Type = v.COD_TIPOVALE,
-                    }),
-                    transaction.Token,
-                    // The PIN check (ZalrenoValidatePin) names the transaction by it.
-                    ExtraInfo = transaction.Token,
-                    TaxNumber = card.NUMCONTR,
-                    FiscalName = card.NOME,
-                    // 2: the card has a PIN; 1: its holder's phone authorizes.
-                    AuthorizationType = State.CardPins.ContainsKey(card.COD_CARTAO) ? 2 : 1,
-                });
+                return Json(CardInformation(card, Open(store, card.COD_CARTAO)));
             });
             // A loyalty transaction with no card yet, for the store's promotions.
             loyalty.MapGet("CreateLoyaltyToken", (HttpContext c) =>
@@ -171,13 +149,45 @@ namespace ApiServer
             });
         }
 
+        /// <summary>
+        /// The card's balance, its vouchers and the prizes its points reach, with the token of the
+        /// loyalty transaction.
+        /// </summary>
+        internal static object CardInformation(Card card, StoreLoyaltyTransaction transaction)
+        {
+            return new
+            {
+                CardNumber = card.COD_CARTAO,
+                MoneyBalance = State.MoneyBalance(card),
+                PointsBalance = (int)card.Points,
+                Vouchers = card.Vouchers.Where(v => v.DATA_RESGATE == null && v.DATA_VALIDADE >= DateTime.Today).Select(v => new
+                {
+                    ID = v.COD_VALE.ToString(),
+                    Value = v.VALOR,
+                    Description = v.DESCRICAO,
+                    ValidFrom = v.DATA.ToString("yyyy-MM-dd"),
+                    ValidTo = v.DATA_VALIDADE.ToString("yyyy-MM-dd"),
+                    Type = v.COD_TIPOVALE,
+                }),
+                Prizes = State.Prizes.Where(p => p.Pontos <= card.Points && (p.Date_Start ?? DateTime.MinValue) <= DateTime.Now)
+                    .Select(p => new { Id = p.CodPremio, Name = p.Nome, DiscountValue = p.Pontos * State.PointValue }),
+                transaction.Token,
+                // The PIN check (ZalrenoValidatePin) names the transaction by it.
+                ExtraInfo = transaction.Token,
+                TaxNumber = card.NUMCONTR,
+                FiscalName = card.NOME,
+                // 2: the card has a PIN; 1: its holder's phone authorizes.
+                AuthorizationType = State.CardPins.ContainsKey(card.COD_CARTAO) ? 2 : 1,
+            };
+        }
+
         /// <summary>The store named by the query key, when it has a loyalty system.</summary>
         static Store LoyaltyStore(HttpContext context, string name)
         {
             return State.Stores.FirstOrDefault(s => s.StoreID.ToString() == Query(context, name) && (short?)s.Row["LoyaltySystem"] != null);
         }
 
-        static StoreLoyaltyTransaction Open(Store store, string cardNumber)
+        internal static StoreLoyaltyTransaction Open(Store store, string cardNumber)
         {
             var transaction = new StoreLoyaltyTransaction { Token = State.NewToken(), StoreID = store.StoreID, CardNumber = cardNumber, Status = "Open", Date = DateTime.Now };
             State.LoyaltyTransactions.Add(transaction);

@@ -15,7 +15,7 @@ namespace ApiServer
 {
     static class PlatformApi
     {
-        static readonly string[] StoreFields = { "StoreID", "EntityID", "BrandID", "ShoppingId", "Reservations", "Payments", "Orders", "Delivery", "OrderRestaurant", "TakeAway", "AverageRating", "TotalVotes", "DigitalMenu", "Shadows", "PrivateShadows", "RequestWithQRCode", "HasMenu", "CultureInfo", "Published", "Position", "QueueManagement", "WebSiteOrders", "LoyaltySystem" };
+        static readonly string[] StoreFields = { "StoreID", "EntityID", "BrandID", "ShoppingId", "Reservations", "Payments", "Orders", "Delivery", "OrderRestaurant", "TakeAway", "AverageRating", "TotalVotes", "DigitalMenu", "Shadows", "PrivateShadows", "RequestWithQRCode", "HasMenu", "CultureInfo", "Published", "Position", "QueueManagement", "WebSiteOrders", "LoyaltySystem", "DeliveryProductID" };
         static readonly string[] EntityFields = { "EntityID", "EntityTypeID", "Image", "Name", "Url" };
         static readonly string[] AddressFields = { "AddressID", "EntityID", "Street", "City", "ZipCode", "ZipCodeCity", "Latitude", "Longitude", "CountryID", "CountryIso" };
 

@@ -68,9 +68,9 @@ namespace ApiServer
                 };
                 if (created.Order != null)
                 {
-                    created.TransactionID = State.Reservations.Select(r => r.TransactionID ?? 0).DefaultIfEmpty(0).Max() + 1;
+                    created.TransactionID = State.NewTransactionID();
                     if (string.Equals(Query(c, "payment"), "true", StringComparison.OrdinalIgnoreCase))
-                        created.TransactionPaymentID = State.Reservations.Select(r => r.TransactionPaymentID ?? 0).DefaultIfEmpty(0).Max() + 1;
+                        created.TransactionPaymentID = State.NewTransactionPaymentID();
                 }
                 State.Reservations.Add(created);
                 return Json(new

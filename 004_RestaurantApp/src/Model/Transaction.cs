@@ -26,8 +26,18 @@ namespace RestaurantApp.Model
         public decimal Total { get; set; }
     }
 
+    /// <summary>
+    /// A store's table: its number and name, the accumulator its orders go to, what its open bill
+    /// comes to and when the bill was asked for.
+    /// </summary>
     public class TableDetails
     {
+        public long StoreID { get; set; }
+        public int TableNumber { get; set; }
+        public string TableName { get; set; }
+        public int Accumulator { get; set; }
+        public double Total { get; set; }
+        public DateTime? BillRequestDate { get; set; }
     }
 
     /// <summary>
