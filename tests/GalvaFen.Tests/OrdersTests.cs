@@ -279,9 +279,20 @@ namespace GalvaFen.Tests
             cart.Add(choices[1], 1, out choices, out _);
             cart.Add(choices[0], 1, out choices, out _);
             cart.OrderAndPay(Tomorrow1pm);
+            var lines = cart.Lines.ToList();
             var again = CartAt(1, out var other);
-            again.ReOrder_v2(other.GetTransaction(cart.TransactionId.Value));
+            var placed = other.GetTransaction(cart.TransactionId.Value);
+            again.ReOrder_v2(placed);
             Assert.Equal((3, 13.50m), (again.Lines.Count, again.Total));
+            again = CartAt(1, out _);
+            again.ReOrder(placed);
+            Assert.Equal((3, 13.50m), (again.Lines.Count, again.Total));
+
+            // The cart's lines into a new cart of the store.
+            manager.DeleteCart(1);
+            manager.CreateCart(1);
+            Assert.True(Cart.CopyCart(manager, manager.GetStore(1), lines));
+            Assert.Equal(13.50m, manager.CurrentCart.Total);
         }
 
         [Fact]
