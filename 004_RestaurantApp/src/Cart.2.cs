@@ -201,8 +201,9 @@ namespace RestaurantApp
 				// With neither stock nor a per-request limit the product is unlimited.
 				return true; //Estockamento infinito nao tem limite
 			} else {
-				// Lines sharing the StockID draw on the same stock, so their quantities add up.
-				decimal qnt = this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity);
+				// Lines sharing the StockID (without one, the product) draw on the same stock, so
+				// their quantities add up.
+				decimal qnt = this.Lines.Where(x => product.productStore.StockID != null ? x.Product.productStore.StockID == product.productStore.StockID : x.ProductId == product.product.ProductID).Sum(s => s.Quantity);
 				if (!product.productStore.Stock.HasValue) {
 					return qnt <= (product.product.MaxQuantityPerRequest - quantity);
 				} else if ((product.productStore.Stock - qnt) > 0) {
@@ -241,7 +242,7 @@ namespace RestaurantApp
         {
             if (!product.productStore.Stock.HasValue && !product.product.MaxQuantityPerRequest.HasValue)
                 return 0; //Arcane conventio for infinite stock representation
-            decimal quantity = this.Lines.Where(x => x.Product.productStore.StockID == product.productStore.StockID).Sum(s => s.Quantity);
+            decimal quantity = this.Lines.Where(x => product.productStore.StockID != null ? x.Product.productStore.StockID == product.productStore.StockID : x.ProductId == product.product.ProductID).Sum(s => s.Quantity);
             return product.productStore.Stock.Value - quantity;
 
         }

@@ -12,8 +12,8 @@ namespace RestaurantApp
     public partial class Cart : GenericObject
     {
         /// <summary>
-        /// Builds the order JSON by hand as one object whose last member is always an array:
-        /// products first, then resources, and both brackets are closed after the loops. The
+        /// Builds the order JSON by hand as one object whose last member is the products or the
+        /// resources array, when the cart has either; the brackets are closed after the loops. The
         /// payment flag adds PaymentCode and the card token; a null orderTime means fifteen minutes
         /// from now.
         /// </summary>
@@ -103,9 +103,7 @@ namespace RestaurantApp
             //Delivery
             if (DeliveryType == DeliveryTypeEnum.Delivery)
             {
-                // When delivery or its address is null, the null-conditional result is null, which
-                // is not equal to default, so this condition holds and the dereference on the next
-                // line would run on a null object.
+                // default here is a null long?, so a null delivery or address sends no id.
                 if (delivery?.Address?.AddressID != default)
                     ret += "\"DeliveryAddressId\":" + delivery.Address.AddressID.ToString() + ",";
                 if (delivery?.DeliveryProviderID != null)
@@ -220,12 +218,10 @@ namespace RestaurantApp
                 }
 
             }
-            // Drops the trailing comma left by the last product or resource object and then closes
-            // both the array and the root object. If the cart has no lines and no resources, the
-            // comma after the last scalar field is dropped instead and "]}" is still appended, so
-            // the output depends on at least one list being present.
+            // Drops the trailing comma left by the last product, resource or scalar field and then
+            // closes the array, if one was opened, and the root object.
             if (ret.EndsWith(",")) ret = ret.Substring(0, ret.Length - 1);
-            ret += "]}";
+            ret += Lines?.Count > 0 || Resources?.Count > 0 ? "]}" : "}";
             return ret;
         }
 
@@ -514,9 +510,8 @@ namespace RestaurantApp
             if (this.LoyaltyCardInformation == null) return false;
             if (this.LoyaltyCardInformation.Prizes == null || this.LoyaltyCardInformation.Prizes.Count == 0) return false;
 
-            // Adds to any prizes already selected; calling this twice adds the same ids again.
-            if (this.LoyaltyPrizesToRebate == null)
-                this.LoyaltyPrizesToRebate = new List<string>();
+            // Replaces the prizes already selected, as RebateLoyaltyAllVouchers does.
+            this.LoyaltyPrizesToRebate = new List<string>();
 
             foreach (var prize in this.LoyaltyCardInformation.Prizes)
             {
@@ -707,14 +702,15 @@ namespace RestaurantApp
                     var product = products.FirstOrDefault(query => query.product.ProductID == productId);
                     if (product == null) continue;
 
-                    // Unlike CheckForAutoproducts, bag lines added here are not marked as fee
-                    // products, so ClearAutoproducts does not remove them.
+                    // With Clear, the bag's earlier lines are removed first. Unlike
+                    // CheckForAutoproducts, bag lines added here are not marked as fee products,
+                    // so ClearAutoproducts does not remove them.
+                    if (Clear) CleanProduct(productId);
                     Add(product, out _, out _);
 
                     OnCartChanged(null);
                 }
             }
-            // Clear only triggers a change notification; it does not remove any lines.
             if (Change) OnCartChanged(null);
         }
 

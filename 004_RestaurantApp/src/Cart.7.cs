@@ -88,10 +88,10 @@ namespace RestaurantApp
 
                     if (_p.ProductPackagings?.Any() == true)
                     {
-                        IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && PackagingTax == true);
+                        IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && x.PackagingTax == true);
 
-                        // Packaging is added only when no line is yet linked to this one, so
-                        // calling this again does not duplicate packaging lines.
+                        // Packaging is added only when no packaging line is yet linked to this
+                        // one, so calling this again does not duplicate packaging lines.
                         if (items?.Any() != true)
                         {
                             foreach (var packa in _p.ProductPackagings)
@@ -174,7 +174,7 @@ namespace RestaurantApp
             {
                 foreach (CartItem item in Lines.ToList())
                 {
-                    IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && PackagingTax == true);
+                    IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && x.PackagingTax == true);
 
                     if (items?.Any() == true)
                     {

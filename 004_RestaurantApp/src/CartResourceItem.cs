@@ -130,9 +130,8 @@ namespace RestaurantApp {
 					return 0;
 				}
 
-				// Returns the discount share of the resource price, not the discounted price; a
-				// missing price gives 0.
-				return this.Resource.Price.Value * (this.Discount) / 100;
+				// The resource price less the discount percentage; a missing price gives 0.
+				return this.Resource.Price.Value * (100 - this.Discount) / 100;
 			}
 		}
 	}

@@ -43,9 +43,10 @@ namespace ApiServer
 
             // The card's balance for an order in the store, with the token of a new loyalty
             // transaction; save keeps the card among the signed-in client's cards. The body (the
-            // cart) is not needed for the balance.
-            loyalty.MapPost("GetLoyaltyCard", (HttpContext c) =>
+            // cart) must be JSON but is not needed for the balance.
+            loyalty.MapPost("GetLoyaltyCard", async Task<IResult> (HttpContext c) =>
             {
+                await Body(c.Request);
                 var store = LoyaltyStore(c, "storeID");
                 var card = State.CardByCode(Query(c, "cardNumber"));
                 if (store == null || card == null)

@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using RestaurantApp;
 using RestaurantApp.Model;
 using Xunit;
+using static GalvaFen.Tests.OrdersTests;
 
 namespace GalvaFen.Tests
 {
@@ -27,6 +31,58 @@ namespace GalvaFen.Tests
             cart.Remove(burger, removeLinkedLines: true);
             Assert.Empty(cart.Lines);
             Assert.Equal(0m, cart.Total);
+        }
+
+        [Fact]
+        public void Stock_OfAProductWithoutAStockID_CountsOnlyItsOwnLines()
+        {
+            var cart = CartAt(1, out var manager);
+            cart.Add(OrdersTests.Product(manager, 1, 101), quantity: 12);
+            var tart = OrdersTests.Product(manager, 1, 105);
+            Assert.Equal((true, 12m), (tart.HasStock, tart.StockQuantity));
+            Assert.NotNull(cart.Add(tart));
+        }
+
+        [Fact]
+        public void PackagingAndBag_ForATakeAway()
+        {
+            var cart = CartAt(2, out var manager);
+            cart.SetTakAway();
+            cart.PackagingTax = true;
+            var francesinha = cart.Add(OrdersTests.Product(manager, 2, 201));
+            // The beer goes with the francesinha: it is no packaging of it.
+            cart.Add(OrdersTests.Product(manager, 2, 203)).LinkedLineId = francesinha.Id;
+            Assert.True(cart.NeedsProductsPackaging());
+            cart.CheckProductPackaging();
+            Assert.Equal(206, cart.Lines.Single(l => l.PackagingTax).ProductId);
+
+            cart.CheckProductBag(new List<long> { 207 });
+            cart.CheckProductBag(new List<long> { 207 }, Clear: true);
+            Assert.Single(cart.Lines, l => l.ProductId == 207);
+        }
+
+        [Fact]
+        public void LoyaltyCard_SetOnAnEmptyCart_AndItsPrizesRebatedOnce()
+        {
+            var manager = NewManager();
+            manager.SetLoyaltyCard("2900000000017", 1).Wait();
+            var cart = manager.CurrentCart;
+            Assert.Equal("2900000000017", cart.LoyaltyCard);
+            cart.RebateLoyaltyAllPrizes();
+            Assert.True(cart.RebateLoyaltyAllPrizes());
+            Assert.Equal(new[] { "1", "3" }, cart.LoyaltyPrizesToRebate);
+        }
+
+        [Fact]
+        public void ResourceExtra_PricedLessTheLinesDiscount()
+        {
+            var cart = CartAt(1, out _, false);
+            var period = new RestaurantApp.Model.ResourcePeriod { ResourcePeriodID = 2, Price = 8.00m, Selected = true };
+            var table = new RestaurantApp.Model.ResourceMatrix { ResourceMatrixID = 11, Resource = new ResourceObject { ResourcesPeriod = new List<RestaurantApp.Model.ResourcePeriod> { period } }, Zone = new RestaurantApp.Model.ResourceZone() };
+            var line = cart.Add(table, period, DateTime.Today.AddDays(1), DateTime.Today.AddDays(1));
+            line.AddExtra(new CartResourceExtra { Resource = new ResourceExtra { Price = 2.00m }, Quantity = 1 });
+            line.Discount = 10;
+            Assert.Equal((1.80m, 9.00m), (line.Extras.Single().Price, cart.Total));
         }
 
         private static SectionProductObject Product(long id)

@@ -350,7 +350,7 @@ namespace GalvaFen.Tests
         /// An empty cart of the store, made by a Manager (the demo client signed in) that has the
         /// store's catalogue; every store is open all day, so checks made now find it open.
         /// </summary>
-        static Cart CartAt(long storeId, out Manager manager, bool signedIn = true)
+        internal static Cart CartAt(long storeId, out Manager manager, bool signedIn = true)
         {
             foreach (var store in Server.Stores)
                 store.BusinessHours = Enumerable.Range(0, 7).Select(d => new ApiServer.BusinessHour { DayOfWeek = d, TimeOpen = "00:00:00", WorkingTime = 1440 }).ToList();
@@ -367,7 +367,7 @@ namespace GalvaFen.Tests
             return manager;
         }
 
-        static SectionProductObject Product(Manager manager, long storeId, long productId)
+        internal static SectionProductObject Product(Manager manager, long storeId, long productId)
         {
             return manager.GetProduct(manager.GetStore(storeId), productId);
         }
