@@ -27,5 +27,6 @@ until (exec 3<>"/dev/tcp/${HOSTPORT%:*}/${HOSTPORT#*:}") 2>/dev/null; do
 done
 
 export GALVAFEN_FACEBOOK_URL="$URL/facebook/" GALVAFEN_FOURSQUARE_URL="$URL/foursquare/" GALVAFEN_YELP_URL="$URL/yelp/" \
-    GALVAFEN_ZOMATO_URL="$URL/zomato/" GALVAFEN_GOOGLE_MAPS_URL="$URL/googlemaps/" GALVAFEN_GOOGLE_APIS_URL="$URL/googleapis/"
+    GALVAFEN_ZOMATO_URL="$URL/zomato/" GALVAFEN_GOOGLE_MAPS_URL="$URL/googlemaps/" GALVAFEN_GOOGLE_APIS_URL="$URL/googleapis/" \
+    GALVAFEN_MOBILEPAYMENT_URL="$URL/mobilepayment/"
 GALVAFEN_API_URL="$URL/" GALVAFEN_LOYALTY_URL="$URL/" GALVAFEN_SOCKET_URL="ws://$HOSTPORT" dotnet stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll "$@"

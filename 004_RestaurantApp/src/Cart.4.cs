@@ -104,9 +104,9 @@ namespace RestaurantApp
 
             if (PayMethod.MethodType == PaymentMethodStore.PayMethodType.CREDIT_CARD_SIBS)
             {
-                // Stored cards for this bank key are removed before tokens are collected for a new
-                // card payment.
-                manager.DeleteAllCards(PayMethod.ExternalAPIKey);
+                // Expired cards of this bank key are removed before the tokens of the others are
+                // collected.
+                manager.DeleteAllCards(PayMethod.ExternalAPIKey, true);
                 creditCardTokens = GetCreditCardTokens(PayMethod); 
             }
 

@@ -159,9 +159,10 @@ namespace RestaurantApp
         public ValidationResult OrderAndPayMBWAYToken(string token)
         {
             // The MB Way token is sent as '#'-separated fields: user token, MB Way token, Date
-            // ticks, order time text and the phone from GetMBWayToken. Date must have a value.
-            var orderDate = this.Date.Value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:sszzz");
-            ValidationResult res = OrderAndPayMBWAY(PayMethod, this.Usertoken + "#" + token + "#" + this.Date.Value.Ticks.ToString() + "#" + orderDate + "#" + this.MBWayPhone, this.OrderDateTime);
+            // ticks (now when no Date was set), order time text and the phone from GetMBWayToken.
+            var date = this.Date ?? DateTime.Now;
+            var orderDate = date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:sszzz");
+            ValidationResult res = OrderAndPayMBWAY(PayMethod, this.Usertoken + "#" + token + "#" + date.Ticks.ToString() + "#" + orderDate + "#" + this.MBWayPhone, this.OrderDateTime);
             if (res == ValidationResult.OK)
                 StatusCart = StatusCartEnum.PaymentOK;
             return res;

@@ -2461,7 +2461,7 @@ namespace RestaurantApp
                 InvoiceAddress = clientAddress,
             });
 
-            response.Callback.Replace("HTTP", "seqr");
+            response.Callback = response.Callback?.Replace("HTTP", "seqr");
 
             return response;
         }
@@ -2703,9 +2703,9 @@ namespace RestaurantApp
         /// <param name="bankEntity">The bank entity</param>
         public void SaveCard(CreditCard card, string bankEntity)
         {
-            var cards = GetCards(bankEntity);
+            var cards = GetCards();
 
-            if (cards.Any(c => c.CustomerId == card.CustomerId))
+            if (GetCards(bankEntity).Any(c => c.CustomerId == card.CustomerId))
                 return;
 
             cards.Add(card);
@@ -2730,7 +2730,7 @@ namespace RestaurantApp
         {
             try
             {
-                var cards = Utils.Deserialize<List<CreditCard>>(KeyChainUtils.GetKey("CREDITCARD"));
+                var cards = Utils.Deserialize<List<CreditCard>>(KeyChainUtils.GetKey("CREDITCARD")) ?? new List<CreditCard>();
                 if (bankEntity != null)
                     cards = cards.Where(query => query.BankEntity == bankEntity && query.ExpireDate > DateTime.Now).ToList();
                 return cards;
@@ -2749,7 +2749,7 @@ namespace RestaurantApp
         {
             try
             {
-                return this.GetCards().Where(query => !string.IsNullOrEmpty(query.Description)).ToList();
+                return this.GetCards(bankEntity).Where(query => !string.IsNullOrEmpty(query.Description)).ToList();
             }
             catch (Exception ex)
             {
@@ -2808,7 +2808,7 @@ namespace RestaurantApp
         {
             try
             {
-                var tokens = Utils.Deserialize<List<PayPalToken>>(KeyChainUtils.GetKey("PAYPAL"));
+                var tokens = Utils.Deserialize<List<PayPalToken>>(KeyChainUtils.GetKey("PAYPAL")) ?? new List<PayPalToken>();
                 if (storeID != null)
                     tokens = tokens.Where(query => query.StoreID == storeID).ToList();
                 return tokens;
@@ -2826,9 +2826,9 @@ namespace RestaurantApp
         /// <param name="storeID">Store ID</param>
         public void SavePayPalToken(PayPalToken payPalToken, long storeID)
         {
-            var payPalTokens = GetPayPalTokens(storeID);
+            var payPalTokens = GetPayPalTokens();
 
-            if (payPalTokens.Any(c => c.Token == payPalToken.Token))
+            if (GetPayPalTokens(storeID).Any(c => c.Token == payPalToken.Token))
                 return;
 
             payPalTokens.Add(payPalToken);

@@ -29,7 +29,7 @@ namespace RestaurantApp
         private string status;
 
         private HTTPUtils http;
-        private static string baseAddress = "https://pp.mps.vellelix.example/";
+        private static string baseAddress = Environment.GetEnvironmentVariable("GALVAFEN_MOBILEPAYMENT_URL") ?? "https://pp.mps.vellelix.example/";
         private long MPSDocumentId;
         public event EventHandler PaymentCompleted;
         public MobilePayment.PaymentStatusEnum PaymentStatus { get; private set; }

@@ -70,6 +70,7 @@ namespace ApiServer
             LoyaltyApi.Map(app);
             PlatformApi.Map(app);
             OrdersApi.Map(app);
+            PaymentsApi.Map(app);
             ReservationApi.Map(app);
             AccountApi.Map(app);
             RatingApi.Map(app);

@@ -135,7 +135,7 @@ namespace ApiServer
 
         /// <summary>
         /// Records the order, priced, takes its products' stock and puts it on its table's bill;
-        /// payment asks for a payment, which stays unpaid.
+        /// payment asks for a payment with the order's method and total, which stays unpaid.
         /// </summary>
         static async Task<IResult> Place(HttpContext c, bool payment)
         {
@@ -175,7 +175,7 @@ namespace ApiServer
                 Lines = priced.History,
             };
             State.Orders.Add(created);
-            return Json(new
+            var reply = JObject.FromObject(new
             {
                 TransactionId = created.TransactionID,
                 TransactionPaymentId = created.TransactionPaymentID,
@@ -183,6 +183,9 @@ namespace ApiServer
                 created.LoyaltyToken,
                 created.WinRestProcessID,
             });
+            if (payment)
+                reply.Merge(PaymentsApi.PaymentReply(c, PaymentsApi.Ask(created.TransactionID, store.StoreID, created.ClientID, order, created.Total, created.TransactionPaymentID)));
+            return Json(reply);
         }
 
         /// <summary>The order's store and the signed-in client, whom an order for a client user needs.</summary>

@@ -28,6 +28,7 @@ namespace GalvaFen.Tests
             Environment.SetEnvironmentVariable("GALVAFEN_GOOGLE_APIS_URL", Address + "googleapis/");
             Environment.SetEnvironmentVariable("GALVAFEN_YELP_URL", Address + "yelp/");
             Environment.SetEnvironmentVariable("GALVAFEN_ZOMATO_URL", Address + "zomato/");
+            Environment.SetEnvironmentVariable("GALVAFEN_MOBILEPAYMENT_URL", Address + "mobilepayment/");
             Environment.SetEnvironmentVariable("GALVAFEN_SOCKET_URL", "ws" + Address.TrimEnd('/').Substring(4));
         }
     }
