@@ -85,9 +85,28 @@ namespace RestaurantApp
             return parameters;
         }
 
+        /// <summary>
+        /// Blocking call. Asks the service for the SEQR page of this payment and keeps its document
+        /// for GetSEQRPaymentConfirmation; "" when the request fails.
+        /// </summary>
         public string GetSEQRPaymentURL()
         {
+            HttpContent content = new FormUrlEncodedContent(GetPostData("getSEQRPaymentURL"));
 
+            try
+            {
+                string htmlResponse = http.postRestResponse("RestServer/index.php", content, false);
+                if (htmlResponse.StartsWith("\nget"))
+                {
+                    var result = JObject.Parse(htmlResponse.Substring(4));
+                    MPSDocumentId = (long)result["documentId"];
+                    return (string)result["url"];
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
             return "";
         }
 

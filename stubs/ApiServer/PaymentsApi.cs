@@ -135,7 +135,7 @@ namespace ApiServer
             app.MapPost("mobilepayment/RestServer/index.php", async Task<IResult> (HttpContext c) =>
             {
                 var form = await c.Request.ReadFormAsync();
-                if (form["method"] == "sendPaymentMBWAY")
+                if (form["method"] == "sendPaymentMBWAY" || form["method"] == "getSEQRPaymentURL")
                 {
                     var document = new MobilePaymentDocument
                     {
@@ -147,7 +147,9 @@ namespace ApiServer
                         Phone = form["$phone"],
                     };
                     State.MobilePayments.Add(document);
-                    return Results.Content("\nget" + JsonConvert.SerializeObject(new { documentId = document.DocumentId }), "text/html");
+                    // A SEQR payment is made on its page, which is not served.
+                    var url = form["method"] == "getSEQRPaymentURL" ? $"HTTP://{c.Request.Host}/mobilepayment/seqr/{document.DocumentId}" : null;
+                    return Results.Content("\nget" + JsonConvert.SerializeObject(new { documentId = document.DocumentId, url }), "text/html");
                 }
                 var found = State.MobilePayments.FirstOrDefault(d => d.DocumentId.ToString() == form["documentId"]);
                 return Results.Content("\nget" + JsonConvert.SerializeObject(new { result = found?.Paid == true ? 1 : 2 }), "text/html");

@@ -189,7 +189,7 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
-        public void MobilePayment_MBWaySentToThePhone_ConfirmedNotPaid_UntilMarkedPaid()
+        public void MobilePayment_MBWayAndSEQR_ConfirmedNotPaid_UntilMarkedPaid()
         {
             var payment = new MobilePayment("1", 42, 12.50m, "FT", "MBW", 1, "N");
             var statuses = new List<MobilePayment.PaymentStatusEnum>();
@@ -207,6 +207,14 @@ namespace GalvaFen.Tests
             unsent.PaymentCompleted += (sender, e) => statuses.Add(unsent.PaymentStatus);
             unsent.GetSEQRPaymentConfirmation();
             Assert.Equal(MobilePayment.PaymentStatusEnum.NOK, statuses.Last());
+
+            // A SEQR payment asks for its page first; the confirmation then names that document.
+            var seqr = new MobilePayment("1", 44, 8m, "FT", "SEQR", 1, "N");
+            seqr.PaymentCompleted += (sender, e) => statuses.Add(seqr.PaymentStatus);
+            Assert.StartsWith("HTTP://", seqr.GetSEQRPaymentURL());
+            Server.MobilePayments.Last().Paid = true;
+            seqr.GetSEQRPaymentConfirmation();
+            Assert.Equal(MobilePayment.PaymentStatusEnum.OK, statuses.Last());
         }
 
         [Fact]
