@@ -99,7 +99,19 @@ namespace ApiServer
                     return Error(StatusCodes.Status401Unauthorized, "Unknown access code");
                 var token = State.NewToken();
                 State.KioskTokens[token] = kiosk.KioskID;
-                return Json(new { Kiosk = new { kiosk.KioskID }, AccessToken = token, KioskConfiguration = Configuration(kiosk.KioskConfigurationID) });
+                return Json(new
+                {
+                    Kiosk = new { kiosk.KioskID },
+                    AccessToken = token,
+                    KioskConfiguration = Configuration(kiosk.KioskConfigurationID),
+                    kiosk.TakeAwayFeeProductIds,
+                    kiosk.RestaurantFeeProductIds,
+                    kiosk.BagFeeProductIds,
+                    Products_Templates = kiosk.ProductsTemplates,
+                    Media_Schedules = kiosk.MediaSchedules,
+                    kiosk.KioskSuggestionFamily,
+                    kiosk.ConfigShowUnavailableProducts,
+                });
             });
             // The settings of a kiosk configuration, as the back office changes them; the kiosks using it hear of it on their socket.
             api.MapPut("kiosk/UpdateKioskConfiguration", async Task<IResult> (HttpContext c) =>

@@ -151,8 +151,8 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// The card's balance, its vouchers and the prizes its points reach, with the token of the
-        /// loyalty transaction.
+        /// The card's balance, its vouchers and the prizes in stock its points reach, with the token
+        /// of the loyalty transaction.
         /// </summary>
         internal static object CardInformation(Card card, StoreLoyaltyTransaction transaction)
         {
@@ -170,7 +170,7 @@ namespace ApiServer
                     ValidTo = v.DATA_VALIDADE.ToString("yyyy-MM-dd"),
                     Type = v.COD_TIPOVALE,
                 }),
-                Prizes = State.Prizes.Where(p => p.Pontos <= card.Points && (p.Date_Start ?? DateTime.MinValue) <= DateTime.Now)
+                Prizes = State.Prizes.Where(p => p.Pontos <= card.Points && p.Stock > 0 && (p.Date_Start ?? DateTime.MinValue) <= DateTime.Now)
                     .Select(p => new { Id = p.CodPremio, Name = p.Nome, DiscountValue = p.Pontos * State.PointValue }),
                 transaction.Token,
                 // The PIN check (ZalrenoValidatePin) names the transaction by it.

@@ -1,6 +1,6 @@
 // Stands in for the restaurant platform's API server (api/transaction/…): checks and prices a cart's
 // order from the store's catalogue (validate, validateWithLoyalty), places it (order, orderandpay;
-// the payment asked for stays unpaid), reads the client's orders back (get, history), gives a kiosk's
+// the payment asked for stays unpaid; its resource lines become a booking), reads the client's orders back (get, history), gives a kiosk's
 // order to the client who scans it (SetClient), serves the stores' tables and their accumulators
 // (table details, accumulator details, the bill asked for), and activates a shopping's codes
 // (api/client/logistic/activatecode/…), at the paths the client library's Cart and Manager use.
@@ -140,13 +140,20 @@ namespace ApiServer
         static async Task<IResult> Place(HttpContext c, bool payment)
         {
             var order = await Body(c.Request);
-            var (store, client, refusal) = Caller(c, order);
+            var reply = Place(c, order, payment, (DateTime?)order["Date"] ?? DateTime.Now, out var refusal);
+            return refusal ?? Json(reply);
+        }
+
+        /// <summary>The order placed for the date (a reservation's order is placed for the reservation's); its reply, or the refusal.</summary>
+        internal static JObject Place(HttpContext c, JObject order, bool payment, DateTime date, out IResult refusal)
+        {
+            var (store, client, refused) = Caller(c, order);
+            refusal = refused;
             if (refusal != null)
-                return refusal;
-            var date = (DateTime?)order["Date"] ?? DateTime.Now;
+                return null;
             var priced = Price(store, order, date, out refusal);
             if (refusal != null)
-                return refusal;
+                return null;
 
             var table = priced.Table;
             if (table != null && table.WinRestProcessID == null)
@@ -171,10 +178,24 @@ namespace ApiServer
                 LoyaltyToken = (string)order["LoyaltyToken"],
                 DeliverySlotTypeId = (int?)order["DeliverySlotTypeId"],
                 Discount = priced.Discount + priced.DiscountLoyalty,
-                Total = priced.Lines.Sum(l => l.Value) - priced.Discount - priced.DiscountLoyalty,
+                Total = priced.Total - priced.Discount - priced.DiscountLoyalty,
                 Lines = priced.History,
             };
             State.Orders.Add(created);
+            // The resource lines become the client's booking (one made at the store for no client).
+            if (priced.Resources.Count > 0)
+            {
+                var lastDetail = State.ResourceReservations.SelectMany(r => r.Details).Select(d => d.ResourceReservationDetailID).DefaultIfEmpty(0).Max();
+                priced.Resources.ForEach(d => d.ResourceReservationDetailID = ++lastDetail);
+                State.ResourceReservations.Add(new ResourceReservation
+                {
+                    ResourceReservationID = State.ResourceReservations.Select(r => r.ResourceReservationID).DefaultIfEmpty(0).Max() + 1,
+                    ClientID = created.ClientID ?? 0,
+                    StoreID = store.StoreID,
+                    Date = created.Date,
+                    Details = priced.Resources,
+                });
+            }
             var reply = JObject.FromObject(new
             {
                 TransactionId = created.TransactionID,
@@ -185,7 +206,7 @@ namespace ApiServer
             });
             if (payment)
                 reply.Merge(PaymentsApi.PaymentReply(c, PaymentsApi.Ask(created.TransactionID, store.StoreID, created.ClientID, order, created.Total, created.TransactionPaymentID)));
-            return Json(reply);
+            return reply;
         }
 
         /// <summary>The order's store and the signed-in client, whom an order for a client user needs.</summary>
@@ -205,6 +226,8 @@ namespace ApiServer
             public List<(JObject Line, decimal Value)> Lines = new List<(JObject, decimal)>();
             /// <summary>The lines as the history keeps them, ingredients as lines of their own.</summary>
             public List<OrderLine> History = new List<OrderLine>();
+            /// <summary>The resource lines, priced, as the booking will hold them.</summary>
+            public List<ResourceReservationDetail> Resources = new List<ResourceReservationDetail>();
             /// <summary>Units ordered by product.</summary>
             public Dictionary<long, decimal> Quantities = new Dictionary<long, decimal>();
             public List<string> InvalidVouchers = new List<string>();
@@ -213,16 +236,20 @@ namespace ApiServer
             public decimal DiscountLoyalty;
             public Card Card;
             public Table Table;
+
+            /// <summary>What the product and resource lines come to.</summary>
+            public decimal Total => Lines.Sum(l => l.Value) + Resources.Sum(d => d.Price ?? 0);
         }
 
         /// <summary>
         /// The rules an order must pass, in order: the store takes orders and is open at the date;
         /// it serves the delivery type (a table order names one of its tables); it sells each
-        /// product (not excluded for the delivery type) and has the stock; a delivery reaches its
-        /// slot's minimum; the vouchers rebated are not used and the prizes are in stock. Refusals:
-        /// 404/400 with ErrorCode 245 closed, 246 delivery type not served, 241 unknown table, 244
-        /// product not available, 247 below the minimum, 248 no products; 500 with 242 for a
-        /// voucher used or a prize missing.
+        /// product (not excluded for the delivery type) and has the stock; it offers each resource
+        /// for the period, free on those days; a delivery reaches its slot's minimum; the vouchers
+        /// rebated are not used and the prizes are in stock. Refusals: 404/400 with ErrorCode 245
+        /// closed, 246 delivery type not served, 241 unknown table, 244 product or resource not
+        /// available, 247 below the minimum, 248 no products; 500 with 242 for a voucher used or a
+        /// prize missing.
         /// </summary>
         static Priced Price(Store store, JObject order, DateTime date, out IResult refusal)
         {
@@ -251,7 +278,8 @@ namespace ApiServer
             }
 
             var lines = ((JArray)order["Products"] ?? new JArray()).OfType<JObject>().ToList();
-            if (lines.Count == 0)
+            var resources = ((JArray)order["Resources"] ?? new JArray()).OfType<JObject>().ToList();
+            if (lines.Count == 0 && resources.Count == 0)
             {
                 refusal = Refuse(248, "O pedido não tem produtos");
                 return priced;
@@ -293,6 +321,27 @@ namespace ApiServer
                 refusal = Refuse(244, "Sem stock: " + Name(empty.Key, null));
                 return priced;
             }
+            // A resource line: a resource of the store offering the period and free for it on
+            // those days, at the period's price a day less the line's discount.
+            foreach (var line in resources)
+            {
+                var detail = new ResourceReservationDetail
+                {
+                    ResourceMatrixID = (long)line["ResourceMatrixID"],
+                    ResourcePeriodID = (long)line["ResourcePeriodID"],
+                    StartDate = (DateTime)line["StartDate"],
+                    EndDate = (DateTime)line["EndDate"],
+                };
+                var zone = State.ResourceZones.FirstOrDefault(z => z.StoreID == store.StoreID
+                    && z.Matrix.Any(m => m.ResourceMatrixID == detail.ResourceMatrixID) && z.Periods.Any(p => p.ResourcePeriodID == detail.ResourcePeriodID));
+                if (zone == null || State.ResourceTaken(detail))
+                {
+                    refusal = Refuse(244, "Recurso não disponível: " + detail.ResourceMatrixID);
+                    return priced;
+                }
+                detail.Price = zone.Price(detail) * (100 - ((decimal?)line["Discount"] ?? 0)) / 100;
+                priced.Resources.Add(detail);
+            }
             var slot = State.DeliverySlotTypes.FirstOrDefault(s => s.StoreID == store.StoreID && s.DeliverySlotTypeId == (int?)order["DeliverySlotTypeId"]);
             if (deliveryType == 3 && slot != null && priced.Lines.Where(l => (long)l.Line["ProductId"] != slot.DeliveryProductId).Sum(l => l.Value) < slot.MinimumTotal)
             {
@@ -328,7 +377,7 @@ namespace ApiServer
                 }
                 priced.Discount += prize.Pontos * State.PointValue;
             }
-            var total = priced.Lines.Sum(l => l.Value);
+            var total = priced.Total;
             priced.Discount = Math.Min(total, priced.Discount + Math.Round(total * priced.Percentage / 100, 2));
             if (priced.Card != null && (decimal?)order["LoyaltyValueToRebate"] > 0)
                 priced.DiscountLoyalty = Math.Min((decimal)order["LoyaltyValueToRebate"], Math.Min(State.MoneyBalance(priced.Card), total - priced.Discount));

@@ -106,7 +106,7 @@ namespace ApiServer
             app.MapGet("googlemaps/maps/api/place/nearbysearch/json", (HttpContext c) =>
             {
                 if (!Point(Query(c, "location"), out var lat, out var lon))
-                    return Google(null);
+                    return Google("results");
                 var type = Query(c, "type");
                 return Google("results", Near("Google", Query(c, "name") ?? Query(c, "keyword"), lat, lon, Radius(c, "radius"))
                     .Where(x => type == null || x.Place.Types.Contains(type))
@@ -151,7 +151,7 @@ namespace ApiServer
                 var input = Query(c, "input");
                 var country = Query(c, "components")?.Split(':').Last();
                 if (input == null)
-                    return Google(null);
+                    return Google("predictions");
                 return Google("predictions", OnGoogle(input)
                     .Where(p => country == null || string.Equals(p.Place.Country, country, StringComparison.OrdinalIgnoreCase))
                     .Select(p => new
@@ -175,7 +175,7 @@ namespace ApiServer
                 else if (Point(Query(c, "latlng"), out var lat, out var lon))
                     found = State.Places.Where(p => p.Services.ContainsKey("Google") && Metres(p, lat, lon) <= p.Radius).OrderBy(p => p.Radius);
                 else
-                    return Google(null);
+                    return Google("results");
                 return Google("results", found.Select(p => new
                 {
                     formatted_address = p.Description,
@@ -276,13 +276,12 @@ namespace ApiServer
             return Results.Content(JsonConvert.SerializeObject(value, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), "application/json");
         }
 
-        /// <summary>Google's reply: the items under name and a status; no name = INVALID_REQUEST.</summary>
+        /// <summary>Google's reply: the items under name and a status; no items = INVALID_REQUEST, with the list empty.</summary>
         static IResult Google(string name, IEnumerable<object> items = null)
         {
-            var list = items?.ToList();
-            var reply = new JObject { ["html_attributions"] = new JArray(), ["status"] = name == null ? "INVALID_REQUEST" : list.Count > 0 ? "OK" : "ZERO_RESULTS" };
-            if (name != null)
-                reply[name] = JArray.FromObject(list, JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
+            var list = items?.ToList() ?? new List<object>();
+            var reply = new JObject { ["html_attributions"] = new JArray(), ["status"] = items == null ? "INVALID_REQUEST" : list.Count > 0 ? "OK" : "ZERO_RESULTS" };
+            reply[name] = JArray.FromObject(list, JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
             return Reply(reply);
         }
 

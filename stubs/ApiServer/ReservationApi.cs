@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
 using static ApiServer.ApiHost;
 using static ApiServer.PlatformApi;
 
@@ -51,8 +52,16 @@ namespace ApiServer
                 if (Booked(settings, slot.Value) + people > settings.PeoplePerSlot)
                     return Error(StatusCodes.Status409Conflict, "The slot is full");
 
-                // The order sent with the reservation (the payment overload) is kept as it came.
+                // The order sent with the reservation (the payment overload) is placed for its date,
+                // as an order sent on its own; a refused order makes no reservation.
                 var order = await Body(c.Request);
+                var reply = new JObject();
+                if (order.HasValues)
+                {
+                    reply = OrdersApi.Place(c, order, string.Equals(Query(c, "payment"), "true", StringComparison.OrdinalIgnoreCase), date, out var refusal);
+                    if (refusal != null)
+                        return refusal;
+                }
                 var created = new TableReservation
                 {
                     ReservationID = State.Reservations.Select(r => r.ReservationID).DefaultIfEmpty(0).Max() + 1,
@@ -64,24 +73,12 @@ namespace ApiServer
                     Notes = Query(c, "notes"),
                     Phone = Query(c, "phone"),
                     Confirmation = State.NewToken().Substring(0, 6).ToUpperInvariant(),
-                    Order = order.HasValues ? order : null,
+                    TransactionID = (long?)reply["TransactionId"],
                 };
-                if (created.Order != null)
-                {
-                    created.TransactionID = State.NewTransactionID();
-                    if (string.Equals(Query(c, "payment"), "true", StringComparison.OrdinalIgnoreCase))
-                        created.TransactionPaymentID = State.NewTransactionPaymentID();
-                }
                 State.Reservations.Add(created);
-                return Json(new
-                {
-                    ReservationId = created.ReservationID,
-                    created.Confirmation,
-                    TransactionId = created.TransactionID,
-                    TransactionPaymentId = created.TransactionPaymentID,
-                    ExternalAccumulator = (string)order["AccumulatorToken"],
-                    LoyaltyToken = (string)order["LoyaltyToken"],
-                });
+                reply["ReservationId"] = created.ReservationID;
+                reply["Confirmation"] = created.Confirmation;
+                return Json(reply);
             });
             reservation.MapGet("get", (HttpContext c) =>
             {
@@ -136,12 +133,11 @@ namespace ApiServer
                     && z.Matrix.Any(m => m.ResourceMatrixID.ToString() == Query(c, "resourceMatrixID")) && z.Periods.Any(p => p.ResourcePeriodID == detail.ResourcePeriodID));
                 if (zone == null)
                     return Error(StatusCodes.Status404NotFound, "The store has no such resource for the detail's period");
-                var matrixId = long.Parse(Query(c, "resourceMatrixID"));
-                if (State.ResourceReservations.SelectMany(r => r.Details).Any(d => d != detail && !d.Cancelled && d.ResourceMatrixID == matrixId
-                    && d.ResourcePeriodID == detail.ResourcePeriodID && d.StartDate <= detail.EndDate && detail.StartDate <= d.EndDate))
+                var moved = new ResourceReservationDetail { ResourceMatrixID = long.Parse(Query(c, "resourceMatrixID")), ResourcePeriodID = detail.ResourcePeriodID, StartDate = detail.StartDate, EndDate = detail.EndDate };
+                if (State.ResourceTaken(moved, detail))
                     return Error(StatusCodes.Status409Conflict, "The resource is taken on those days");
-                detail.ResourceMatrixID = matrixId;
-                detail.Price = zone.Periods.First(p => p.ResourcePeriodID == detail.ResourcePeriodID).Price * ((detail.EndDate.Date - detail.StartDate.Date).Days + 1);
+                detail.ResourceMatrixID = moved.ResourceMatrixID;
+                detail.Price = zone.Price(detail);
                 return Json(true);
             });
 

@@ -22,6 +22,15 @@ namespace ApiServer
         public long StoreID { get; set; }
         public string AccessCode { get; set; }
         public long KioskConfigurationID { get; set; }
+        /// <summary>The fee products the kiosk charges a take-away, a restaurant and a bag order.</summary>
+        public List<long> TakeAwayFeeProductIds { get; set; } = new List<long>();
+        public List<long> RestaurantFeeProductIds { get; set; } = new List<long>();
+        public List<long> BagFeeProductIds { get; set; } = new List<long>();
+        /// <summary>Its product templates (the templates, their products and exclusions), media schedules and suggestion family, as the kiosk reads them.</summary>
+        public JToken ProductsTemplates { get; set; }
+        public JToken MediaSchedules { get; set; }
+        public JToken KioskSuggestionFamily { get; set; }
+        public bool ConfigShowUnavailableProducts { get; set; }
         /// <summary>When the kiosk last acknowledged a data or a configuration update message.</summary>
         public DateTime? DataUpdate { get; set; }
         public DateTime? KioskConfigurationUpdate { get; set; }

@@ -4,7 +4,7 @@
 // and tickets).
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
+using System.Linq;
 
 namespace ApiServer
 {
@@ -17,6 +17,13 @@ namespace ApiServer
         public List<DeliverySlotType> DeliverySlotTypes { get; set; } = new List<DeliverySlotType>();
         public List<QueueZone> QueueZones { get; set; } = new List<QueueZone>();
         public List<QueueTicket> QueueTickets { get; set; } = new List<QueueTicket>();
+
+        /// <summary>True when a booking not cancelled, other than except, holds the detail's resource for its period on one of its days.</summary>
+        public bool ResourceTaken(ResourceReservationDetail detail, ResourceReservationDetail except = null)
+        {
+            return ResourceReservations.SelectMany(r => r.Details).Any(d => d != except && !d.Cancelled && d.ResourceMatrixID == detail.ResourceMatrixID
+                && d.ResourcePeriodID == detail.ResourcePeriodID && d.StartDate <= detail.EndDate && detail.StartDate <= d.EndDate);
+        }
     }
 
     /// <summary>
@@ -30,7 +37,7 @@ namespace ApiServer
         public int PeoplePerSlot { get; set; }
     }
 
-    /// <summary>A table reservation of a client; Order is the order booked with it, as the app sent it.</summary>
+    /// <summary>A table reservation of a client.</summary>
     public class TableReservation
     {
         public long ReservationID { get; set; }
@@ -43,10 +50,8 @@ namespace ApiServer
         public string Phone { get; set; }
         public string Confirmation { get; set; }
         public bool Cancelled { get; set; }
+        /// <summary>The order placed with the reservation, if any.</summary>
         public long? TransactionID { get; set; }
-        /// <summary>The payment asked for with the order; it stays unpaid.</summary>
-        public long? TransactionPaymentID { get; set; }
-        public JObject Order { get; set; }
     }
 
     /// <summary>A zone of bookable resources (its matrix) and the periods each can be booked for, at their price.</summary>
@@ -57,6 +62,12 @@ namespace ApiServer
         public string Name { get; set; }
         public List<ResourcePeriod> Periods { get; set; } = new List<ResourcePeriod>();
         public List<ResourceMatrix> Matrix { get; set; } = new List<ResourceMatrix>();
+
+        /// <summary>The detail's period at its price for each of its days.</summary>
+        public decimal Price(ResourceReservationDetail detail)
+        {
+            return Periods.First(p => p.ResourcePeriodID == detail.ResourcePeriodID).Price * ((detail.EndDate.Date - detail.StartDate.Date).Days + 1);
+        }
     }
 
     public class ResourcePeriod

@@ -70,7 +70,7 @@ namespace GalvaFen.Tests
             Assert.Equal("2900000000017", cart.LoyaltyCard);
             cart.RebateLoyaltyAllPrizes();
             Assert.True(cart.RebateLoyaltyAllPrizes());
-            Assert.Equal(new[] { "1", "3" }, cart.LoyaltyPrizesToRebate);
+            Assert.Equal(new[] { "1" }, cart.LoyaltyPrizesToRebate);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using ApiServer;
@@ -42,6 +43,9 @@ namespace GalvaFen.Tests
             var kiosk = manager.KioskLogin(AccessCode);
             Assert.Equal(1, kiosk.KioskID);
             Assert.Equal("Balcão da entrada", (string)kiosk.Configuration["Name"]);
+            Assert.Equal((206L, 207L, 0, true), (kiosk.TakeAwayFeeProductIds.Single(), kiosk.BagFeeProductIds.Single(), kiosk.RestaurantFeeProductIds.Count, kiosk.ConfigShowUnavailableProducts));
+            Assert.Equal((3, 13), (kiosk.ProductsTemplates.Single().sectionProductsTemplateProducts.Count, (int)kiosk.KioskSuggestionFamily));
+            Assert.Equal("galvafen/ads/outono-pt.png", (string)kiosk.MediaSchedules[0]["Path"]);
             manager.UpdateKioskStatus("{\"Printer\":\"ok\"}");
             Until(() => (string)Kiosk.Status?["Printer"] == "ok");
 

@@ -174,9 +174,11 @@ namespace GalvaFen.Tests
             cart.RebateLoyaltyVoucher("501");
             Assert.Equal((ValidationResult.OK, 14.00m), (cart.Validate(), cart.TotalWithDiscount));
 
-            // The mug (prize 3) is out of stock; voucher 498 was used.
+            // The card is offered only the prizes in stock; the mug (prize 3) is not; voucher 498 was used.
             Assert.True(cart.RebateLoyaltyAllPrizes());
-            Assert.Equal(new[] { "1", "3" }, cart.LoyaltyPrizesToRebate);
+            Assert.Equal(new[] { "1" }, cart.LoyaltyPrizesToRebate);
+            Assert.Equal(ValidationResult.OK, cart.Validate());
+            cart.LoyaltyPrizesToRebate = new List<string> { "3" };
             Assert.Equal(ValidationResult.LoyaltyProductNotAvailable, cart.Validate());
             cart.LoyaltyPrizesToRebate = null;
             cart.RebateLoyaltyVoucher("498");

@@ -11,15 +11,17 @@ namespace GalvaFen.Tests
 {
     /// <summary>
     /// Ratings on the platform, through a Manager built as the app builds it; the seed holds two
-    /// ratings of product 501 by other clients (5 and 2).
+    /// ratings of product 501 by its other clients (5 and 2).
     /// </summary>
     public class RatingTests : ServerTest
     {
         [Fact]
         public void RatingAProduct_ChangesItsOverall_UntilTheRatingIsTakenBack()
         {
+            // A client just registered has given no rating.
             var manager = NewManager();
-            Assert.True(manager.LoyaltyManager.LoginWithEmail("marta.ribeiro@example.com", "Galva2024"));
+            Assert.Equal(UserLogin.UserRegisterResult.OK, manager.UserRegister("ana.silva", "Segredo1", "Ana Silva", UserProfile.SexEnum.Female, null, "ana.silva@example.com"));
+            Assert.Empty(manager.GetUserRatings());
             var dish = new SectionProductObject { product = new SectionProduct { ProductID = 501 }, _manager = manager };
 
             Assert.True(dish.RateProductSimple(5, "Voltarei.", "Muito bom"));
@@ -93,6 +95,8 @@ namespace GalvaFen.Tests
         {
             var porto = await GooglePlaces.GetCoordinates("Porto");
             Assert.Equal((41.1579, -8.6291), (porto.lat, porto.lng));
+            Assert.Null(await GooglePlaces.GetCoordinates(""));
+            Assert.Null(GooglePlaces.GetBounds(""));
 
             var here = await new GooglePlaces().getLocal();
             Assert.True(here.isWithin(GooglePlaces.GetBounds("Lisboa")));

@@ -32,22 +32,58 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
-        public void ReservationWithPayment_SendsTheCartsOrder_AndTheCartGetsItsTransaction()
+        public void ReservationWithPayment_PlacesTheCartsOrderForItsDate_UnpaidAndReadBack()
         {
             var manager = SignedIn();
             manager.CreateCart(1);
             var cart = manager.CurrentCart;
-            cart.Add(new SectionProductObject { product = new SectionProduct { ProductID = 10 }, productStore = new SectionProductStore { ProductID = 10, StoreID = 1 } }, 7.50m);
-            var date = DateTime.Today.AddDays(2).AddHours(13);
+            cart.Add(OrdersTests.Product(manager, 1, 101), quantity: 2);
+            cart.Add(OrdersTests.Product(manager, 1, 103));
+            var date = DateTime.Today.AddDays(1).AddHours(13);
             cart.SetTableReservation("Marta", date, 2, null);
 
             Assert.Equal(Cart.ValidationResult.OK, cart.OrderAndPay(date));
 
-            Assert.True(cart.TransactionId > 0);
-            Assert.True(cart.CurrentPaymentId > 0);
+            Assert.NotNull(cart.Callback);
+            Assert.Equal(Cart.PaymentResult.wait, cart.GetPaymentConfirmation());
             var made = manager.GetReservations(sinceDate: DateTime.Today).Single();
             Assert.Equal((cart.TransactionId, date), (made.TransactionID, made.Date));
-            Assert.Equal(10, (long)ApiServer.ApiHost.State.Reservations.Last().Order["Products"][0]["ProductId"]);
+            Assert.Equal(new long[] { 101, 103 }, manager.GetTransaction(cart.TransactionId.Value).Products.Select(p => p.ProductId));
+            var order = ApiServer.ApiHost.State.Orders.Last();
+            Assert.Equal((date, 21.00m, false), (order.OrderDate, order.Total, order.Paid));
+
+            // Ribeira's francesinha is not sold at Alfama: neither the order nor the table is booked.
+            manager.DeleteCart(1);
+            manager.CreateCart(1);
+            cart.Add(new SectionProductObject { product = new SectionProduct { ProductID = 201 }, productStore = new SectionProductStore { ProductID = 201, StoreID = 1 } });
+            cart.SetTableReservation("Marta", date.AddDays(1), 2, null);
+            Assert.NotEqual(Cart.ValidationResult.OK, cart.OrderAndPay(date.AddDays(1)));
+            Assert.Single(manager.GetReservations(sinceDate: DateTime.Today));
+        }
+
+        [Fact]
+        public void ResourceLinesOfTheCart_AreBookedWithTheOrder_UnlessTheResourceIsTaken()
+        {
+            var manager = SignedIn();
+            manager.CreateCart(1);
+            var cart = manager.CurrentCart;
+            cart.SetRestaurant();
+            var day = DateTime.Today.AddDays(3);
+            cart.Add(Terrace(13, 2, out var dinner), dinner, day, day.AddDays(1));
+
+            Assert.Equal(Cart.ValidationResult.OK, cart.OrderAndPay(DateTime.Today.AddDays(1).AddHours(13)));
+
+            var booked = manager.GetResourceReservations().OrderBy(r => r.ResourceReservationID).Last();
+            var detail = manager.GetResourceReservation(booked.ResourceReservationID).Details.Single();
+            Assert.Equal((13L, 2L, day, day.AddDays(1), (decimal?)16.00m), (detail.ResourceMatrixID, detail.ResourcePeriodID, detail.StartDate, detail.EndDate, detail.Price));
+
+            // E2 is booked by someone else for that dinner.
+            manager.DeleteCart(1);
+            manager.CreateCart(1);
+            cart.SetRestaurant();
+            cart.Add(Terrace(12, 2, out dinner), dinner, day, day);
+            Assert.Equal(Cart.ValidationResult.ProductNotAvailable, cart.OrderAndPay(DateTime.Today.AddDays(1).AddHours(13)));
+            Assert.Equal(3, manager.GetResourceReservations().Count);
         }
 
         [Fact]
@@ -128,6 +164,12 @@ namespace GalvaFen.Tests
             var manager = NewManager();
             Assert.True(manager.LoyaltyManager.Login("2900000000017", "Galva2024"));
             return manager;
+        }
+
+        static RestaurantApp.Model.ResourceMatrix Terrace(long table, long periodId, out RestaurantApp.Model.ResourcePeriod period)
+        {
+            period = new RestaurantApp.Model.ResourcePeriod { ResourcePeriodID = periodId, Price = 8.00m, Selected = true };
+            return new RestaurantApp.Model.ResourceMatrix { ResourceMatrixID = table, Resource = new ResourceObject { ResourcesPeriod = new System.Collections.Generic.List<RestaurantApp.Model.ResourcePeriod> { period } }, Zone = new RestaurantApp.Model.ResourceZone() };
         }
 
         static System.Collections.Generic.List<DateTime> FreeSlots(Manager manager, short people)
