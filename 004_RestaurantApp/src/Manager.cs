@@ -1597,7 +1597,7 @@ namespace RestaurantApp
             {
                 var content = new StringContent(userProfile.GetJson(), Encoding.UTF8, "application/json");
 
-                userProfile = Utils.Deserialize<UserProfile>(http.putRestResponse(url, content, false));
+                userProfile = this.userProfile = Utils.Deserialize<UserProfile>(http.putRestResponse(url, content, false));
                 UserLogin(true);
             }
             catch (Exception ex)

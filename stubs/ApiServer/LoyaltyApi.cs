@@ -173,9 +173,10 @@ namespace ApiServer
             {
                 var transactions = CardOf(c).Transactions;
                 var days = transactions.Select(t => t.DATAHORA.Date).Distinct().OrderByDescending(d => d).Take(Number(c, "TopDays", 10)).ToList();
-                return Json(new { Transactions = transactions.Where(t => days.Contains(t.DATAHORA.Date)).OrderByDescending(t => t.DATAHORA) });
+                return Json(new { Transactions = Listed(transactions.Where(t => days.Contains(t.DATAHORA.Date)).OrderByDescending(t => t.DATAHORA), false) });
             });
-            // Newest first, perPage at a time; transactionID asks for the page after that transaction.
+            // Newest first, perPage at a time; transactionID asks for the page after that transaction;
+            // ItemsDetails=true gives each with its item lines.
             card.MapGet("Transactions/CardTransactions", (HttpContext c) =>
             {
                 IEnumerable<CardTransaction> items = CardOf(c).Transactions.OrderByDescending(t => t.DATAHORA).ThenByDescending(t => t.ID);
@@ -184,7 +185,7 @@ namespace ApiServer
                 if (decimal.TryParse(Query(c, "transactionID"), NumberStyles.Number, CultureInfo.InvariantCulture, out var after))
                     items = items.SkipWhile(t => t.ID != after).Skip(1);
                 var list = items.ToList();
-                return Json(new { Items = list.Take(Number(c, "perPage", 10)), TotalItems = list.Count });
+                return Json(new { Items = Listed(list.Take(Number(c, "perPage", 10)), string.Equals(Query(c, "ItemsDetails"), "true", StringComparison.OrdinalIgnoreCase)), TotalItems = list.Count });
             });
 
             card.MapGet("Vouchers/VoucherClientList", (HttpContext c) =>
@@ -452,6 +453,12 @@ namespace ApiServer
         static string Text(Dictionary<string, string> texts, string locale)
         {
             return texts.FirstOrDefault(t => string.Equals(t.Key, locale, StringComparison.OrdinalIgnoreCase)).Value ?? texts.Values.FirstOrDefault();
+        }
+
+        /// <summary>The card's transactions as listed: with their item lines only when asked for.</summary>
+        static IEnumerable<object> Listed(IEnumerable<CardTransaction> transactions, bool lines)
+        {
+            return transactions.Select(t => lines ? t : (object)new { t.ID, t.DATAHORA, t.LOJA, t.Valor_compra, t.Valor_pago });
         }
 
         static int Number(HttpContext context, string name, int byDefault)

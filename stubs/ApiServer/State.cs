@@ -270,6 +270,15 @@ namespace ApiServer
         public string LOJA { get; set; }
         public decimal Valor_compra { get; set; }
         public decimal Valor_pago { get; set; }
+        /// <summary>The purchase's item lines, served only when asked for.</summary>
+        public List<CardTransactionLine> LINHAS { get; set; } = new List<CardTransactionLine>();
+    }
+
+    public class CardTransactionLine
+    {
+        public string DESCRICAO { get; set; }
+        public decimal QUANTIDADE { get; set; }
+        public decimal VALOR { get; set; }
     }
 
     public class CardVoucher

@@ -152,10 +152,11 @@ namespace GalvaFen.Tests
         public void Profile_UpdateAndUploadedPhoto_AreReadBackAtTheNextLogin()
         {
             var manager = Registered("ana.silva");
-            var profile = manager.GetUserProfile();
-            profile.PreferedLanguageID = 2;
+            Assert.Equal((1, 1), (manager.CurrentLanguage.LanguageID, manager.GetUserProfile().PreferedLanguageID));
 
-            Assert.Equal(2, manager.UpdateUserProfile(profile).PreferedLanguageID);
+            // The profile read after the update is the one the server answered.
+            Assert.Equal(2, manager.UpdateUserProfile(new UserProfile { PreferedLanguageID = 2 }).PreferedLanguageID);
+            Assert.Equal(2, manager.GetUserProfile().PreferedLanguageID);
             Assert.True(manager.UploadUserPhoto(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }));
 
             var image = manager.GetUserProfile().Image;

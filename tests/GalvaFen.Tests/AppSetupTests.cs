@@ -40,7 +40,7 @@ namespace GalvaFen.Tests
 
             Assert.Equal("GalvaFen", manager.GetApplication().Name);
             Assert.Equal(3, manager.Application.applicationSections.Count);
-            Assert.Equal(2, manager.GetApplicationSections(1).Count);
+            Assert.Equal(new[] { (2L, "Reservas"), (3L, "Ementas") }, manager.GetApplicationSections(1).Select(s => (s.SectionID, s.Name)));
             Assert.Equal("5.00", manager.GetApplicationConfigurations().Single(v => v.Name == "MinimumOrderValue").Value);
             Assert.Equal("GalvaFen", manager.GetBrands().Single().Name);
             Assert.Equal(1009, manager.GetCompany().CompanyID);

@@ -107,7 +107,11 @@ namespace GalvaFen.Tests
             Assert.Equal(new[] { 1280m, 6m }, loyalty.GetClientChallenges().Select(c => c.Progress));
             var byTrophy = Assert.Single(loyalty.GetClientChallengesByTrophies(new List<long> { 12 }));
             Assert.Equal((Loyalty.challengeTypeEnum.COMPRA, 10m), (byTrophy.Type, byTrophy.Target));
-            Assert.Equal(6, loyalty.GetTransactionsWithItemsDetails().Count);
+            // Only asked with item details, each purchase comes with its lines.
+            var detailed = loyalty.GetTransactionsWithItemsDetails();
+            Assert.Equal((6, 42.50m), (detailed.Count, detailed[0].LINHAS.Sum(l => l.VALOR)));
+            Assert.Equal(("Bitoque", 2m, 19.00m), (detailed[0].LINHAS[0].DESCRICAO, detailed[0].LINHAS[0].QUANTIDADE, detailed[0].LINHAS[0].VALOR));
+            Assert.Null(loyalty.GetTransactions()[0].LINHAS);
         }
 
         [Fact]

@@ -230,6 +230,7 @@ namespace GalvaFen.Tests
             Assert.Equal((21.00m, false, 18m), (order.Total, order.Paid, (decimal)Server.ProductStore(1, 101)["Stock"]));
 
             var placed = manager.GetTransactionsHistory().First();
+            Assert.Equal((5L, (short)1), (placed.TransactionId, placed.StatusID));
             Assert.Equal(new[] { (101L, 2m, 19.00m), (103L, 1m, 2.00m) }, placed.Products.Select(p => (p.ProductId, p.Quantity, p.Total)));
             Assert.Equal(2, manager.GetTransaction(5, "3").Products.Count);
             Assert.Null(manager.GetTransaction(5, "1"));

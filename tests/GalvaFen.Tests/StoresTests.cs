@@ -64,6 +64,10 @@ namespace GalvaFen.Tests
             Assert.Equal(new long[] { 2 }, Ids(found.Stores));
             Assert.Equal(new long[] { 201, 202 }, found.Products.Select(p => p.product.ProductID));
             Assert.Equal(11.50m, found.Products[0].Price);
+            Assert.Equal(new[] { (3, "Vista rio") }, found.Stores.Single().StoreCharacteristics.Select(c => (c.CharacteristicOptionId, c.Name)));
+            // Before Ribeira's catalogue is loaded, the product is found to have no variants.
+            Assert.False(found.Products[0].IsModel());
+            Assert.Empty(found.Products[0].GetModelChilds());
         }
 
         [Fact]

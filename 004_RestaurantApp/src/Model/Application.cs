@@ -23,6 +23,8 @@ namespace RestaurantApp.Model
 
     public class ApplicationSection
     {
+        public long SectionID { get; set; }
+        public string Name { get; set; }
         public long? SectionParentID { get; set; }
     }
 

@@ -331,11 +331,13 @@ namespace RestaurantApp.Model
             // A product with a parent is a variant, so it can never itself be a model.
             if (product.ProductParentId != null) return false;
 
+            _manager.GetProducts(_manager.GetStore(this.productStore.StoreID));
             var children = _manager._PRODUCTS_[this.productStore.StoreID].Where((arg) => arg.product.ProductParentId == this.product.ProductID);
             return children != null && children.Count() > 0;
         }
         public List<SectionProductObject> GetModelChilds()
         {
+            _manager.GetProducts(_manager.GetStore(this.productStore.StoreID));
             return _manager._PRODUCTS_[this.productStore.StoreID].Where((arg) => arg.product.ProductParentId == this.product.ProductID).ToList();
         }
         public List<SectionProductCharacteristic> GetCharacteristics()

@@ -160,6 +160,8 @@ namespace RestaurantApp.Model
     /// </summary>
     public class CharacteristicOption
     {
+        public int CharacteristicOptionId { get; set; }
+        public string Name { get; set; }
         public long StoreId { get; set; }
     }
 

@@ -8,6 +8,8 @@ namespace RestaurantApp.Model
     /// </summary>
     public class Transaction
     {
+        public long TransactionId { get; set; }
+        public short StatusID { get; set; }
         public long StoreID { get; set; }
         public DateTime Transaction_Date { get; set; }
         public List<TransactionItem> Products { get; set; }
