@@ -1,7 +1,7 @@
 // Stands in for the restaurant platform's API server (api/transaction/…): checks and prices a cart's
 // order from the store's catalogue (validate, validateWithLoyalty), places it (order, orderandpay;
-// the payment asked for stays unpaid; its resource lines become a booking), reads the client's orders back (get, history), gives a kiosk's
-// order to the client who scans it (SetClient), serves the stores' tables and their accumulators
+// the payment asked for stays unpaid; its resource lines become a booking), reads the client's
+// orders back (get, history), gives a kiosk's order to the client who scans it (SetClient), serves the stores' tables and their accumulators
 // (table details, accumulator details, the bill asked for), and activates a shopping's codes
 // (api/client/logistic/activatecode/…), at the paths the client library's Cart and Manager use.
 using System;
@@ -133,10 +133,6 @@ namespace ApiServer
             return Json(reply);
         }
 
-        /// <summary>
-        /// Records the order, priced, takes its products' stock and puts it on its table's bill;
-        /// payment asks for a payment with the order's method and total, which stays unpaid.
-        /// </summary>
         static async Task<IResult> Place(HttpContext c, bool payment)
         {
             var order = await Body(c.Request);
@@ -144,7 +140,12 @@ namespace ApiServer
             return refusal ?? Json(reply);
         }
 
-        /// <summary>The order placed for the date (a reservation's order is placed for the reservation's); its reply, or the refusal.</summary>
+        /// <summary>
+        /// Records the order, priced for the date (a reservation's order, for the reservation's),
+        /// takes its products' stock, puts it on its table's bill and books its resource lines;
+        /// payment asks for a payment with the order's method and total, which stays unpaid. The
+        /// reply, or null with the refusal.
+        /// </summary>
         internal static JObject Place(HttpContext c, JObject order, bool payment, DateTime date, out IResult refusal)
         {
             var (store, client, refused) = Caller(c, order);
