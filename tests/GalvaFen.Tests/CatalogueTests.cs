@@ -21,7 +21,7 @@ namespace GalvaFen.Tests
             var store = manager.GetStore(1);
 
             var products = manager.GetProducts(store);
-            Assert.Equal(new long[] { 101, 102, 103, 104, 105, 106, 107 }, Ids(products));
+            Assert.Equal(new long[] { 101, 102, 103, 104, 105, 106, 107, 206, 207 }, Ids(products));
             var bitoque = products[0];
             Assert.Equal("Bitoque", bitoque.productTranslation.Name);
             Assert.Equal(9.50m, bitoque.Price);
@@ -55,13 +55,13 @@ namespace GalvaFen.Tests
             var manager = NewManager();
             var store = manager.GetStore(1);
             // Both read before the catalogue is loaded.
-            Assert.Equal(new long[] { 14, 11, 12, 13 }, manager.GetAllFamilies(1).Select(f => f.productFamily.ProductFamilyID));
+            Assert.Equal(new long[] { 14, 11, 12, 13, 23 }, manager.GetAllFamilies(1).Select(f => f.productFamily.ProductFamilyID));
             var other = NewManager();
             other.GetStore(1);
             Assert.Equal(new long[] { 101, 102 }, Ids(other.GetProductForFamily(11, 1)));
 
             var families = manager.GetProductFamilies(store);
-            Assert.Equal(new long[] { 14, 11, 12, 13 }, families.Select(f => f.productFamily.ProductFamilyID));
+            Assert.Equal(new long[] { 14, 11, 12, 13, 23 }, families.Select(f => f.productFamily.ProductFamilyID));
             Assert.Equal(new long[] { 103, 104 }, Ids(families[2].Products));
             // Draught beer is not sold to take away; the juice is sold out.
             Assert.Equal(new long[] { 104 }, Ids(manager.GetProductFamilies(store, deliveryType: (int)Cart.DeliveryTypeEnum.TakeAway)[2].Products));

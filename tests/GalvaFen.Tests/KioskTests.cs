@@ -46,6 +46,17 @@ namespace GalvaFen.Tests
             Assert.Equal((206L, 207L, 0, true), (kiosk.TakeAwayFeeProductIds.Single(), kiosk.BagFeeProductIds.Single(), kiosk.RestaurantFeeProductIds.Count, kiosk.ConfigShowUnavailableProducts));
             Assert.Equal((3, 13), (kiosk.ProductsTemplates.Single().sectionProductsTemplateProducts.Count, (int)kiosk.KioskSuggestionFamily));
             Assert.Equal("galvafen/ads/outono-pt.png", (string)kiosk.MediaSchedules[0]["Path"]);
+            // Its fee products, sold at its own store, go on a take-away cart there and only there.
+            manager.GetProducts(manager.GetStore(1));
+            manager.CreateCart(1);
+            var cart = manager.CurrentCart;
+            cart.DeliveryType = Cart.DeliveryTypeEnum.TakeAway;
+            cart.Add(OrdersTests.Product(manager, 1, 101));
+            cart.CheckForAutoproducts(kiosk.TakeAwayFeeProductIds, kiosk.RestaurantFeeProductIds, kiosk.BagFeeProductIds);
+            Assert.Equal((3, 2, 9.90m), (cart.Lines.Count, cart.Lines.Count(l => l.DeliveryTax), cart.Total));
+            cart.DeliveryType = Cart.DeliveryTypeEnum.Restaurant;
+            cart.CheckForAutoproducts(kiosk.TakeAwayFeeProductIds, kiosk.RestaurantFeeProductIds, kiosk.BagFeeProductIds);
+            Assert.Equal((1, 9.50m), (cart.Lines.Count, cart.Total));
             manager.UpdateKioskStatus("{\"Printer\":\"ok\"}");
             Until(() => (string)Kiosk.Status?["Printer"] == "ok");
 
