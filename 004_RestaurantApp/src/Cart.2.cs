@@ -243,7 +243,8 @@ namespace RestaurantApp
             if (!product.productStore.Stock.HasValue && !product.product.MaxQuantityPerRequest.HasValue)
                 return 0; //Arcane conventio for infinite stock representation
             decimal quantity = this.Lines.Where(x => product.productStore.StockID != null ? x.Product.productStore.StockID == product.productStore.StockID : x.ProductId == product.product.ProductID).Sum(s => s.Quantity);
-            return product.productStore.Stock.Value - quantity;
+            // Without stock, the per-request limit is what is left to take.
+            return (product.productStore.Stock ?? product.product.MaxQuantityPerRequest).Value - quantity;
 
         }
 
@@ -342,8 +343,7 @@ namespace RestaurantApp
                     throw new System.Exception("Cart in payment");
 
                 // The last line is removed; when it belongs to a menu, its own child lines are
-                // removed by dropping the last entry of Lines each time, so those children must
-                // sit at the end of the list.
+                // removed with it.
                 var item = Lines[Lines.Count - 1];
                 removed = new List<RestaurantApp.Model.SectionProductObject>() { item.Product };
                 if (item.ParentId != null)
@@ -353,7 +353,7 @@ namespace RestaurantApp
                     foreach (var itemToRemove in Lines.Where(x => x.ParentId == item.Id).ToList())
                     {
                         itemToRemove.Remove();
-                        Lines.RemoveAt(Lines.Count - 1);
+                        Lines.Remove(itemToRemove);
                         if (this.SuggestionProductsPending.Count > 0)
                         {
                             foreach (var suggestionItem in this.SuggestionProductsPending.Where(x => x.Key.product.ProductID == itemToRemove.ProductId).ToList())

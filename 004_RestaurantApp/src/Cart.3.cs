@@ -199,37 +199,42 @@ namespace RestaurantApp
             }
             catch (HTTPException ex)
             {
-
-                // Error codes that are not matched below, and any other HTTP status, end as
-                // StoreCommunicationFailure.
-                if (ex.Code == HttpStatusCode.BadRequest || ex.Code == HttpStatusCode.NotFound)
+                try
                 {
-                    var wRet = JObject.Parse(ex.MessageException);
-                    int wErrorCode = (int)wRet["ErrorCode"];
+                    // Error codes that are not matched below, a body that is not JSON or has no
+                    // ErrorCode, and any other HTTP status, end as StoreCommunicationFailure.
+                    if (ex.Code == HttpStatusCode.BadRequest || ex.Code == HttpStatusCode.NotFound)
+                    {
+                        var wRet = JObject.Parse(ex.MessageException);
+                        int wErrorCode = (int)wRet["ErrorCode"];
 
-                    // This range is inclusive at both ends.
-                    if (wErrorCode >= 140 && wErrorCode <= 144)
-                        return ValidationResult.PaymentFailed;
+                        // This range is inclusive at both ends.
+                        if (wErrorCode >= 140 && wErrorCode <= 144)
+                            return ValidationResult.PaymentFailed;
 
-                    if (wErrorCode == 241)
-                        return ValidationResult.InvalidQRCode;
+                        if (wErrorCode == 241)
+                            return ValidationResult.InvalidQRCode;
 
-                    if (wErrorCode == 244)
-                        return ValidationResult.ProductNotAvailable;
+                        if (wErrorCode == 244)
+                            return ValidationResult.ProductNotAvailable;
+                    }
+                    if (ex.Code == HttpStatusCode.InternalServerError)
+                    {
+                        var wRet = JObject.Parse(ex.MessageException);
+                        int wErrorCode = (int)wRet["ErrorCode"];
+                        string wErrorMessage = (string)wRet["ErrorMessage"];
+
+                        // These checks compare the server's message text exactly, so any change
+                        // in its wording or spacing falls through to StoreCommunicationFailure.
+                        if (wErrorCode == 242 && wErrorMessage == "Produtos em falta")
+                            return ValidationResult.LoyaltyProductNotAvailable;
+
+                        if (wErrorCode == 242 && wErrorMessage == "Vale já utilizado.")
+                            return ValidationResult.LoyaltyVoucherUsed;
+                    }
                 }
-                if (ex.Code == HttpStatusCode.InternalServerError)
+                catch (Exception)
                 {
-                    var wRet = JObject.Parse(ex.MessageException);
-                    int wErrorCode = (int)wRet["ErrorCode"];
-                    string wErrorMessage = (string)wRet["ErrorMessage"];
-
-                    // These checks compare the server's message text exactly, so any change in its
-                    // wording or spacing falls through to StoreCommunicationFailure.
-                    if (wErrorCode == 242 && wErrorMessage == "Produtos em falta")
-                        return ValidationResult.LoyaltyProductNotAvailable;
-
-                    if (wErrorCode == 242 && wErrorMessage == "Vale já utilizado.")
-                        return ValidationResult.LoyaltyVoucherUsed;
                 }
                 return ValidationResult.StoreCommunicationFailure;
 
@@ -265,34 +270,42 @@ namespace RestaurantApp
             }
             catch (HTTPException ex) // discover errors
             {
-                if (ex.Code == HttpStatusCode.BadRequest)
+                // A body that is not JSON or has no ErrorCode ends as StoreCommunicationFailure.
+                try
                 {
-                    var jsonReader = new Newtonsoft.Json.JsonTextReader( new System.IO.StringReader(ex.MessageException));
-                    // Date parsing is turned off so date-like text inside the error body stays
-                    // exactly as the server sent it when ErrorObject is turned back into a string.
-                    jsonReader.DateParseHandling = Newtonsoft.Json.DateParseHandling.None;
-                    Newtonsoft.Json.Linq.JObject wRet;
-                    using (jsonReader)
-                        wRet = Newtonsoft.Json.Linq.JObject.Load(jsonReader);
-                    int wErrorCode = (int)wRet["ErrorCode"];
+                    if (ex.Code == HttpStatusCode.BadRequest)
+                    {
+                        var jsonReader = new Newtonsoft.Json.JsonTextReader( new System.IO.StringReader(ex.MessageException));
+                        // Date parsing is turned off so date-like text inside the error body
+                        // stays exactly as the server sent it when ErrorObject is turned back
+                        // into a string.
+                        jsonReader.DateParseHandling = Newtonsoft.Json.DateParseHandling.None;
+                        Newtonsoft.Json.Linq.JObject wRet;
+                        using (jsonReader)
+                            wRet = Newtonsoft.Json.Linq.JObject.Load(jsonReader);
+                        int wErrorCode = (int)wRet["ErrorCode"];
 
-                    if (wErrorCode >= 140 && wErrorCode <= 144)
-                        return ValidationResult.PaymentFailed;
+                        if (wErrorCode >= 140 && wErrorCode <= 144)
+                            return ValidationResult.PaymentFailed;
 
-                    if (wErrorCode == 241)
-                        return ValidationResult.InvalidQRCode;
+                        if (wErrorCode == 241)
+                            return ValidationResult.InvalidQRCode;
 
-					// The message stored for this code is the raw ErrorObject text, or null when
-					// the body has no ErrorObject.
-					if (wErrorCode == 243)
-					{
-                        string wMess = null;
-                        if (wRet.ContainsKey("ErrorObject"))
-                            wMess = wRet["ErrorObject"].ToString();
+						// The message stored for this code is the raw ErrorObject text, or null when
+						// the body has no ErrorObject.
+						if (wErrorCode == 243)
+						{
+                            string wMess = null;
+                            if (wRet.ContainsKey("ErrorObject"))
+                                wMess = wRet["ErrorObject"].ToString();
                         
-						LastValidationMessage = wMess;
-						return ValidationResult.MaxRerquests;
-					}
+							LastValidationMessage = wMess;
+							return ValidationResult.MaxRerquests;
+						}
+                    }
+                }
+                catch (Exception)
+                {
                 }
                 return ValidationResult.StoreCommunicationFailure;
             }

@@ -60,14 +60,15 @@ namespace RestaurantApp
 
         public string GetSeqrURL(PaymentMethodStore payMethod, DateTime date)
         {
-            // A minimum of null or zero means no minimum; below a positive minimum no order is
-            // placed and null is returned.
+            // A minimum of null or zero means no minimum; below a positive minimum, or when the
+            // order is not placed, null is returned.
             if (payMethod.MinimumValueForPurchases != null && payMethod.MinimumValueForPurchases > 0 && Total < payMethod.MinimumValueForPurchases)
                 return null;
             
             this.PayMethod = payMethod;
 
-            OrderAndPay(date);
+            if (OrderAndPay(date) != ValidationResult.OK)
+                return null;
 
             return Callback.Replace("HTTP", "seqr");
         }

@@ -562,14 +562,20 @@ namespace RestaurantApp
                 }
                 catch (HTTPException ex)
                 {
-                    if (ex.Code == HttpStatusCode.BadRequest)
+                    try
                     {
-                        JObject json2 = JObject.Parse(ex.MessageException);
-                        var errorCode = (int)json2["ErrorCode"];
-                        if (errorCode == 241) //COFI-The QR -Code submited is invalid
+                        if (ex.Code == HttpStatusCode.BadRequest)
                         {
-                            return ValidationResult.InvalidQRCode;
+                            JObject json2 = JObject.Parse(ex.MessageException);
+                            var errorCode = (int)json2["ErrorCode"];
+                            if (errorCode == 241) //COFI-The QR -Code submited is invalid
+                            {
+                                return ValidationResult.InvalidQRCode;
+                            }
                         }
+                    }
+                    catch
+                    {
                     }
                     
                     return ValidationResult.StoreCommunicationFailure;

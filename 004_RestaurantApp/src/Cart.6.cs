@@ -176,7 +176,7 @@ namespace RestaurantApp
                     if (ingredients.Length > 0)
                     {
                         ret += ",\"Ingredients\":[";
-                        ret += ingredients + "]},";
+                        ret += ingredients.TrimEnd(',') + "]},";
                         ingredients = "";
                     }
                     else
@@ -188,6 +188,8 @@ namespace RestaurantApp
 
             if (Resources != null && Resources.Count > 0)
             {
+                // The products array, when there is one, is closed first.
+                if (Lines?.Count > 0) ret = ret.TrimEnd(',') + "],";
                 ret += "\"Resources\":[";
                 foreach (var res in Resources)
                 {
@@ -219,7 +221,7 @@ namespace RestaurantApp
 
             }
             // Drops the trailing comma left by the last product, resource or scalar field and then
-            // closes the array, if one was opened, and the root object.
+            // closes the last array, if one was opened, and the root object.
             if (ret.EndsWith(",")) ret = ret.Substring(0, ret.Length - 1);
             ret += Lines?.Count > 0 || Resources?.Count > 0 ? "]}" : "}";
             return ret;
@@ -401,6 +403,7 @@ namespace RestaurantApp
             ItemsID = 0;
             LoyaltyCard = null;
             LoyaltyToken = null;
+            LoyaltyValueToRebate = null;
             LoyaltyVouchersToRebate = null;
             LoyaltyExtraInfo = null;
             LoyaltyPrint = "";

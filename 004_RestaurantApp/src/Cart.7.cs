@@ -86,7 +86,7 @@ namespace RestaurantApp
 
                     SectionProductObject _p = products.FirstOrDefault (query => query.product.ProductID == item.ProductId) ;
 
-                    if (_p.ProductPackagings?.Any() == true)
+                    if (_p?.ProductPackagings?.Any() == true)
                     {
                         IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && x.PackagingTax == true);
 

@@ -655,12 +655,13 @@ namespace RestaurantApp
             foreach (SectionProductObject o in products)
             {
                 newCartItem = new CartItem(currentID, o, quantity, null, currentMenu.ProductMenuID, 0, currentLevel, this, observations);
+                var addedItem = newCartItem;
 
                 Lines.Add(newCartItem);
 
                 newCartItem.CartItemChanged += (a, c) =>
                 {
-                    OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Modified, newCartItem));
+                    OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Modified, addedItem));
                 };
 
                 OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Added, newCartItem));

@@ -19,7 +19,7 @@ namespace RestaurantApp {
 		private long resourceMatrixID;
 
 		public long ResourceMatrixID {
-			get { return this.resourceMatrix.ResourceMatrixID; }
+			get { return this.resourceMatrix?.ResourceMatrixID ?? this.resourceMatrixID; }
 			set { this.resourceMatrixID = value; }
 		}
 
@@ -28,7 +28,7 @@ namespace RestaurantApp {
 		private long resourcePeriodID;
 
 		public long ResourcePeriodID {
-			get { return this.ResourcePeriod.ResourcePeriodID; }
+			get { return this.ResourcePeriod?.ResourcePeriodID ?? this.resourcePeriodID; }
 			set { this.resourcePeriodID = value; }
 		}
 
@@ -65,7 +65,7 @@ namespace RestaurantApp {
 			get {
 				decimal Extra = 0;
 				if (Extras != null && Extras.Count > 0) {
-					Extra = Extras.Select(x => x.Resource.Price.Value * x.Quantity).Sum();
+					Extra = Extras.Select(x => x.Resource.Price.GetValueOrDefault() * x.Quantity).Sum();
 				}
 
 				decimal Val = 0;

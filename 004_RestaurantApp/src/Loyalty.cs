@@ -266,7 +266,8 @@ namespace RestaurantApp
                 // also saves this card to the key chain and makes it the current client.
                 var card = GetCardInfo(accessToken);
 
-                SetPassword(userRegister.Password, accessToken);
+                if (card == null || !SetPassword(userRegister.Password, accessToken))
+                    return false;
 
                 // Consents are overwritten only when the caller supplied at least one of the two
                 // flags. A flag that is absent next to one that is present becomes false, not left
@@ -289,12 +290,10 @@ namespace RestaurantApp
                     // server should apply.
                     card.APLICAR_RGPD = true;
 
-                    UpdateCardInfo(card);
+                    if (!UpdateCardInfo(card))
+                        return false;
                 }
 
-                // This returns true even if reading the card, setting the password or updating it
-                // failed, because those calls report failure through their return values, which
-                // are not checked here.
                 return true;
             }
             //Se não existe tenta criar
@@ -603,15 +602,18 @@ namespace RestaurantApp
                 if (!registred)
                 {
                     // A card with no app user gets a generated account. The username is "_"
-                    // followed by the current tick count and the password is the tick count. The
-                    // app user is then signed in again through the card token.
+                    // followed by the current tick count and the password is random. The app user
+                    // is then signed in again through the card token.
+                    var secret = new byte[16];
+                    using (var random = System.Security.Cryptography.RandomNumberGenerator.Create())
+                        random.GetBytes(secret);
                     var register = new UserLoginRegister()
                     {
                         Username = "_" + DateTime.Now.Ticks.ToString(),
                         LoyaltyCard = cardAndToken.CodCard,
                         LoyaltyCardToken = cardAndToken.AccessToken,
                         PhoneNumber = username,
-                        Password = DateTime.Now.Ticks.ToString(),
+                        Password = Convert.ToBase64String(secret),
                     };
 
                     Manager.UserRegister(register);
@@ -1174,13 +1176,12 @@ namespace RestaurantApp
             {
                 // The error body is expected to be JSON with an ErrorCode that maps onto
                 // ActiveVoucherResult (1 means an invalid number, 2 a code already used, 3 the
-                // limit exceeded). If the body is not JSON, Parse throws inside this catch, and
-                // that exception is not handled here.
-                var errorObj = JObject.Parse(httpexception.MessageException);
+                // limit exceeded).
                 try
                 {
-                    // If the ErrorCode is missing or is not an integer, the method falls back to
-                    // Error.
+                    // If the body is not JSON, or the ErrorCode is missing or is not an integer,
+                    // the method falls back to Error.
+                    var errorObj = JObject.Parse(httpexception.MessageException);
                     return (ActiveVoucherResult)(int)errorObj["ErrorCode"];
                 }
                 catch

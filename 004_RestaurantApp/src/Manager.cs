@@ -1306,7 +1306,8 @@ namespace RestaurantApp
             {
                 if (!String.IsNullOrEmpty(userRegister.LoyaltyCard) && String.IsNullOrEmpty(userRegister.LoyaltyCardToken))
                 {
-                    LoyaltyManager.RegisterUser(userRegister, out customerID, autoCreateLoyaltyCard, loyaltyCardLowerLimit, loyaltyCardHightLimit);
+                    if (!LoyaltyManager.RegisterUser(userRegister, out customerID, autoCreateLoyaltyCard, loyaltyCardLowerLimit, loyaltyCardHightLimit))
+                        return Model.UserLogin.UserRegisterResult.ERROR;
                     userRegister.LoyaltyCardToken = LoyaltyManager.Client.AccessToken;
                     userRegister.Username = DateTime.Now.Ticks.ToString();
                 }

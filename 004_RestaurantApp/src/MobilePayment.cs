@@ -112,8 +112,7 @@ namespace RestaurantApp
 
 
         /// <summary>
-        /// Blocking call. Any failure is swallowed, so when the payment is not sent,
-        /// PaymentCompleted is simply never raised.
+        /// Blocking call. When the payment is not sent, PaymentCompleted is raised with NOK.
         /// </summary>
         public void sendMBWAYPayment(string phoneNumber)
         {
@@ -136,12 +135,15 @@ namespace RestaurantApp
                     // Stored so the confirmation request that follows can name this document.
                     MPSDocumentId = (long)result["documentId"];
                     GetPaymentConfirmation("getPaymentConfirmationMBWAY");
+                    return;
                 }
             }
             catch (Exception ex)
             {
 
             }
+            PaymentStatus = PaymentStatusEnum.NOK;
+            OnPaymentCompleted(EventArgs.Empty);
         }
 
         public void GetSEQRPaymentConfirmation()
@@ -177,6 +179,7 @@ namespace RestaurantApp
                     // The status is set before the event fires, so handlers can read it.
                     PaymentStatus = (PaymentStatusEnum)intPaymentStatus;
                     OnPaymentCompleted(EventArgs.Empty);
+                    return;
                 }
             }
             catch (Exception ex)
@@ -184,7 +187,9 @@ namespace RestaurantApp
 
             }
 
-
+            // A confirmation that fails or cannot be read completes as not paid.
+            PaymentStatus = PaymentStatusEnum.NOK;
+            OnPaymentCompleted(EventArgs.Empty);
         }
 
         /// <summary>

@@ -202,9 +202,9 @@ namespace RestaurantApp
                         return cardCode;
                     }
 
-                    // The result starts with a value from the series table chosen by key, followed
-                    // by one digit for each of the 7 digits.
-                    string codeCard = mKeys[key].ToString();
+                    // The result starts with a value from the series table chosen by key, as two
+                    // digits (3 gives "03"), followed by one digit for each of the 7 digits.
+                    string codeCard = mKeys[key].ToString("00");
                     
                     for (int i = 0; i < number.Length; i++)
                     {
@@ -220,8 +220,7 @@ namespace RestaurantApp
                         codeCard += mOrder[int.Parse(n)].ToString();
                     }
 
-                    // Only a 9-character result is accepted, so a one-digit table value gives 8
-                    // characters and the input comes back unchanged.
+                    // Only a 9-character result is accepted.
                     return codeCard.Length == 9 ? perfix + codeCard : cardCode;
                 }
                 else

@@ -79,9 +79,9 @@ namespace RestaurantApp.Model
                 // cannot be read, the code falls through to "Unknown error".
                 if (ex.Code == System.Net.HttpStatusCode.NotFound && !string.IsNullOrEmpty(ex.MessageException))
                 {
-                    var result = JObject.Parse(ex.MessageException);
                     try
                     {
+                        var result = JObject.Parse(ex.MessageException);
                         int code = int.Parse(result["code"].ToString());
                         return new AlticePayNewCardResponse()
                         {

@@ -90,9 +90,9 @@ namespace RestaurantApp.Model
                         temp = list[i];
                         continue;
                     }
-                    // A change in hours closes the run that began at currentIndex and ended at i -
-                    // 1.
-                    if (temp.TimeOpen != list[i].TimeOpen || temp.WorkingTime != list[i].WorkingTime)
+                    // A change in hours, or a closed day in between, closes the run that began at
+                    // currentIndex and ended at i - 1.
+                    if (temp.TimeOpen != list[i].TimeOpen || temp.WorkingTime != list[i].WorkingTime || list[i].DayOfWeek > list[i - 1].DayOfWeek + 1)
                     {
                         timeFinish = new TimeSpan(0, temp.WorkingTime, 0);
                         // The run holds only one day, so it is written without a range.

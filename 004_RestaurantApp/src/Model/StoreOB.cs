@@ -207,13 +207,12 @@ namespace RestaurantApp.Model
                     // as it is.
                     url = "api/query/SearchStores?curretnLat={0}&curretnLon={1}&filterName={2}&filterLocation={3}&radius={4}&top={5}&languageID={6}&isTakeAway={7}";
                     // Comma decimal separators in some cultures are replaced so the coordinates
-                    // reach the server as e.g. "38.7". The name and location text are not
-                    // URL-encoded.
-                    url = string.Format(url, currentLocation.lat.ToString().Replace(',', '.'), currentLocation.lng.ToString().Replace(',', '.'), content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
+                    // reach the server as e.g. "38.7".
+                    url = string.Format(url, currentLocation.lat.ToString().Replace(',', '.'), currentLocation.lng.ToString().Replace(',', '.'), System.Net.WebUtility.UrlEncode(content), System.Net.WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
                 }else
                 {
                     url = "api/query/SearchStores?filterName={0}&filterLocation={1}&radius={2}&top={3}&languageID={4}&isTakeAway={5}";
-                    url = string.Format(url, content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
+                    url = string.Format(url, System.Net.WebUtility.UrlEncode(content), System.Net.WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID, isTakeAway);
                 }
                 StoreResult result = await manager.http.GetRestResponseAsync<StoreResult>(url);
                 return StoreOB.Convert(manager, result);
@@ -233,12 +232,12 @@ namespace RestaurantApp.Model
                 if (currentLocation != null)
                 {
                     url = "api/query/SearchProductsAndStores?curretnLat={0}&curretnLon={1}&filterName={2}&filterLocation={3}&radius={4}&top={5}&languageID={6}";
-                    url = string.Format(url, currentLocation.lat.ToString().Replace(',', '.'), currentLocation.lng.ToString().Replace(',', '.'), content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID);
+                    url = string.Format(url, currentLocation.lat.ToString().Replace(',', '.'), currentLocation.lng.ToString().Replace(',', '.'), System.Net.WebUtility.UrlEncode(content), System.Net.WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID);
                 }
                 else
                 {
                     url = "api/query/SearchProductsAndStores?filterName={0}&filterLocation={1}&radius={2}&top={3}&languageID={4}";
-                    url = string.Format(url, content, filterLocation, radius, top, manager.CurrentLanguage.LanguageID);
+                    url = string.Format(url, System.Net.WebUtility.UrlEncode(content), System.Net.WebUtility.UrlEncode(filterLocation), radius, top, manager.CurrentLanguage.LanguageID);
                 }
                 StoresAndProducts storesAndProds = new StoresAndProducts();
                 StoresAndProductsResult result = await manager.http.GetRestResponseAsync<StoresAndProductsResult>(url);
