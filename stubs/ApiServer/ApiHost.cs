@@ -57,7 +57,7 @@ namespace ApiServer
                 {
                     await next(context);
                 }
-                catch (JsonReaderException ex)
+                catch (Exception ex) when (ex is JsonReaderException || ex is System.Text.Json.JsonException)
                 {
                     await Error(StatusCodes.Status400BadRequest, "The body is not valid JSON: " + ex.Message).ExecuteAsync(context);
                 }
@@ -119,12 +119,16 @@ namespace ApiServer
 
         /// <summary>
         /// The request's JSON body, whichever serializer wrote it ("\/Date(…)\/" dates included);
-        /// an empty object when there is none.
+        /// an empty object when there is none. A body that is not strict JSON (a trailing comma,
+        /// which Json.NET alone lets through) is refused.
         /// </summary>
         internal static async Task<JObject> Body(HttpRequest request)
         {
             var text = await new StreamReader(request.Body).ReadToEndAsync();
-            return string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            if (string.IsNullOrWhiteSpace(text))
+                return new JObject();
+            using (System.Text.Json.JsonDocument.Parse(text)) { }
+            return JObject.Parse(text);
         }
 
         internal static string Query(HttpContext context, string name)

@@ -52,6 +52,8 @@ namespace GalvaFen.Tests
             var francesinha = cart.Add(OrdersTests.Product(manager, 2, 201));
             // The beer goes with the francesinha: it is no packaging of it.
             cart.Add(OrdersTests.Product(manager, 2, 203)).LinkedLineId = francesinha.Id;
+            // A line priced by the caller, of a product the store does not list.
+            cart.Add(Product(10), 1.00m);
             Assert.True(cart.NeedsProductsPackaging());
             cart.CheckProductPackaging();
             Assert.Equal(206, cart.Lines.Single(l => l.PackagingTax).ProductId);
@@ -71,6 +73,28 @@ namespace GalvaFen.Tests
             cart.RebateLoyaltyAllPrizes();
             Assert.True(cart.RebateLoyaltyAllPrizes());
             Assert.Equal(new[] { "1" }, cart.LoyaltyPrizesToRebate);
+
+            // A money rebate is not carried into the next order.
+            cart.RebateLoyaltyMoney(2.00m);
+            cart.Clean();
+            Assert.Null(cart.LoyaltyValueToRebate);
+        }
+
+        [Fact]
+        public void MenuChoicesAddedTogether_EachNamesItsOwnLineWhenChanged()
+        {
+            // Alfama's set menu, its drink level taking two.
+            ApiServer.ApiHost.State.CatalogueRows("MenuLevels").Where(l => (int)l["Level"] == 2).ToList().ForEach(l => l["MaxProducts"] = 2);
+            var cart = CartAt(1, out var manager, false);
+            cart.Add(OrdersTests.Product(manager, 1, 107), 1, out List<SectionProductObject> choices, out _);
+            cart.Add(choices[0], 1, out choices, out _);
+            cart.Add(choices, 1, out _, out _, out _, out _);
+            var changed = new List<CartItem>();
+            cart.CartChanged += (sender, e) => changed.Add(e.CartItemChanged);
+
+            var beer = cart.Lines.Single(l => l.ProductId == 103);
+            beer.Quantity = 2;
+            Assert.Same(beer, changed.Single());
         }
 
         [Fact]
@@ -81,8 +105,10 @@ namespace GalvaFen.Tests
             var table = new RestaurantApp.Model.ResourceMatrix { ResourceMatrixID = 11, Resource = new ResourceObject { ResourcesPeriod = new List<RestaurantApp.Model.ResourcePeriod> { period } }, Zone = new RestaurantApp.Model.ResourceZone() };
             var line = cart.Add(table, period, DateTime.Today.AddDays(1), DateTime.Today.AddDays(1));
             line.AddExtra(new CartResourceExtra { Resource = new ResourceExtra { Price = 2.00m }, Quantity = 1 });
+            // An extra with no price set counts as free.
+            line.AddExtra(new CartResourceExtra { Resource = new ResourceExtra(), Quantity = 1 });
             line.Discount = 10;
-            Assert.Equal((1.80m, 9.00m), (line.Extras.Single().Price, cart.Total));
+            Assert.Equal((1.80m, 9.00m), (line.Extras[0].Price, cart.Total));
         }
 
         private static SectionProductObject Product(long id)

@@ -45,6 +45,13 @@ namespace GalvaFen.Tests
             Assert.Equal("Rui Costa", loyalty.GetClientName());
             loyalty.LoadSavedCard();
             Assert.Equal(token, loyalty.Client.AccessToken);
+            // The card has no app user yet: logging in with it creates one, whose password is
+            // not the time in its name.
+            Assert.True(NewManager().LoyaltyManager.Login("961234567", "Segredo1"));
+            var client = Server.Clients.Single(c => c.ExternalCardID == loyalty.Client.CodCartao);
+            Assert.DoesNotContain(client.Username.Substring(1, 10), client.Password);
+            // Registering the demo card's phone again with no password is refused.
+            Assert.False(loyalty.RegisterUser(new UserLoginRegister { PhoneNumber = DemoPhone, Password = "" }, out _));
             loyalty.Logout();
             Assert.Null(loyalty.Client);
             Assert.Null(loyalty.GetClientName());

@@ -15,6 +15,14 @@ namespace GalvaFen.Tests
     public class MiscTests : ServerTest
     {
         [Fact]
+        public void MaskCardCode_MasksEveryNineDigitCard()
+        {
+            // The key is drawn at random, and some keys pick a one-digit value of the series.
+            for (var i = 0; i < 100; i++)
+                Assert.Matches("^GF[0-9]{9}$", Utils.MaskCardCode("910000017", "GF"));
+        }
+
+        [Fact]
         public void Chat_ASentMessage_ReadsBackAfterTheThingsMessages()
         {
             var manager = NewManager();

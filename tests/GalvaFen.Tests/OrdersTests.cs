@@ -113,6 +113,7 @@ namespace GalvaFen.Tests
             var restored = CartAt(1, out _, false);
             foreach (var line in JsonConvert.DeserializeObject<List<CartResourceItem>>(saved))
             {
+                Assert.Equal((11L, 2L), (line.ResourceMatrixID, line.ResourcePeriodID));
                 line.Load(restored);
                 restored.Resources.Add(line);
             }

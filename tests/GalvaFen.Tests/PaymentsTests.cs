@@ -54,6 +54,9 @@ namespace GalvaFen.Tests
 
             cart = PayingCart(out _);
             Assert.Equal(Page(4, "seqr"), cart.GetSeqrURL(Method(9), Tomorrow1pm));
+            // Paid, the order takes no other payment and there is no page to give.
+            Server.MarkPaid(cart.TransactionId.Value);
+            Assert.Null(cart.GetSeqrURL(Method(9), Tomorrow1pm));
             cart = PayingCart(out _);
             Assert.Equal(Page(5), cart.OrderAndPayAlticePay(Method(11), new CreditCard { CustomerId = "altice-1" }, Tomorrow1pm));
             Assert.Equal((11, "altice-1"), (Server.Payments.Last().PaymentCode, Server.Payments.Last().Token));

@@ -70,6 +70,8 @@ namespace GalvaFen.Tests
             cart.SetRestaurant();
             var day = DateTime.Today.AddDays(3);
             cart.Add(Terrace(13, 2, out var dinner), dinner, day, day.AddDays(1));
+            // A product ordered with it.
+            cart.Add(OrdersTests.Product(manager, 1, 101));
 
             Assert.Equal(Cart.ValidationResult.OK, cart.OrderAndPay(DateTime.Today.AddDays(1).AddHours(13)));
 

@@ -63,6 +63,8 @@ namespace GalvaFen.Tests
             var found = StoreOB.SearchStoresAndProducts(manager, "francesinha", null, null).Result;
             Assert.Equal(new long[] { 2 }, Ids(found.Stores));
             Assert.Equal(new long[] { 201, 202 }, found.Products.Select(p => p.product.ProductID));
+            // The whole text is searched, not what comes before the ampersand.
+            Assert.Empty(StoreOB.SearchStoresAndProducts(manager, "bitoque & batatas", null, null).Result.Products);
             Assert.Equal(11.50m, found.Products[0].Price);
             Assert.Equal(new[] { (3, "Vista rio") }, found.Stores.Single().StoreCharacteristics.Select(c => (c.CharacteristicOptionId, c.Name)));
             // Before Ribeira's catalogue is loaded, the product is found to have no variants.
@@ -122,6 +124,17 @@ namespace GalvaFen.Tests
 
             Assert.True(noite.isOpenOnDate(sunday.AddHours(3)));
             Assert.False(noite.isOpenOnDate(sunday.AddHours(9)));
+        }
+
+        [Fact]
+        public void BusinessHoursText_GroupsDaysInARow_NotAcrossAClosedDay()
+        {
+            // Alfama opens at 08:00 for 16 hours every day; here it closes on Tuesdays.
+            ApiServer.ApiHost.State.Stores.Single(s => s.StoreID == 1).BusinessHours.RemoveAll(h => h.DayOfWeek == 2);
+            string Day(int day) => new DateTime(2016, 5, day + 1).ToString("ddd");
+
+            Assert.Equal(new[] { Day(0) + " a " + Day(1) + " : 08:00 - 00:00", Day(3) + " a " + Day(6) + " : 08:00 - 00:00" },
+                StoreBusinessHour.getString(NewManager().GetStore(1).StoreBusinessHour, null));
         }
 
         static IEnumerable<long> Ids(IEnumerable<StoreObject> stores)
