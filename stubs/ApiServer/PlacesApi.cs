@@ -330,9 +330,10 @@ namespace ApiServer
             return 6371000 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
 
+        /// <summary>The text's words: what lies between spaces, commas and ampersands.</summary>
         static IEnumerable<string> Words(string text)
         {
-            return (text ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return (text ?? "").Split(new[] { ' ', ',', '&' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>Where word is in text, ignoring case and accents; -1 when it is not.</summary>

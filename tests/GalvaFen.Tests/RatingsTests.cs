@@ -88,6 +88,8 @@ namespace GalvaFen.Tests
             var details = (await GooglePlaces.GetPlaceDetails(prediction.place_id)).result;
             Assert.Equal(("GalvaFen Alfama", 4.5f, 38.7116), (details.name, details.rating, details.geometry.location.lat));
             Assert.Equal("Ana Lopes", details.reviews.Single().author_name);
+            // Text with an ampersand reaches the service whole.
+            Assert.Equal("ChIJgalvafenRibeira02", Assert.Single((await new GooglePlaces().SearchLocations("Porto & Ribeira", "pt")).predictions).place_id);
         }
 
         [Fact]
@@ -97,6 +99,7 @@ namespace GalvaFen.Tests
             Assert.Equal((41.1579, -8.6291), (porto.lat, porto.lng));
             Assert.Null(await GooglePlaces.GetCoordinates(""));
             Assert.Null(GooglePlaces.GetBounds(""));
+            Assert.Equal(38.7116, (await GooglePlaces.GetCoordinates("Lisboa & Alfama")).lat);
 
             var here = await new GooglePlaces().getLocal();
             Assert.True(here.isWithin(GooglePlaces.GetBounds("Lisboa")));

@@ -261,9 +261,9 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		{
 			string sResult = null;
 			if (country == null )
-				sResult = await fnDownloadString(strAutoCompleteGoogleApi + location + "&key=" + strGoogleApiKey);
+				sResult = await fnDownloadString(strAutoCompleteGoogleApi + Uri.EscapeDataString(location) + "&key=" + strGoogleApiKey);
 			else
-				sResult = await fnDownloadString(strAutoCompleteGoogleApi + location + "&key=" + strGoogleApiKey + "&components=country:" + country);
+				sResult = await fnDownloadString(strAutoCompleteGoogleApi + Uri.EscapeDataString(location) + "&key=" + strGoogleApiKey + "&components=country:" + country);
 			return Utils.Deserialize<GoogleMapPlaceClass>(sResult);
 		}
 		#endregion
@@ -309,7 +309,7 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		{
 			StringBuilder sbGedoCoding = new StringBuilder();
 			sbGedoCoding.Append(strGeoCodingUrl);
-			sbGedoCoding.Append("&address=").Append(place);
+			sbGedoCoding.Append("&address=").Append(Uri.EscapeDataString(place));
 			string sResult = await fnDownloadString(sbGedoCoding.ToString());
 			return Utils.Deserialize<GeoCodeJSONClass>(sResult);
 		}
