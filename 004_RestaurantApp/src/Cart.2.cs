@@ -151,9 +151,9 @@ namespace RestaurantApp
                                 {
                                 manager.CurrentCart.Add(prod, item.Quantity, ingredients: item.ProductIngredients);
 
-                                    foreach (var subProd in subProds)
+                                    for (int i = 0; i < subProds.Count(); i++)
                                     {
-                                        manager.CurrentCart.Add(subProd.Product, item.Quantity, ingredients: subProd.ProductIngredients);
+                                        manager.CurrentCart.Add(levels[i].Products.Where(x => x.product.ProductID == subProds[i].ProductId).FirstOrDefault(), item.Quantity, ingredients: subProds[i].ProductIngredients);
                                 }
                                 }
                             }

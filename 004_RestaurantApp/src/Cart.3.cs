@@ -145,7 +145,7 @@ namespace RestaurantApp
 
                 // Only the first delivery cost is used, and a line is added only when that cost is
                 // positive.
-                if (Store.DeliveryCosts != null && Store.DeliveryCosts[0].Cost > 0)
+                if (Store.DeliveryCosts?.Count > 0 && Store.DeliveryCosts[0].Cost > 0)
                     Add(productToInclude, Store.DeliveryCosts[0].Cost.Value);
             }
         }

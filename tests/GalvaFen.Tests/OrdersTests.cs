@@ -92,6 +92,11 @@ namespace GalvaFen.Tests
             cart.CleanSlot();
             cart.SetDelivery();
             Assert.Equal((14.00m, 2.50m), (cart.Total, cart.Lines.Last().PVPvalue));
+            // Without delivery costs the store adds no fee line.
+            Server.Stores.Single(s => s.StoreID == 2).DeliveryCosts.Clear();
+            var noCost = CartAt(2, out _);
+            noCost.SetDelivery();
+            Assert.Empty(noCost.Lines);
 
             // Dinner takes orders from 20 €.
             cart.SetDelivery(address, Tomorrow1pm.AddHours(7), null, new DeliverySlotsAvailable { DeliverySlotTypeId = 2, DeliveryProductId = 900 }, "Marta", null, null);
@@ -296,6 +301,12 @@ namespace GalvaFen.Tests
             manager.CreateCart(1);
             Assert.True(Cart.CopyCart(manager, manager.GetStore(1), lines));
             Assert.Equal(13.50m, manager.CurrentCart.Total);
+            // Into the cart of a Manager in English, each line holds that Manager's product.
+            var english = NewManager();
+            english.SetLanguage(2);
+            english.CreateCart(1);
+            Assert.True(Cart.CopyCart(english, english.GetStore(1), lines));
+            Assert.Equal(new[] { "Alfama set menu", "Veal steak with egg", "Draught beer" }, english.CurrentCart.Lines.Select(l => l.Product.productTranslation.Name));
         }
 
         [Fact]
