@@ -271,18 +271,20 @@ namespace RestaurantApp
         {
             try
             {
-                // The status is set to PaymentOK before the server call and is not rolled back if
-                // the call or the parse fails, yet false is still returned.
-                StatusCart = StatusCartEnum.PaymentOK;
+                // The status is PaymentOK only when the server answers the payment paid; a payment
+                // not paid, or a call or parse that fails, leaves it PaymentNotOK.
+                StatusCart = StatusCartEnum.PaymentNotOK;
                 var jsonResultStr = manager.http.postRestResponse("api/transaction/payment/mbconfirmation?identifier=" + ResponseToken + "&transactionPaymentId=" + CurrentPaymentId.ToString() + "&processID=" + processID.ToString(), null, false);
                 var result = JObject.Parse(jsonResultStr);
 
                 // A missing key in the response throws here, and the method then returns false.
-                var paid = result["Paid"].ToString();
+                var paid = (bool)result["Paid"];
                 var latestResultCode = result["LatestResultCode"].ToString();
                 ShortTransactionId = result["ShortTransactionId"].ToString();
 
-                return true;
+                if (paid)
+                    StatusCart = StatusCartEnum.PaymentOK;
+                return paid;
             }
             catch
             {
@@ -294,15 +296,17 @@ namespace RestaurantApp
         {
             try
             {
-                // The status is set to PaymentOK before the server confirms, the same as the MB
-                // confirmation.
-                StatusCart = StatusCartEnum.PaymentOK;
+                // The status is PaymentOK only when the server answers the payment paid, the same as
+                // the MB confirmation.
+                StatusCart = StatusCartEnum.PaymentNotOK;
                 var jsonResultStr = manager.http.postRestResponse("api/transaction/payment/KioskConfirmation?identifier=" + ResponseToken + "&transactionPaymentId=" + CurrentPaymentId.ToString() + "&processID=" + processID.ToString(), null, false);
                 var result = Utils.Deserialize<PaymentStatusResponse>(jsonResultStr);
 
                 TransactionId = result.TransactionId;
 
-                return true;
+                if (result.Paid)
+                    StatusCart = StatusCartEnum.PaymentOK;
+                return result.Paid;
             }
             catch
             {

@@ -84,10 +84,14 @@ namespace GalvaFen.Tests
             var cart = PayingCart(out var manager);
             cart.OrderAndPayMB(Method(4), Tomorrow1pm);
             Assert.Equal(StatusCartEnum.PaymentOK, cart.StatusCart);
-            Assert.True(cart.ConfirmMBPayment(5501));
-            Assert.Equal((5501L, false), (Server.Payments.Last().ProcessID, Server.Payments.Last().Paid));
-            Assert.True(cart.ConfirmKioskPayment(5502));
+            // Unpaid, the confirmations say so; paid, they mark the cart paid.
+            Assert.False(cart.ConfirmMBPayment(5501));
+            Assert.Equal((5501L, false, StatusCartEnum.PaymentNotOK), (Server.Payments.Last().ProcessID, Server.Payments.Last().Paid, cart.StatusCart));
+            Assert.False(cart.ConfirmKioskPayment(5502));
             Assert.Equal(5502L, Server.Payments.Last().ProcessID);
+            Server.MarkPaid(cart.TransactionId.Value);
+            Assert.True(cart.ConfirmMBPayment(5501) && cart.ConfirmKioskPayment(5502));
+            Assert.Equal(StatusCartEnum.PaymentOK, cart.StatusCart);
 
             cart = PayingCart(out _);
             Assert.Equal(ValidationResult.OK, cart.OrderAndPayStoreCash(Method(2), 20, Tomorrow1pm));
