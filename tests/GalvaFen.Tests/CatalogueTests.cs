@@ -119,9 +119,12 @@ namespace GalvaFen.Tests
             server.CatalogueRows("Products").Single(p => (long)p["ProductID"] == 101)["ProductionTimeType"] = 2;
             // The next run in a day, two hours and five and a half minutes.
             server.ProductStore(1, 101)["ProductionNextTime"] = DateTime.Now.AddMinutes(24 * 60 + 125.5);
+            server.CatalogueRows("Products").Single(p => (long)p["ProductID"] == 102)["ProductionTimeType"] = 2;
             var manager = NewManager();
 
             Assert.Equal(24 * 60 + 125, manager.GetProduct(manager.GetStore(1), 101).GetTimeToReady());
+            // One with no next run set has no time to give.
+            Assert.Null(manager.GetProduct(manager.GetStore(1), 102).GetTimeToReady());
         }
 
         [Fact]

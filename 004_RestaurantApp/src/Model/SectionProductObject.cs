@@ -301,8 +301,8 @@ namespace RestaurantApp.Model
             else
             {
                 // The whole gap in minutes; a gap of 1 day 2 h 5 min gives 1565. Seconds are
-                // dropped, so 30 s gives 0.
-                if (product.productStore.ProductionNextTime.Value > DateTime.Now)
+                // dropped, so 30 s gives 0. No next time gives null.
+                if (product.productStore.ProductionNextTime > DateTime.Now)
                     return (int)product.productStore.ProductionNextTime.Value.Subtract(DateTime.Now).TotalMinutes;
                 return null;
             }
