@@ -20,6 +20,7 @@ namespace RestaurantApp
         List<StoreL> stores;
         List<BrandL> Brands;
         CardStatistic _cardStatistic;
+        CardStatistic _cardStatisticDiscounts;
         VouchersObject _vouchersObject;
 
         HTTPUtils http { get; set; }
@@ -226,6 +227,7 @@ namespace RestaurantApp
             ClientName = null;
             _Client = null;
             _cardStatistic = null;
+            _cardStatisticDiscounts = null;
         }
 
         public string GetCardAndToken(string codCard, out string token)
@@ -990,9 +992,7 @@ namespace RestaurantApp
         {
             try
             {
-                // This is the same 30 second cache that GetCardStatisticDiscounts uses. Both
-                // methods write the single _cardStatistic field, so one can return what the other
-                // fetched if it is called within 30 seconds.
+                // A 30 second cache; GetCardStatisticDiscounts keeps its own.
                 if (_cardStatistic != null)
                     if (_cardStatistic.CacheTime.AddSeconds(30) > DateTime.Now && !forceRefresh)
                         return _cardStatistic;
@@ -1020,9 +1020,9 @@ namespace RestaurantApp
         {
             try
             {
-                if (_cardStatistic != null)
-                    if (_cardStatistic.CacheTime.AddSeconds(30) > DateTime.Now && !forceRefresh)
-                        return _cardStatistic;
+                if (_cardStatisticDiscounts != null)
+                    if (_cardStatisticDiscounts.CacheTime.AddSeconds(30) > DateTime.Now && !forceRefresh)
+                        return _cardStatisticDiscounts;
 
                 var res = http.getRestResponse("card/CardStatisticDiscounts")
                     .Deserialize<CardStatistic>();
@@ -1030,10 +1030,10 @@ namespace RestaurantApp
                 if (res == null)
                     return new CardStatistic();
 
-                _cardStatistic = res;
-                _cardStatistic.CacheTime = DateTime.Now;
+                _cardStatisticDiscounts = res;
+                _cardStatisticDiscounts.CacheTime = DateTime.Now;
 
-                return _cardStatistic;
+                return _cardStatisticDiscounts;
             }
             catch
             {

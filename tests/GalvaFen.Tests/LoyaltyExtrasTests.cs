@@ -112,6 +112,9 @@ namespace GalvaFen.Tests
             Assert.Equal((6, 42.50m), (detailed.Count, detailed[0].LINHAS.Sum(l => l.VALOR)));
             Assert.Equal(("Bitoque", 2m, 19.00m), (detailed[0].LINHAS[0].DESCRICAO, detailed[0].LINHAS[0].QUANTIDADE, detailed[0].LINHAS[0].VALOR));
             Assert.Null(loyalty.GetTransactions()[0].LINHAS);
+            // A purchase 2 € off since the statistic was read: the discounts asked for next count it.
+            Server.Cards.Single(c => c.COD_CARTAO == "2900000000017").Transactions.Add(new ApiServer.CardTransaction { Valor_compra = 10, Valor_pago = 8 });
+            Assert.Equal(18.32m, loyalty.GetCardStatisticDiscounts().Discount);
         }
 
         [Fact]
