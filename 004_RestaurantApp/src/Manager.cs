@@ -1283,8 +1283,15 @@ namespace RestaurantApp
             }
             catch (HTTPException ex)
             {
-                var a = JObject.Parse(ex.MessageException);
-                return (UserLogin.UserRegisterResult)(int)a["ErrorCode"];
+                try
+                {
+                    var a = JObject.Parse(ex.MessageException);
+                    return (UserLogin.UserRegisterResult)(int)a["ErrorCode"];
+                }
+                catch
+                {
+                }
+                return Model.UserLogin.UserRegisterResult.ERROR;
             }
             catch (Exception ex)
             {
@@ -1320,9 +1327,9 @@ namespace RestaurantApp
             }
             catch (HTTPException ex)
             {
-                var a = JObject.Parse(ex.MessageException);
                 try
                 {
+                    var a = JObject.Parse(ex.MessageException);
                     return (UserLogin.UserRegisterResult)(int)a["ErrorCode"];
                 }
                 catch
@@ -1346,7 +1353,7 @@ namespace RestaurantApp
             validationCode = "";
             try
             {
-                string result = http.getRestResponse(String.Format("api/client/Exist?username={0}", username));
+                string result = http.getRestResponse(String.Format("api/client/Exist?username={0}", System.Net.WebUtility.UrlEncode(username)));
                 if (result.Replace("\"", "") == "0")
                     return true;
                 else
@@ -2163,7 +2170,7 @@ namespace RestaurantApp
         /// <returns>Success of the login</returns>
         public bool EmployeeLogin(string username, string password)
         {
-            var url = "api/employee/Login?username=" + username + "&password=" + password;
+            var url = "api/employee/Login?username=" + System.Net.WebUtility.UrlEncode(username) + "&password=" + System.Net.WebUtility.UrlEncode(password);
             try
             {
                 var resul = http.getRestResponse(url);

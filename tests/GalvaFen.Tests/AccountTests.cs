@@ -44,6 +44,10 @@ namespace GalvaFen.Tests
             Assert.NotEqual(0, manager.user.client_id);
             Assert.True(manager._UsersExist("ana.silva", out _));
             Assert.NotEqual(UserLogin.UserRegisterResult.OK, NewManager().UserRegister("Ana.Silva", "x", "Outra", UserProfile.SexEnum.Male, null, "outra@example.com"));
+            // An error page that is not JSON (an address serving no API: 404, no body) is an error.
+            var offline = new Manager("YOUR_APP_ID", "YOUR_AUTH_KEY", new MemoryKeyChain(), ServerFixture.Address + "none/");
+            Assert.Equal((UserLogin.UserRegisterResult.ERROR, UserLogin.UserRegisterResult.ERROR), (offline.UserRegister("rui", Password, "Rui", UserProfile.SexEnum.Male, null, "rui@example.com"),
+                offline.UserRegister(new UserLoginRegister { Username = "rui", Password = Password })));
         }
 
         [Fact]

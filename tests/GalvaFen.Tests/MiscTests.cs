@@ -109,6 +109,9 @@ namespace GalvaFen.Tests
             Assert.True(manager.EmployeeLogin("ana.sousa@galvafen.example", "Balcao2024"));
 
             Assert.Equal(new long[] { 1, 3 }, manager.GetEmployeeStores().Select(s => s.store.StoreID));
+            // A password with characters a query reserves.
+            ApiServer.ApiHost.State.Employees.Single().Password = "Balcao&2024+";
+            Assert.True(NewManager().EmployeeLogin("ana.sousa@galvafen.example", "Balcao&2024+"));
         }
 
         [Fact]
