@@ -15,7 +15,7 @@ namespace RestaurantApp
         {
             // The total is sent with two decimals and a dot separator whatever the device culture,
             // so 12,5 on a comma-decimal device goes out as "12.50".
-            var URI = string.Format("api/transaction/GetMBWayTokenWihtPromotion?storeId={0}&phone={1}&total={2}", this.storeId, phone, this.TotalWithDiscount.ToString("0.00").Replace(",", "."));
+            var URI = string.Format("api/transaction/GetMBWayTokenWihtPromotion?storeId={0}&phone={1}&total={2}", this.storeId, WebUtility.UrlEncode(phone), this.TotalWithDiscount.ToString("0.00").Replace(",", "."));
             // The out values get the cart's own total and an empty description first, so callers
             // still have them when the request fails or returns null.
             newTotal = this.TotalWithDiscount;
@@ -143,6 +143,8 @@ namespace RestaurantApp
         {
             PayMethod = payMethod;
             // The cart is marked paid before the order is sent; payment completes outside the app.
+            // If no order is placed, the cart gets its former status back.
+            var status = StatusCart;
             StatusCart = StatusCartEnum.PaymentOK;
             if (this.Store.store.LoyaltySystem == 4)
                 this.CleanLoyalty();
@@ -151,7 +153,10 @@ namespace RestaurantApp
             if (OrderAndPay(orderTime, null, null, IsClientUser, workstation, clientNameAlias) != ValidationResult.OK)
             {
                 if (OrderAndPay(orderTime, null, null, IsClientUser, workstation, clientNameAlias) != ValidationResult.OK)
+                {
+                    StatusCart = status;
                     return null;
+                }
             }
 
             return WinRestRequest;

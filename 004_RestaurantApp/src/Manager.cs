@@ -2496,7 +2496,7 @@ namespace RestaurantApp
         {
             var url = string.Format(
                 "api/transaction/GetMBWayTokenWihtPromotion?storeId={0}&phone={1}&accumulatorToken={2}",
-                storeID, phone, this.QRCode);
+                storeID, System.Net.WebUtility.UrlEncode(phone), this.QRCode);
             newTotal = 0.0M;
             description = "";
             try
