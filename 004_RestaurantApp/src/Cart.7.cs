@@ -118,13 +118,13 @@ namespace RestaurantApp
                         }
                     }
                 }
+            }
 
-                // Listeners are notified once, after all packaging changes, and only if something
-                // was cleared or added.
-                if (persist == true)
-                {
-                    OnCartChanged(null);
-                }
+            // Listeners are notified once, after all packaging changes, and only if something
+            // was cleared or added.
+            if (persist == true)
+            {
+                OnCartChanged(null);
             }
         }
 

@@ -406,8 +406,8 @@ namespace RestaurantApp
                     {
                         // Only a top-level line of the same product with an identical ingredient
                         // set is merged. Its quantity grows and no new line is added.
-                        var itemLine = Lines.FirstOrDefault(query => query.Product == product && SectionProductIngredientListEquals(query.ProductIngredients, ingredients));
-                        if (itemLine != null && !itemLine.ParentId.HasValue)
+                        var itemLine = Lines.FirstOrDefault(query => !query.ParentId.HasValue && query.Product == product && SectionProductIngredientListEquals(query.ProductIngredients, ingredients));
+                        if (itemLine != null)
                         {
                             itemLine.Quantity = itemLine.Quantity + quantity;
                             productsAllow = null;
