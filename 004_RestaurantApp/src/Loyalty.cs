@@ -721,11 +721,10 @@ namespace RestaurantApp
         {
             try
             {
-                // The email is inserted into the JSON by hand without escaping, so an address that
-                // contains a quote or backslash produces an invalid body.
+                // The email is written into the JSON as an escaped string.
                 HttpContent httpContent = new StringContent($@"
                     {{
-                        ""email"": ""{email}""
+                        ""email"": {JsonConvert.ToString(email)}
                     }}
                 ", Encoding.UTF8, "application/json");
 

@@ -123,8 +123,8 @@ namespace RestaurantApp.Model
                     return false;
 
                 HttpContent content = new StringContent("", System.Text.Encoding.UTF8, "application/json");
-                // Success is taken as the response text containing the character "0" anywhere.
-                if (manager.http.postRestResponse($"api/client/AlticePayDeleteCard?alticePayCardToken={card.CustomerId}", content, false).Contains("0"))
+                // Success is the reply's code 0.
+                if ((int)JObject.Parse(manager.http.postRestResponse($"api/client/AlticePayDeleteCard?alticePayCardToken={card.CustomerId}", content, false))["code"] == 0)
                 {
                     manager.DeleteCard(card, storeID);
                     return true;
