@@ -247,12 +247,12 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		#region locationfuncs
 		/// <summary>
 		/// Posts an empty body to the geolocation endpoint. A failed request leaves the string
-		/// null, and reading location then fails.
+		/// null, and the location is then null.
 		/// </summary>
 		public async Task<Location> getLocal()
 		{
 			string sLocation = await fnPost(strLocateUrl);
-            return Utils.Deserialize<GoogleLocation>(sLocation).location;
+            return Utils.Deserialize<GoogleLocation>(sLocation)?.location;
 		}
 		#endregion
 
