@@ -247,12 +247,12 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		#region locationfuncs
 		/// <summary>
 		/// Posts an empty body to the geolocation endpoint. A failed request leaves the string
-		/// null, and reading location then fails.
+		/// null, and the location is then null.
 		/// </summary>
 		public async Task<Location> getLocal()
 		{
 			string sLocation = await fnPost(strLocateUrl);
-            return Utils.Deserialize<GoogleLocation>(sLocation).location;
+            return Utils.Deserialize<GoogleLocation>(sLocation)?.location;
 		}
 		#endregion
 
@@ -261,9 +261,9 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		{
 			string sResult = null;
 			if (country == null )
-				sResult = await fnDownloadString(strAutoCompleteGoogleApi + location + "&key=" + strGoogleApiKey);
+				sResult = await fnDownloadString(strAutoCompleteGoogleApi + Uri.EscapeDataString(location) + "&key=" + strGoogleApiKey);
 			else
-				sResult = await fnDownloadString(strAutoCompleteGoogleApi + location + "&key=" + strGoogleApiKey + "&components=country:" + country);
+				sResult = await fnDownloadString(strAutoCompleteGoogleApi + Uri.EscapeDataString(location) + "&key=" + strGoogleApiKey + "&components=country:" + country);
 			return Utils.Deserialize<GoogleMapPlaceClass>(sResult);
 		}
 		#endregion
@@ -309,7 +309,7 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		{
 			StringBuilder sbGedoCoding = new StringBuilder();
 			sbGedoCoding.Append(strGeoCodingUrl);
-			sbGedoCoding.Append("&address=").Append(place);
+			sbGedoCoding.Append("&address=").Append(Uri.EscapeDataString(place));
 			string sResult = await fnDownloadString(sbGedoCoding.ToString());
 			return Utils.Deserialize<GeoCodeJSONClass>(sResult);
 		}
