@@ -86,6 +86,11 @@ namespace GalvaFen.Tests
             using (var app = AppHost.Start())
             {
                 var phonePage = OpenRegistration<AuthenticationRegistrationPhoneNumberPage>(app, "ButtonPhoneNumber");
+                // The dial code sheet dismissed with the back button keeps the code.
+                app.Answer(null);
+                app.Run(() => Find<Button>(phonePage, b => b.Text == null).SendClicked());
+                app.Run(() => { });
+                Assert.Equal("+351", app.Run(() => phonePage.FindByName<Label>("LabelPhoneNumberIndicative").Text));
 
                 Next(app, phonePage, "EntryPhoneNumber", DemoPhone);
 

@@ -54,7 +54,8 @@ namespace GalvaFen.Views {
                 IxroVex.Unified.UnifiedUtils.DialCodes.Select(q => q.Value + " (" + q.Key + ")")
                     .OrderBy(q => q).ToArray());
 
-            if (action == cancelText)
+            // The sheet gives null when dismissed without a choice; the code and flag are kept.
+            if (action == null || action == cancelText)
                 return;
 
             // Options read "Name (+code)", so the first "+" followed by digits is the dial code,
