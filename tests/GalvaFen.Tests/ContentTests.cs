@@ -65,6 +65,8 @@ namespace GalvaFen.Tests
                 Assert.Equal(hour >= 8 ? AppResources.StoreOpen : AppResources.StoreClose, restaurants[0].Status);
                 Assert.Equal(hour >= 20 || hour < 8 ? AppResources.StoreOpen : AppResources.StoreClose, restaurants[2].Status);
                 Assert.Equal("12h " + AppResources.LabelTo + " 15h - 19h " + AppResources.LabelTo + " 23h", restaurants[1].CurrentSchedule);
+                // A store without its store part has no id, so its button opens nothing.
+                ClickItemButton(app, list.ItemTemplate, new RestaurantModel(new RestaurantApp.Model.StoreObject()), AppResources.PageConcept);
 
                 // The concept page of the second store, through its own button.
                 ClickItemButton(app, list.ItemTemplate, restaurants[1], AppResources.PageConcept);

@@ -43,10 +43,7 @@ namespace GalvaFen.Models
         public string CurrentSchedule => GetCurrentSchedule();
         public int? Position => Source?.store?.Position;
         public string CMSContent { get; set; }
-        /// <summary>
-        /// Unlike the other properties, a null store here throws instead of returning null.
-        /// </summary>
-        public long? StoreID => Source?.store.StoreID;
+        public long? StoreID => Source?.store?.StoreID;
 
         public RestaurantModel(StoreObject source)
         {
