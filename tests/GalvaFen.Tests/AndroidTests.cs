@@ -38,6 +38,17 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
+        public void PushMessage_WithNoActivityCreated_BecomesANotification()
+        {
+            typeof(GalvaFen.Droid.MainActivity).GetProperty("Activity").SetValue(null, null);
+            Phone.Screen.Clear();
+
+            new FirebaseMessagingService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { { "title", "Promoção" }, { "body", "Hoje há pontos a dobrar." } }));
+
+            Assert.Equal("Promoção: Hoje há pontos a dobrar.", Phone.Screen.History.Single(s => s.Kind == "notification").Text);
+        }
+
+        [Fact]
         public void NewPushToken_RegistersTheDeviceOnTheServer()
         {
             using (var app = AppHost.Start())

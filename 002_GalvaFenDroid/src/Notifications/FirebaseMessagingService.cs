@@ -62,8 +62,13 @@ namespace GalvaFen.Droid.Notifications
                 body = message.GetNotification().Body;
             }
 
-            // The popup is UI and must run on the main thread; this also requires
-            // MainActivity.Activity to be set.
+            // The popup is UI and must run on the main thread of MainActivity.Activity. A process
+            // started for the message alone has no activity, so the message becomes a notification.
+            if (MainActivity.Activity == null)
+            {
+                SendNotification(title, body);
+                return;
+            }
             MainActivity.Activity.RunOnUiThread(() =>
             {
                 try
