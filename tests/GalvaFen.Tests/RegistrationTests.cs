@@ -65,6 +65,22 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
+        public void ProfilePage_NumberThatACardHasInAnotherCountry_MovesOnToTheTerms()
+        {
+            // A card in Portugal has the number given here with the United Kingdom's code.
+            Server.Cards.Single(c => c.TELEFONE == DemoPhone).TELEFONE = NewPhone;
+            using (var app = AppHost.Start())
+            {
+                Next(app, OpenRegistration<AuthenticationRegistrationEmailPage>(app, "ButtonEmail"), "EntryEmail", NewEmail);
+                Next(app, app.WaitForPage<AuthenticationRegistrationValidationCodePage>(), "EntryValidationCode", Server.ValidationCodes["email:" + NewEmail]);
+
+                FillProfile(app, null, "Reino Unido (+44)");
+
+                app.WaitForPage<AuthenticationRegistrationTermsAndConditionsPage>();
+            }
+        }
+
+        [Fact]
         public void CodePage_WrongCode_ShowsTheErrorAndStays()
         {
             using (var app = AppHost.Start())

@@ -100,7 +100,7 @@ namespace GalvaFen.Views
                 return;
             }
 
-            var cardC = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(phoneNumber, null);
+            var cardC = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(phoneNumber, phoneCode);
             if (!string.IsNullOrEmpty(cardC))
             {
                 DisplayAlert(AppResources.Registration, AppResources.PhoneRegistrationErrorUsed, "OK");
