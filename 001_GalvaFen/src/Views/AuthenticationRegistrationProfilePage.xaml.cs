@@ -192,9 +192,9 @@ namespace GalvaFen.Views
             // "+44" gives "f_44".
             ImagePhoneNumberIndicative.Source = ImageSource.FromFile("f_" + rs.Substring(1));
         }
-        async void SetGenderPicker()
+        void SetGenderPicker()
         {
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 // Gender
                 EntryGender.Items.Add(AppResources.GenderFemale);
@@ -202,9 +202,9 @@ namespace GalvaFen.Views
                 EntryGender.Items.Add(AppResources.GenderOther);
             });
         }
-        async void BirthPickers()
+        void BirthPickers()
         {
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 var fromYear = DateTime.Now.Year;
                 var toYear = fromYear - 100;

@@ -86,7 +86,7 @@ namespace GalvaFen.Views
 
                 if (registeredUser == true)
                 {
-                    await DisplayAlert(GalvaFen.Resources.AppResources.Registration, GalvaFen.Resources.AppResources.EmailRegistrationErrorUsed, "OK");
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert(GalvaFen.Resources.AppResources.Registration, GalvaFen.Resources.AppResources.EmailRegistrationErrorUsed, "OK"));
                 }
                 else
                 {

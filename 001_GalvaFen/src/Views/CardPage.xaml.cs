@@ -69,21 +69,23 @@ namespace GalvaFen.Views
         private void LoadCard()
         {
             ToggleLoading(true);
-            // The loyalty calls run off the UI thread; only ToggleLoading is marshalled back,
-            // while CardPoints and CardSavings are assigned from the worker thread.
+            // The loyalty calls run off the UI thread; CardPoints and CardSavings, which the
+            // labels bind, are assigned on the main thread with ToggleLoading.
             Task.Run(async () =>
             {
                 await Task.Delay(300);
                 // A null point value shows as zero, formatted with the pt-PT culture rather than
                 // the device culture.
-                CardPoints = UnifiedUtils.GetCurrencyString(ApplicationManager.Instance.LoyaltyManager.GetConvertedPoints().GetValueOrDefault(), "pt-PT", false);
+                var points = UnifiedUtils.GetCurrencyString(ApplicationManager.Instance.LoyaltyManager.GetConvertedPoints().GetValueOrDefault(), "pt-PT", false);
 
                 var discounts = ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts();
                 // Unlike the points line, this "C" format uses the thread's current culture.
-                CardSavings = discounts.Discount.ToString("C");
+                var savings = discounts.Discount.ToString("C");
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    CardPoints = points;
+                    CardSavings = savings;
                     ToggleLoading(false);
                 });
             });

@@ -21,11 +21,12 @@ namespace GalvaFen.Views
             var news = await Models.NewsModel.GetNewsModelsAsync();
 
             var result = await Task.Run(() => ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts(false));
-            CardSavings = result.Discount.ToString("C");
-            // LoadItems runs on the thread pool, so changes to the carousel and overlay are posted
-            // to the main thread.
+            var savings = result.Discount.ToString("C");
+            // LoadItems runs on the thread pool, so changes to the savings, the carousel and the
+            // overlay are posted to the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
+                CardSavings = savings;
                 ApplyItems(news);
                 ToggleLoading(false);
             });

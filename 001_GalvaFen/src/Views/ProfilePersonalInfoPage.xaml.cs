@@ -195,9 +195,9 @@ namespace GalvaFen.Views
             }
         }
 
-        private async void SetGenderPicker()
+        private void SetGenderPicker()
         {
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 EntryGender.Items.Add(AppResources.GenderFemale);
                 EntryGender.Items.Add(AppResources.GenderMale);
@@ -205,10 +205,10 @@ namespace GalvaFen.Views
             });
         }
 
-        private async void BirthPickers()
+        private void BirthPickers()
         {
             //This is done to increase speed on page opening
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 int Year_Up = DateTime.Now.Year;
                 int Year_Down = Year_Up - 100;
