@@ -718,9 +718,9 @@ namespace IxroVex.Unified
             imgHeight -= paddingHeight;
 
             // Converts pixels to a request size larger than dp. For example, 300 px at density 2.0
-            // gives 300 / 1.5 = 200.
-            imgWidth = (int)(imgWidth / (ScreenDensity * 0.75));
-            imgHeight = (int)(imgHeight / (ScreenDensity * 0.75));
+            // gives 300 / 1.5 = 200. Before InitializeScreenUtils has run the pixels are kept.
+            imgWidth = (int)(imgWidth / (ScreenDensity * 0.75) ?? imgWidth);
+            imgHeight = (int)(imgHeight / (ScreenDensity * 0.75) ?? imgHeight);
 
             // Small requests are scaled up so the longer side is 200 while keeping the aspect
             // ratio. For example, 100×50 becomes 200×100.
@@ -759,7 +759,17 @@ namespace IxroVex.Unified
                             {
                                 LogVerbose("#ImageViewAsync % Collision detected, reverting to placeholder");
 
-                                ImageService.Instance.LoadUrl(imageUrl).IntoAsync(imageView);
+                                context?.RunOnUiThread(delegate
+                                {
+                                    if (placeholder == null)
+                                    {
+                                        imageView.SetImageBitmap(null);
+                                    }
+                                    else
+                                    {
+                                        imageView.SetImageResource(placeholder.Value);
+                                    }
+                                });
                                 return;
                             }
                         }
@@ -777,6 +787,14 @@ namespace IxroVex.Unified
                     })
                     .Finish(args =>
                     {
+                        // A view given a different image request since (the same collision as in
+                        // Success) is left to that request.
+                        var tag = imageView.Tag?.ToString();
+                        if (detectCollisions && tag != null && !long.TryParse(tag, out long _) && (tag == "" || !imageUrl.Contains(tag)))
+                        {
+                            return;
+                        }
+
                         if (clearView)
                         {
                             context?.RunOnUiThread(delegate
@@ -792,8 +810,8 @@ namespace IxroVex.Unified
                             });
                         }
 
-                        // Clears a URL Tag after every load, whether it succeeded or failed.
-                        // Numeric Tags are left untouched.
+                        // Clears a URL Tag after every load the view still holds, whether it
+                        // succeeded or failed. Numeric Tags are left untouched.
                         if (imageView.Tag != null && (!int.TryParse(imageView.Tag.ToString(), out hash) && !long.TryParse(imageView.Tag.ToString(), out lHash)))
                         {
                             imageView.Tag = "";
