@@ -47,5 +47,9 @@ namespace Android.Locations
         public void RequestSingleUpdate(Criteria criteria, ILocationListener listener, Looper looper)
         {
         }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+        }
     }
 }

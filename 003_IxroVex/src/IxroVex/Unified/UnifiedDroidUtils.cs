@@ -480,9 +480,8 @@ namespace IxroVex.Unified
 
             if (gpsLocation == null && networkLocation == null) return null;
 
-            if (gpsLocation == null || networkLocation == null) return gpsLocation ?? networkLocation;
-
-            var bestLocation = gpsLocation.Time > networkLocation.Time ? gpsLocation : networkLocation;
+            var bestLocation = gpsLocation == null || networkLocation == null ? gpsLocation ?? networkLocation
+                : gpsLocation.Time > networkLocation.Time ? gpsLocation : networkLocation;
 
             // Location.Time is milliseconds since the Unix epoch in UTC, so it is added to
             // 1970-01-01 UTC to compare with DateTime.UtcNow.
@@ -527,6 +526,8 @@ namespace IxroVex.Unified
                 await Task.Delay(50);
                 count++;
             }
+            // A fix that did not come in time is not waited for any longer.
+            locationManager.RemoveUpdates(locationListener);
 
             return locationListener.Location;
         }
