@@ -64,12 +64,13 @@ namespace GalvaFen.Droid
             androidDialog.Window.Attributes = lp;
             androidDialog.Show();
 
-            EventHandler popupClose = (object e, EventArgs args) => {
+            EventHandler popupClose = null;
+            popupClose = (object e, EventArgs args) => {
+                popup.OnClose -= popupClose;
                 androidDialog.Dismiss();
             };
 
-            // Removing first keeps the handler from being added twice, though each lambda is a
-            // fresh instance per Show.
+            // Each Show adds its own handler, which removes itself once it has dismissed its dialog.
             popup.OnClose -= popupClose;
             popup.OnClose += popupClose;
 

@@ -46,6 +46,12 @@ namespace GalvaFen.Views
 
         private void EntryCard_Completed(object sender, EventArgs e)
         {
+            // The keyboard's Done key raises Completed even while ButtonNext is disabled, so this
+            // guard keeps a blank card number from moving on.
+            if (!ButtonNext.IsEnabled)
+            {
+                return;
+            }
             NavigateToPassword();
         }
 

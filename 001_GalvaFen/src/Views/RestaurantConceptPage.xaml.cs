@@ -33,7 +33,7 @@ namespace GalvaFen.Views
         {
             try
             {
-                if (e.Url.Contains("file"))
+                if (e.Url.StartsWith("file:"))
                 {
                     e.Cancel = false;
                     return;
