@@ -65,6 +65,22 @@ namespace GalvaFen.Tests
         }
 
         [Fact]
+        public void ProfilePage_NumberThatACardHasInAnotherCountry_MovesOnToTheTerms()
+        {
+            // A card in Portugal has the number given here with the United Kingdom's code.
+            Server.Cards.Single(c => c.TELEFONE == DemoPhone).TELEFONE = NewPhone;
+            using (var app = AppHost.Start())
+            {
+                Next(app, OpenRegistration<AuthenticationRegistrationEmailPage>(app, "ButtonEmail"), "EntryEmail", NewEmail);
+                Next(app, app.WaitForPage<AuthenticationRegistrationValidationCodePage>(), "EntryValidationCode", Server.ValidationCodes["email:" + NewEmail]);
+
+                FillProfile(app, null, "Reino Unido (+44)");
+
+                app.WaitForPage<AuthenticationRegistrationTermsAndConditionsPage>();
+            }
+        }
+
+        [Fact]
         public void CodePage_WrongCode_ShowsTheErrorAndStays()
         {
             using (var app = AppHost.Start())
@@ -86,6 +102,11 @@ namespace GalvaFen.Tests
             using (var app = AppHost.Start())
             {
                 var phonePage = OpenRegistration<AuthenticationRegistrationPhoneNumberPage>(app, "ButtonPhoneNumber");
+                // The dial code sheet dismissed with the back button keeps the code.
+                app.Answer(null);
+                app.Run(() => Find<Button>(phonePage, b => b.Text == null).SendClicked());
+                app.Run(() => { });
+                Assert.Equal("+351", app.Run(() => phonePage.FindByName<Label>("LabelPhoneNumberIndicative").Text));
 
                 Next(app, phonePage, "EntryPhoneNumber", DemoPhone);
 
