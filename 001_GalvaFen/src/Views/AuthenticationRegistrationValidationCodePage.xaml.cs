@@ -86,7 +86,7 @@ namespace GalvaFen.Views
 
                 if (registeredUser == true)
                 {
-                    Device.BeginInvokeOnMainThread(() => DisplayAlert(GalvaFen.Resources.AppResources.Registration, GalvaFen.Resources.AppResources.EmailRegistrationErrorUsed, "OK"));
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert(GalvaFen.Resources.AppResources.Registration, GalvaFen.Resources.AppResources.EmailRegistrationErrorUsed, "OK"));
                 }
                 else
                 {
