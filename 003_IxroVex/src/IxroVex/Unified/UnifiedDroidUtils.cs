@@ -666,18 +666,24 @@ namespace IxroVex.Unified
             // Stops any load still pending on this view before a new one starts.
             imageView.CancelLoading();
 
+            // Shows the placeholder, or no image when there is none.
+            void ShowPlaceholder()
+            {
+                if (placeholder == null)
+                {
+                    imageView.SetImageBitmap(null);
+                }
+                else
+                {
+                    imageView.SetImageResource(placeholder.Value);
+                }
+            }
+
             if (clearView)
             {
                 context?.RunOnUiThread(delegate
                 {
-                    if (placeholder == null)
-                    {
-                        imageView.SetImageBitmap(null);
-                    }
-                    else
-                    {
-                        imageView.SetImageResource(placeholder.Value);
-                    }
+                    ShowPlaceholder();
 
                     if (fadeIn)
                     {
@@ -734,6 +740,16 @@ namespace IxroVex.Unified
 
             // Build and attempt to load the image from cloudinary.
             var imageUrl = GetImageUrl(imagePath, imageScale, imgWidth, imgHeight);
+
+            // The Finish handler sets a string Tag to "". An empty Tag, or one that is not part of
+            // this URL, means the view has since been given a different image request. A numeric
+            // Tag never collides.
+            bool TakenByAnotherRequest()
+            {
+                var tag = imageView.Tag?.ToString();
+                return detectCollisions && tag != null && !long.TryParse(tag, out long _) && (tag == "" || !imageUrl.Contains(tag));
+            }
+
             try
             {
                 // A numeric Tag (int or long) is kept as it is. Any other Tag, or a null one, is
@@ -750,29 +766,12 @@ namespace IxroVex.Unified
                         onSuccessCallback?.Invoke(null, EventArgs.Empty);
 
                         // Check for tag collisions
-                        if (imageView.Tag != null && detectCollisions && !long.TryParse(imageView.Tag.ToString(), out long _))
+                        if (TakenByAnotherRequest())
                         {
-                            var url = (string)imageView.Tag;
-                            // The Finish handler sets a string Tag to "". An empty Tag, or one
-                            // that is not part of this URL, means the view has since been given a
-                            // different image request.
-                            if (url == "" || !imageUrl.Contains(url))
-                            {
-                                LogVerbose("#ImageViewAsync % Collision detected, reverting to placeholder");
+                            LogVerbose("#ImageViewAsync % Collision detected, reverting to placeholder");
 
-                                context?.RunOnUiThread(delegate
-                                {
-                                    if (placeholder == null)
-                                    {
-                                        imageView.SetImageBitmap(null);
-                                    }
-                                    else
-                                    {
-                                        imageView.SetImageResource(placeholder.Value);
-                                    }
-                                });
-                                return;
-                            }
+                            context?.RunOnUiThread(ShowPlaceholder);
+                            return;
                         }
 
                         if (fadeIn)
@@ -788,27 +787,15 @@ namespace IxroVex.Unified
                     })
                     .Finish(args =>
                     {
-                        // A view given a different image request since (the same collision as in
-                        // Success) is left to that request.
-                        var tag = imageView.Tag?.ToString();
-                        if (detectCollisions && tag != null && !long.TryParse(tag, out long _) && (tag == "" || !imageUrl.Contains(tag)))
+                        // A view given a different image request since is left to that request.
+                        if (TakenByAnotherRequest())
                         {
                             return;
                         }
 
                         if (clearView)
                         {
-                            context?.RunOnUiThread(delegate
-                            {
-                                if (placeholder == null)
-                                {
-                                    imageView.SetImageBitmap(null);
-                                }
-                                else
-                                {
-                                    imageView.SetImageResource(placeholder.Value);
-                                }
-                            });
+                            context?.RunOnUiThread(ShowPlaceholder);
                         }
 
                         // Clears a URL Tag after every load the view still holds, whether it
