@@ -634,8 +634,9 @@ namespace IxroVex.Unified
             await Task.Yield();
 
             //We actually want these images to be stretched a bit further than the size of the screen
-            width = (int)(width / (ScreenDensity * 0.75));
-            height = (int)(height / (ScreenDensity * 0.75));
+            // (before InitializeScreenUtils has run the sizes are kept).
+            width = (int)(width / (ScreenDensity * 0.75) ?? width);
+            height = (int)(height / (ScreenDensity * 0.75) ?? height);
 
             foreach (var image in images)
             {
