@@ -11,8 +11,8 @@ namespace GalvaFen.Core
 
         private static Manager _instance;
         /// <summary>
-        /// Lazily builds one shared booking manager; KeyChainHelper must be set before first
-        /// access, as it is passed in then.
+        /// Lazily builds one shared Manager; KeyChainHelper must be set before first access, as it
+        /// is passed in then.
         /// </summary>
         public static Manager Instance
         {
@@ -23,15 +23,15 @@ namespace GalvaFen.Core
                     string AppId = "YOUR_APP_ID";
                     string AuthKey = "YOUR_AUTH_KEY";
                     string ApiUrl = Environment.GetEnvironmentVariable("GALVAFEN_API_URL") ?? "https://api.ixrovex.com/";
-                    string Hotspot = "YOUR_HOTSPOT";
-                    int? TenantId = 1;
-                    // Tenant and entity type values sent to the booking API.
-                    int? EntityType = 1009;
-                    bool HydrationWaitForRefresh = true;
-                    bool HydrationFullLoad = false;
-                    string HydrationIdsFile = Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL");
+                    string LoyaltyAppToken = "YOUR_HOTSPOT";
+                    int? LoyaltyUnity = 1;
+                    // Loyalty unity and company code sent to the loyalty API.
+                    int? CodEmpresa = 1009;
+                    bool LoadInit = true;
+                    bool IsKiosk = false;
+                    string UrlSocket = Environment.GetEnvironmentVariable("GALVAFEN_SOCKET_URL");
 
-                    _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, TenantId, EntityType, Hotspot, HydrationWaitForRefresh, HydrationFullLoad, HydrationIdsFile, false, false, null, null);
+                    _instance = new Manager(AppId, AuthKey, KeyChainHelper, ApiUrl, LoyaltyUnity, CodEmpresa, LoyaltyAppToken, LoadInit, IsKiosk, UrlSocket, false, false, null, null);
                 }
                 return _instance;
             }
