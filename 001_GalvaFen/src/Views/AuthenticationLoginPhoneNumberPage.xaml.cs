@@ -120,18 +120,18 @@ namespace GalvaFen.Views
         /// </summary>
         async void ResetPhonePassword(string PhoneNumber, string PhoneCode)
         {
-            string cancelText3 = AppResources.AcceptYes;
-            string cancelText2 = AppResources.AcceptNo;
-            string cancelText1 = String.Format(AppResources.QuestionResetPhone, PhoneNumber);
+            string acceptText = AppResources.AcceptYes;
+            string cancelText = AppResources.AcceptNo;
+            string question = String.Format(AppResources.QuestionResetPhone, PhoneNumber);
 
-            if (await DisplayAlert(AppResources.Authentication, cancelText1,
-                cancelText3, cancelText2))
+            if (await DisplayAlert(AppResources.Authentication, question,
+                acceptText, cancelText))
             {
                 bool resetPassword = ApplicationManager.Instance.LoyaltyManager.UserResetPasswordSmsForCard(PhoneNumber, PhoneCode);
-                string m = resetPassword ?
+                string message = resetPassword ?
                     String.Format(AppResources.ResetPhoneOK, PhoneNumber)
                     : AppResources.ResetEmailError;
-                await DisplayAlert(AppResources.Authentication, m, "OK");
+                await DisplayAlert(AppResources.Authentication, message, "OK");
                 // ToList makes a copy, so clearing it leaves the real navigation stack unchanged;
                 // replacing MainPage below is what resets navigation.
                 Navigation.NavigationStack.ToList().Clear();

@@ -26,7 +26,7 @@ namespace GalvaFen.Views
             }
             // Runs only after the format check passes. When it returns false, the result it sets
             // is passed to the code page below, so this check must stay last before navigation.
-            if (((Manager)ApplicationManager.Instance).LoyaltyManager.UsersExistEmail(email, out string result))
+            if (ApplicationManager.Instance.LoyaltyManager.UsersExistEmail(email, out string result))
             {
                 DisplayAlert(AppResources.Registration, AppResources.EmailRegistrationErrorUsed, "OK");
                 return;

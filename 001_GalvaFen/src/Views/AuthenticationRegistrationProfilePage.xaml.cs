@@ -39,7 +39,7 @@ namespace GalvaFen.Views
                 errorList.Add(AppResources.ProfileName);
             }
 
-            DateTime? bThDate = null;
+            DateTime? birthDate = null;
             // A date is built only when all three pickers have a selection; with any left empty
             // the birth date stays null and raises no error.
             if (bDay > 0 && bMonth > 0 && bYear > 0)
@@ -48,7 +48,7 @@ namespace GalvaFen.Views
                 {
                     // Day and month are picked separately, so combinations such as 31/02 throw
                     // here and become a validation message.
-                    bThDate = new DateTime(bYear, bMonth, bDay);
+                    birthDate = new DateTime(bYear, bMonth, bDay);
                 }
                 catch
                 {
@@ -93,15 +93,15 @@ namespace GalvaFen.Views
 
             // The e-mail check runs before the phone check, so when both are taken only the e-mail
             // message appears.
-            var cardE = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForEmail(email);
-            if (!string.IsNullOrEmpty(cardE))
+            var cardForEmail = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForEmail(email);
+            if (!string.IsNullOrEmpty(cardForEmail))
             {
                 DisplayAlert(AppResources.Registration, AppResources.EmailRegistrationErrorUsed, "OK");
                 return;
             }
 
-            var cardC = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(phoneNumber, phoneCode);
-            if (!string.IsNullOrEmpty(cardC))
+            var cardForPhone = Core.ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(phoneNumber, phoneCode);
+            if (!string.IsNullOrEmpty(cardForPhone))
             {
                 DisplayAlert(AppResources.Registration, AppResources.PhoneRegistrationErrorUsed, "OK");
                 return;
@@ -116,7 +116,7 @@ namespace GalvaFen.Views
                 ZipCode = postalCode,
                 City = city,
                 TaxID = taxNumber,
-                Birthdate = bThDate,
+                Birthdate = birthDate,
                 Username = phoneNumber,
                 PhoneNumber = phoneNumber,
                 LoyaltyCard = phoneNumber
@@ -175,9 +175,8 @@ namespace GalvaFen.Views
         async void ButtonDialCodeClickedEvent(System.Object sender, System.EventArgs e)
         {
             string CANCEL = "Cancelar";
-            string DESTRUCTION = null;
 
-            string pressedButton = await DisplayActionSheet(AppResources.Indicative, CANCEL, DESTRUCTION, UnifiedUtils.DialCodes.Select(q => q.Value + " (" + q.Key + ")").OrderBy(q => q).ToArray());
+            string pressedButton = await DisplayActionSheet(AppResources.Indicative, CANCEL, null, UnifiedUtils.DialCodes.Select(q => q.Value + " (" + q.Key + ")").OrderBy(q => q).ToArray());
 
             // A null result means the sheet was dismissed without a choice.
             if (pressedButton == null || pressedButton == CANCEL)
@@ -185,12 +184,12 @@ namespace GalvaFen.Views
                 return;
             }
 
-            string rs = Regex.Match(pressedButton, @"(\+\d+)").Value;
-            LabelPhoneNumberIndicative.Text = rs;
+            string dialCode = Regex.Match(pressedButton, @"(\+\d+)").Value;
+            LabelPhoneNumberIndicative.Text = dialCode;
             // The action sheet entries are built as "value (key)", and only the first "+digits"
             // run is kept, so the flag file name is "f_" plus the digits without the plus, e.g.
             // "+44" gives "f_44".
-            ImagePhoneNumberIndicative.Source = ImageSource.FromFile("f_" + rs.Substring(1));
+            ImagePhoneNumberIndicative.Source = ImageSource.FromFile("f_" + dialCode.Substring(1));
         }
         void SetGenderPicker()
         {
