@@ -43,10 +43,10 @@ namespace GalvaFen.Views
             if (btn != null)
             {
                 // Each button inherits the NewsModel of its carousel item as its BindingContext.
-                var News = btn.BindingContext as NewsModel;
-                if (News != null)
+                var news = btn.BindingContext as NewsModel;
+                if (news != null)
                 {
-                    Navigation.PushAsync(new NewsDetailsPage(News));
+                    Navigation.PushAsync(new NewsDetailsPage(news));
                 }
 
             }

@@ -12,8 +12,7 @@ namespace GalvaFen.Views
     {
         private async void LoadItems()
         {
-            IEnumerable<NotificationModel> notf = await NotificationModel.GetNotificationModelsAsync();
-            IEnumerable<NotificationModel> items = notf;
+            IEnumerable<NotificationModel> items = await NotificationModel.GetNotificationModelsAsync();
             // The await may resume on a thread-pool thread, so the ItemsSource assignment is
             // posted to the main thread, where UI changes must happen.
             Device.BeginInvokeOnMainThread(() =>
@@ -47,13 +46,13 @@ namespace GalvaFen.Views
         public void LvItemTapped(object sender, ItemTappedEventArgs e)
         {
 
-            NotificationModel it = e.Item as NotificationModel;
+            NotificationModel notification = e.Item as NotificationModel;
 
             // A tap on anything that isn't a NotificationModel opens no pop-up.
-            if (it == null)
+            if (notification == null)
                 return;
                        
-            PopUpView popUpView = new PopUpView(it.MessageTitle, it.Message, "Fechar");
+            PopUpView popUpView = new PopUpView(notification.MessageTitle, notification.Message, "Fechar");
             popUpView.Show();
 
         }

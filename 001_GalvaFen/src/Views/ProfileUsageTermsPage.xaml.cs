@@ -11,10 +11,9 @@ namespace GalvaFen.Views
         private async void LoadItem()
         {
             var usageTerms = await LegalContentModel.GetLegalContentModelAsync(LegalContentModel.LegalEnum.UsageTerms);
-            var usageTermsCopy = usageTerms;
             // Setting Source on the WebView must happen on the UI thread; LoadItem runs on a pool
             // thread via Task.Run, so the result is marshalled back here.
-            Device.BeginInvokeOnMainThread(() => { ApplyItem(usageTermsCopy); });
+            Device.BeginInvokeOnMainThread(() => { ApplyItem(usageTerms); });
         }
         
         private void ApplyItem(LegalContentModel model)
