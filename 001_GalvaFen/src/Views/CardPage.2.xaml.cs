@@ -18,8 +18,8 @@ namespace GalvaFen.Views
 
         /// <summary>
         /// Builds the page in code; later children draw on top, so LoadingView overlays everything.
-        /// The item templates are the XAML ones (and its code twin ac), which bind the voucher and
-        /// transaction members.
+        /// The item templates are the XAML ones (and its code twin AvailableVoucherTemplate), which
+        /// bind the voucher and transaction members.
         /// </summary>
         private void BuildLayout()
         {
@@ -179,14 +179,14 @@ namespace GalvaFen.Views
 
             pointsStackLayout.Children.Add(pointsHolder);
 
-            var lblSavingsRedoTextBinding = new Binding
+            var lblSavingsTextBinding = new Binding
             {
                 Mode = BindingMode.OneWay,
                 Path = "CardSavings"
             };
 
             lblSavingsValue = new Span { FontSize = 17 };
-            lblSavingsValue.SetBinding(Span.TextProperty, lblSavingsRedoTextBinding);
+            lblSavingsValue.SetBinding(Span.TextProperty, lblSavingsTextBinding);
             lblSavingsValue.TextColor = (Color)Application.Current.Resources["YellowColor"];
             lblSavingsValue.Style = (Style)Application.Current.Resources["TitleLabelStyle"];
 
@@ -246,7 +246,7 @@ namespace GalvaFen.Views
             CollectionViewAvailableVouchers.Header = availableVoucherRowHeader;
 
 
-            CollectionViewAvailableVouchers.ItemTemplate = new DataTemplate(() => new ac { parentValues = new object[] { this } }.LoadDataTemplate());
+            CollectionViewAvailableVouchers.ItemTemplate = new DataTemplate(() => new AvailableVoucherTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
 
             GridVouchers.Children.Add(CollectionViewAvailableVouchers);
 
@@ -295,9 +295,7 @@ namespace GalvaFen.Views
             CollectionViewTransactions = new CollectionView();
             CollectionViewTransactions.EmptyView = transactionsStackLayout;
 
-            var itemVoucherTemplate = (DataTemplate)Resources["LoyaltyTransactionTemplate"];
-
-            CollectionViewTransactions.ItemTemplate = itemVoucherTemplate;
+            CollectionViewTransactions.ItemTemplate = (DataTemplate)Resources["LoyaltyTransactionTemplate"];
 
             StackLayoutTransactions.Children.Add(CollectionViewTransactions);
 

@@ -9,7 +9,7 @@ namespace GalvaFen.Views
 {
     public partial class CardPage : ContentPage
     {
-        private sealed partial class ac
+        private sealed partial class AvailableVoucherTemplate
         {
             /// <summary>
             /// The elements whose resources the template looks in first, nearest first.
