@@ -55,22 +55,22 @@ namespace GalvaFen.Droid
             if (extras != null)
             {
                 // Extract data from extras
-                var notifX = extras.KeySet().ToList().ToDictionary(s => s, s => extras.Get(s).ToString());
+                var notificationData = extras.KeySet().ToList().ToDictionary(s => s, s => extras.Get(s).ToString());
 
-                notifX.TryGetValue("title", out var nTitle);
-                notifX.TryGetValue("message", out var nMessage);
+                notificationData.TryGetValue("title", out var title);
+                notificationData.TryGetValue("message", out var message);
 
                 // The popup is skipped only when both fields are blank, so either one may still
                 // arrive null.
-                if (string.IsNullOrWhiteSpace(nTitle) &&
-                    string.IsNullOrWhiteSpace(nMessage))
+                if (string.IsNullOrWhiteSpace(title) &&
+                    string.IsNullOrWhiteSpace(message))
                 {
                     return;
                 }
 
                 // Sent after LoadApplication so that subscribers registered during loading receive
                 // it; MessagingCenter does not hold messages for later subscribers.
-                MessagingCenter.Send(new NotificationObject(nTitle, nMessage), "PendingNotification");
+                MessagingCenter.Send(new NotificationObject(title, message), "PendingNotification");
             }
         }
 
@@ -87,22 +87,22 @@ namespace GalvaFen.Droid
             {
                 FirebaseApp.InitializeApp(this);
 
-                int res = GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(this);
-                if (res != ConnectionResult.Success)
+                int resultCode = GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(this);
+                if (resultCode != ConnectionResult.Success)
                 {
-                    string err = "";
-                    if (GoogleApiAvailability.Instance.IsUserResolvableError(res))
+                    string errorMessage = "";
+                    if (GoogleApiAvailability.Instance.IsUserResolvableError(resultCode))
                     {
-                        err = GoogleApiAvailability.Instance.GetErrorString(res);
+                        errorMessage = GoogleApiAvailability.Instance.GetErrorString(resultCode);
                     }
                     else
                     {
-                        err = "This device is not supported";
+                        errorMessage = "This device is not supported";
                     }
                     IxroVex.Unified.UnifiedDroidUtils.ShowDialog(new IxroVex.Unified.UnifiedDroidUtils.DialogOptions(this)
                     {
                         Title = "Notificações desactivadas",
-                        Message = err
+                        Message = errorMessage
                     });
                 }
             }

@@ -26,7 +26,7 @@ namespace GalvaFen.Droid
             Activity = activity;
             // Subscribing with the single static Instance as subscriber means a repeated Init adds
             // a second subscription for the same message.
-            MessagingCenter.Subscribe<XFPopUp>(Instance, "XFPopUp.Show", Instance.Show, null);
+            MessagingCenter.Subscribe<XFPopUp>(Instance, XFPopUp.XFPOPUP_SHOW_MESSAGE, Instance.Show, null);
         }
 
         void Show(XFPopUp popup)
@@ -48,20 +48,20 @@ namespace GalvaFen.Droid
             // its OnClose event.
             androidDialog.SetCancelable(false);
 
-            var lp = new WindowManagerLayoutParams();
+            var layoutParams = new WindowManagerLayoutParams();
 
             // Copies the current window attributes so only width and height change when they are
             // set back.
-            lp.CopyFrom(androidDialog.Window.Attributes);
-            lp.Width = WindowManagerLayoutParams.MatchParent;
-            lp.Height = WindowManagerLayoutParams.MatchParent;
+            layoutParams.CopyFrom(androidDialog.Window.Attributes);
+            layoutParams.Width = WindowManagerLayoutParams.MatchParent;
+            layoutParams.Height = WindowManagerLayoutParams.MatchParent;
 
             // The transparent window background lets the Forms content draw its own backdrop over
             // the page.
             androidDialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
             androidDialog.Window.SetSoftInputMode(SoftInput.StateVisible);
 
-            androidDialog.Window.Attributes = lp;
+            androidDialog.Window.Attributes = layoutParams;
             androidDialog.Show();
 
             EventHandler popupClose = null;
@@ -81,11 +81,11 @@ namespace GalvaFen.Droid
         {
             // The renderer must exist before Layout, because Layout with an explicit rectangle
             // sizes the native view to match.
-            var vRenderer = Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(view, context);
+            var renderer = Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(view, context);
 
-            vRenderer.Tracker.UpdateLayout();
+            renderer.Tracker.UpdateLayout();
             view.Layout(size);
-            return vRenderer.View;
+            return renderer.View;
         }       
 
     }
