@@ -95,7 +95,7 @@ namespace IxroVex.Unified
                 // that the file location goes on its own indented line.
                 stackTrace = "\n" + string.Join("\n",
                     exception.StackTrace.Split('\n')
-                        .Where(query => query.Contains("at IxroVex") || query.Contains(" at RestaurantApp"))
+                        .Where(frame => frame.Contains("at IxroVex") || frame.Contains(" at RestaurantApp"))
                         .ToList()).Replace("] in ", "]\n\t   ");
 
                 var stackLines = stackTrace.Split('\n').ToList();
@@ -970,15 +970,15 @@ namespace IxroVex.Unified
                 return;
             }
 
-            var str = textView.Text;
-            if (string.IsNullOrWhiteSpace(str))
+            var text = textView.Text;
+            if (string.IsNullOrWhiteSpace(text))
             {
                 return;
             }
 
             TextPaint textPaint = textView.Paint;
 
-            new StaticLayout(str, textPaint, textView.Width, Layout.Alignment.AlignNormal, 1, 0, true);
+            new StaticLayout(text, textPaint, textView.Width, Layout.Alignment.AlignNormal, 1, 0, true);
             StaticLayout staticLayout;
             float currentTextSize = textPaint.TextSize;
             do
@@ -986,7 +986,7 @@ namespace IxroVex.Unified
                 // The post-decrement applies the current size and then lowers it by one, so the
                 // text size shrinks in steps of 1 px until the text lays out on one line.
                 textPaint.TextSize = currentTextSize--;
-                staticLayout = new StaticLayout(str, textPaint, textView.Width, Layout.Alignment.AlignNormal, 1, 0, true);
+                staticLayout = new StaticLayout(text, textPaint, textView.Width, Layout.Alignment.AlignNormal, 1, 0, true);
             } while (staticLayout.LineCount > 1);
         }
 
