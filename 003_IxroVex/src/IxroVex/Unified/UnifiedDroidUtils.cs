@@ -876,7 +876,7 @@ namespace IxroVex.Unified
                 // half the shorter doubled side.
                 if (radius == 0)
                 {
-                    radius = (float)(Math.Min(sourceWidth, sourceHeight) / 2);
+                    radius = Math.Min(sourceWidth, sourceHeight) / 2;
                 }
                 else
                 {
@@ -886,11 +886,11 @@ namespace IxroVex.Unified
                     radius = radius * (sourceWidth + sourceHeight) / 2 / 500;
                 }
 
-                Bitmap target = Bitmap.CreateBitmap((int)sourceWidth, (int)sourceHeight, Bitmap.Config.Argb8888);
+                Bitmap target = Bitmap.CreateBitmap(sourceWidth, sourceHeight, Bitmap.Config.Argb8888);
                 target.HasAlpha = true;
                 using (var canvas = new Canvas(target))
                 using (var paint = new Paint())
-                using (var shader = new BitmapShader(Bitmap.CreateScaledBitmap(sourceBitmap, (int)sourceWidth, (int)sourceHeight, false), Shader.TileMode.Clamp, Shader.TileMode.Clamp))
+                using (var shader = new BitmapShader(Bitmap.CreateScaledBitmap(sourceBitmap, sourceWidth, sourceHeight, false), Shader.TileMode.Clamp, Shader.TileMode.Clamp))
                 {
                     paint.SetShader(shader);
                     paint.AntiAlias = true;
