@@ -822,7 +822,6 @@ namespace IxroVex.Unified
                                     // caller, the last view to load sets these values.
                                     roundedTransformation.DesiredWidth = imageView.MeasuredWidth;
                                     roundedTransformation.DesiredHeight = imageView.MeasuredHeight;
-                                    transformation = roundedTransformation;
                                 }
                                 taskParameter = taskParameter.Transform(transformation);
                             }
