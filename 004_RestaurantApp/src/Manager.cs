@@ -214,7 +214,7 @@ namespace RestaurantApp
             cache = new Dictionary<string, IEnumerable>();
             if (loyaltyUnity != null && loyaltyAppToken != null && codEmpresa != null)
             {
-                LoyaltyManager = new Loyalty((int)loyaltyUnity, (string)loyaltyAppToken, (int)codEmpresa, this);
+                LoyaltyManager = new Loyalty((int)loyaltyUnity, loyaltyAppToken, (int)codEmpresa, this);
                 UpdateUser();
             }
         }
@@ -457,9 +457,7 @@ namespace RestaurantApp
             var url = "api/query/GetBrands";
             try
             {
-                var brands = Utils.Deserialize<List<Model.Brand>>(http.getRestResponse(url));
-
-                return brands;
+                return Utils.Deserialize<List<Model.Brand>>(http.getRestResponse(url));
             }
             catch
             {
@@ -1135,8 +1133,7 @@ namespace RestaurantApp
 
         private string GetToken()
         {
-            var token = KeyChainUtils.GetKey("appToken");
-            return token;
+            return KeyChainUtils.GetKey("appToken");
         }
 
         protected bool SaveToken(UserLogin userParam)
@@ -1169,26 +1166,22 @@ namespace RestaurantApp
 
         public string GetUUID()
         {
-            var token = KeyChainUtils.GetKey("UUIDToken");
-            return token;
+            return KeyChainUtils.GetKey("UUIDToken");
         }
 
         public string GetFCMToken()
         {
-            var token = KeyChainUtils.GetKey("FCMToken");
-            return token;
+            return KeyChainUtils.GetKey("FCMToken");
         }
 
         public string GetDeviceModel()
         {
-            var token = KeyChainUtils.GetKey("DeviceModel");
-            return token;
+            return KeyChainUtils.GetKey("DeviceModel");
         }
 
         public string GetDeviceName()
         {
-            var token = KeyChainUtils.GetKey("DeviceName");
-            return token;
+            return KeyChainUtils.GetKey("DeviceName");
         }
         public enum PlatformEnum
         {
@@ -1542,9 +1535,8 @@ namespace RestaurantApp
             try
             {
                 var content = new FormUrlEncodedContent(arguments);
-                string x = http.postRestResponse(url, content, false);
-                resp = x;
-                this.user = Utils.Deserialize<UserLogin>(x);
+                resp = http.postRestResponse(url, content, false);
+                this.user = Utils.Deserialize<UserLogin>(resp);
                 token = user.access_token;
                 SaveToken(user);
 
@@ -2093,7 +2085,7 @@ namespace RestaurantApp
                 var storeProducts = GetProducts(CurrentCart.Store);
                 foreach (var product in order.Products)
                 {
-                    CurrentCart.Add(storeProducts.FirstOrDefault(query => query.product.ProductID == product.ProductId), (int)(decimal)product.Quantity, out warningProducts, out warning, null, null, false);
+                    CurrentCart.Add(storeProducts.FirstOrDefault(query => query.product.ProductID == product.ProductId), (int)product.Quantity, out warningProducts, out warning, null, null, false);
                 }
             }
             catch
