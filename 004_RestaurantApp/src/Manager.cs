@@ -828,7 +828,7 @@ namespace RestaurantApp
             {
                 var dbProducts = GetProducts(store, publishedFamiliesOnly, refresh);
                 var families = _PRODUCT_ALL_FAMILY_[store.store.StoreID];
-                dbProducts = GetFiterExclusionsProducts(store.store.StoreID, dbProducts, deliveryType, filterAvailable, 1);
+                dbProducts = GetFiterExclusionsProducts(store.store.StoreID, dbProducts, deliveryType, filterAvailable, (int)ProductTemplateFilter.Products);
                 dbProducts = dbProducts.FindAll(x => x.product.ProductParentId == null);
 
                 ret = GetProductAndFamiliesTree(families, dbProducts, store, localStock);
@@ -901,19 +901,19 @@ namespace RestaurantApp
                 {
                     switch (templateFilterType)
                     {
-                        case 1: // ProductTemplateFilter.Products
+                        case (int)ProductTemplateFilter.Products:
                             {
                                 var templateProds = SectionProductsTemplate.GetTemplateProducts(this, this.UsedProductTemplates);
                                 products = products.Where(x => templateProds.Any(y => x.product.ProductID == y)).ToList();
                             }
                             break;
-                        case 2: //ProductTemplateFilter.ProductsMenu
+                        case (int)ProductTemplateFilter.ProductsMenu:
                             {
                                 var templateProds = SectionProductsTemplate.GetTemplateExcludedProducts(this, this.UsedProductTemplates);
                                 products = products.Where(x => !templateProds.Any(y => x.product.ProductID == y)).ToList();
                             }
                             break;
-                        case 3: //ProductTemplateFilter.Suggestion
+                        case (int)ProductTemplateFilter.Suggestion:
                             var tempWithSuggestive = this.UsedProductTemplates.FirstOrDefault(x => x.AllowSuggestive);
                             if (tempWithSuggestive != null)
                             {
