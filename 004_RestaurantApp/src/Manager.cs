@@ -1236,11 +1236,11 @@ namespace RestaurantApp
                 url += "?externalCardID=" + externalCardID;
             try
             {
-                var _user = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
-                if (_user != null)
+                var renewedUser = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
+                if (renewedUser != null)
                 {
-                    SaveToken(_user);
-                    this.user = _user;
+                    SaveToken(renewedUser);
+                    this.user = renewedUser;
                 }
             }
             catch (Exception ex)
@@ -1267,10 +1267,10 @@ namespace RestaurantApp
             try
             {
                 var content = new FormUrlEncodedContent(arguments);
-                var _user = Utils.Deserialize<UserLogin>(http.postRestResponse("api/client/RegisterClient", content, false));
-                token = _user.access_token;
-                SaveToken(_user);
-                this.user = _user;
+                var registeredUser = Utils.Deserialize<UserLogin>(http.postRestResponse("api/client/RegisterClient", content, false));
+                token = registeredUser.access_token;
+                SaveToken(registeredUser);
+                this.user = registeredUser;
 
                 this.RegisterDevice(false);
             }
@@ -1278,8 +1278,8 @@ namespace RestaurantApp
             {
                 try
                 {
-                    var a = JObject.Parse(ex.MessageException);
-                    return (UserLogin.UserRegisterResult)(int)a["ErrorCode"];
+                    var error = JObject.Parse(ex.MessageException);
+                    return (UserLogin.UserRegisterResult)(int)error["ErrorCode"];
                 }
                 catch
                 {
@@ -1313,18 +1313,18 @@ namespace RestaurantApp
                 }
 
                 var content = new StringContent(Utils.Serialize<UserLoginRegister>(userRegister), Encoding.UTF8, "application/json");
-                var _user = Utils.Deserialize<UserLogin>(http.postRestResponse("api/client/RegisterClient", content, false));
-                token = _user.access_token;
-                SaveToken(_user);
-                this.user = _user;
+                var registeredUser = Utils.Deserialize<UserLogin>(http.postRestResponse("api/client/RegisterClient", content, false));
+                token = registeredUser.access_token;
+                SaveToken(registeredUser);
+                this.user = registeredUser;
                 this.RegisterDevice(false);
             }
             catch (HTTPException ex)
             {
                 try
                 {
-                    var a = JObject.Parse(ex.MessageException);
-                    return (UserLogin.UserRegisterResult)(int)a["ErrorCode"];
+                    var error = JObject.Parse(ex.MessageException);
+                    return (UserLogin.UserRegisterResult)(int)error["ErrorCode"];
                 }
                 catch
                 {
@@ -1411,11 +1411,11 @@ namespace RestaurantApp
                 "&password=" + System.Net.WebUtility.UrlEncode(password);
             try
             {
-                var _user = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
-                token = _user.access_token;
-                SaveToken(_user);
+                var loggedInUser = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
+                token = loggedInUser.access_token;
+                SaveToken(loggedInUser);
 
-                this.user = _user;
+                this.user = loggedInUser;
 
                 GetUserProfile();
                 this.RegisterDevice(true);
@@ -1439,14 +1439,14 @@ namespace RestaurantApp
             var url = "api/client/loginFromLoyalty?token=" + token;
             if (!string.IsNullOrWhiteSpace(externalCardID))
                 url += "&externalCardID=" + externalCardID;
-            string st = null;
+            string accessToken = null;
             try
             {
-                var _user = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
-                st = _user.access_token;
-                SaveToken(_user);
+                var loggedInUser = Utils.Deserialize<UserLogin>(http.getRestResponse(url));
+                accessToken = loggedInUser.access_token;
+                SaveToken(loggedInUser);
 
-                this.user = _user;
+                this.user = loggedInUser;
 
                 GetUserProfile();
                 this.RegisterDevice(false);
@@ -1456,7 +1456,7 @@ namespace RestaurantApp
                 return false;
             }
 
-            return st != null;
+            return accessToken != null;
 
         }
 
@@ -1566,16 +1566,16 @@ namespace RestaurantApp
         {
             var url = "api/client";
 
-            string st = null;
+            string response = null;
             if (this._user == null)
                 return null;
             try
             {
                 if (userProfile != null)
                     return userProfile;
-                st = http.getRestResponse(url);
+                response = http.getRestResponse(url);
                 userProfile = new UserProfile();
-                userProfile = Utils.Deserialize<UserProfile>(st);
+                userProfile = Utils.Deserialize<UserProfile>(response);
             }
             catch (Exception ex)
             {
@@ -1689,7 +1689,7 @@ namespace RestaurantApp
         {
             var url = "api/client/GetFavoriteStores?languageID=" + CurrentLanguage.LanguageID.ToString();
             List<StoreObject> ret = null;
-            var jval = new StoreResult();
+            var storeResult = new StoreResult();
             if (this._user == null)
                 return ret;
             if (_favorites == null)
@@ -1700,13 +1700,13 @@ namespace RestaurantApp
                         return ret;
             try
             {
-                jval = http.GetRestResponseAsync<StoreResult>(url).Result;
-                var st = StoreOB.Convert(this, jval, false);
+                storeResult = http.GetRestResponseAsync<StoreResult>(url).Result;
+                var stores = StoreOB.Convert(this, storeResult, false);
                 if (_favorites.TryGetValue(this._user.user_id, out ret))
-                    _favorites[this._user.user_id] = st;
+                    _favorites[this._user.user_id] = stores;
                 else
-                    _favorites.Add(this._user.user_id, st);
-                return st;
+                    _favorites.Add(this._user.user_id, stores);
+                return stores;
             }
             catch (Exception ex)
             {
@@ -1855,9 +1855,9 @@ namespace RestaurantApp
                 if (string.IsNullOrWhiteSpace(path))
                     return false;
 
-                var un = this.userProfile;
-                un.Image = path;
-                if (this.UpdateUserProfile(un) == null)
+                var profile = this.userProfile;
+                profile.Image = path;
+                if (this.UpdateUserProfile(profile) == null)
                     return false;
                 return true;
             }
@@ -2166,8 +2166,8 @@ namespace RestaurantApp
             var url = "api/employee/Login?username=" + System.Net.WebUtility.UrlEncode(username) + "&password=" + System.Net.WebUtility.UrlEncode(password);
             try
             {
-                var resul = http.getRestResponse(url);
-                userLoginEmployee = Utils.Deserialize<UserLoginEmployee>(resul);
+                var response = http.getRestResponse(url);
+                userLoginEmployee = Utils.Deserialize<UserLoginEmployee>(response);
                 if (userLoginEmployee != null)
                 {
                     SaveToken(userLoginEmployee);
@@ -2214,44 +2214,44 @@ namespace RestaurantApp
 
         public static OrderResponse ParseOrderResponse(string response)
         {
-            var obj = JObject.Parse(response);
+            var json = JObject.Parse(response);
 
             long winRestProcessId;
             string callback = null;
             JToken jTokenCallback;
-            if (obj.TryGetValue("Callback", out jTokenCallback))
+            if (json.TryGetValue("Callback", out jTokenCallback))
                 callback = ((JValue)jTokenCallback).ToString();
 
             string shortTransactionID = null;
             JToken jTokenShortTransactionID;
-            if (obj.TryGetValue("ShortTransactionId", out jTokenShortTransactionID))
+            if (json.TryGetValue("ShortTransactionId", out jTokenShortTransactionID))
                 shortTransactionID = ((JValue)jTokenShortTransactionID).ToString();
 
             string token = null;
             JToken jTokenToken;
-            if (obj.TryGetValue("Token", out jTokenToken))
+            if (json.TryGetValue("Token", out jTokenToken))
                 token = ((JValue)jTokenToken).ToString();
 
             long? wrProcessId = null;
             JToken jTokenProc;
-            if (obj.TryGetValue("WinRestProcessID", out jTokenProc))
+            if (json.TryGetValue("WinRestProcessID", out jTokenProc))
             {
                 if (long.TryParse(((JValue)jTokenProc).ToString(), out winRestProcessId))
                     wrProcessId = winRestProcessId;
             }
             long transactionID;
-            long.TryParse(((JValue)obj["TransactionId"]).ToString(), out transactionID);
+            long.TryParse(((JValue)json["TransactionId"]).ToString(), out transactionID);
             long transactionPaymentID;
-            long.TryParse(((JValue)obj["TransactionPaymentId"]).ToString(), out transactionPaymentID);
+            long.TryParse(((JValue)json["TransactionPaymentId"]).ToString(), out transactionPaymentID);
             return new OrderResponse()
             {
                 Callback = callback,
                 TransactionID = transactionID,
-                ExternalAccumulator = ((JValue)obj["ExternalAccumulator"]).ToString(),
+                ExternalAccumulator = ((JValue)json["ExternalAccumulator"]).ToString(),
                 ShortTransactionID = shortTransactionID,
                 TransactionPaymentID = transactionPaymentID,
                 Token = token,
-                LoyaltyToken = ((JValue)obj["LoyaltyToken"]).ToString(),
+                LoyaltyToken = ((JValue)json["LoyaltyToken"]).ToString(),
                 WinRestProcessID = wrProcessId,
                 Result = Cart.ValidationResult.OK
             };
