@@ -509,9 +509,9 @@ namespace RestaurantApp
 
         }
 
-        private void Connection_OnMessage(string obj)
+        private void Connection_OnMessage(string message)
         {
-            UpdateData data = Utils.Deserialize<UpdateData>(obj);
+            UpdateData data = Utils.Deserialize<UpdateData>(message);
             if (data == null)
                 return;
             if(data.Product.HasValue)
@@ -541,14 +541,14 @@ namespace RestaurantApp
                 {
                     if (this._STORES_.TryGetValue(data.Store, out store))
                     {
-                        var _store = StoreObject.GetStore(this, data.Store, true);
+                        var updatedStore = StoreObject.GetStore(this, data.Store, true);
                         OnStoreChanged(EventArgs.Empty);
-                        this._STORES_[data.Store] = _store;
+                        this._STORES_[data.Store] = updatedStore;
 
                         if (this.KioskID > 0)
                             this.KioskForceProductsUpdate = true;
                         else
-                            SectionProductObject.GetProducts(this, _store, true, true);
+                            SectionProductObject.GetProducts(this, updatedStore, true, true);
 
 
                         AcknowledgeWebSocketMessage(DateTime.Now, null);
@@ -3242,12 +3242,12 @@ namespace RestaurantApp
         {
         }
 
-        private void KioskConfigurationUpdateSocketOnMessageEvent(string obj)
+        private void KioskConfigurationUpdateSocketOnMessageEvent(string message)
         {
             UpdateData data = null;
             try
             {
-                data = Utils.Deserialize<UpdateData>(obj);
+                data = Utils.Deserialize<UpdateData>(message);
             }
             catch (Exception ex)
             {
@@ -3273,12 +3273,12 @@ namespace RestaurantApp
 
             try
             {
-                var s = string.Format("api/kiosk/acknowledgesocketmessage?kioskID={0}&dataUpdate={1}&kioskConfigurationUpdate={2}",
+                var url = string.Format("api/kiosk/acknowledgesocketmessage?kioskID={0}&dataUpdate={1}&kioskConfigurationUpdate={2}",
                     this.KioskID,
                     dataUpdate?.ToString("yyyy-MM-dd HH:mm:ss"),
                     kioskConfigurationUpdate?.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                await this.http.restResponseAsync(HTTPUtils.HTTPMETHOD.POST, s, null);
+                await this.http.restResponseAsync(HTTPUtils.HTTPMETHOD.POST, url, null);
             }
             catch (Exception ex)
             {
