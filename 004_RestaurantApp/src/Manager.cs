@@ -3545,22 +3545,22 @@ namespace RestaurantApp
             try
             {
                 long storeID = 0;
-                var indexArroba = code.IndexOf("/", 10) + 1;
-                var indexCancelOrder = code.IndexOf("#");
-                var indexOrderTransaction = code.IndexOf("/", indexArroba);
+                var indexStoreID = code.IndexOf("/", 10) + 1;
+                var indexTableCode = code.IndexOf("#");
+                var indexOrderTransaction = code.IndexOf("/", indexStoreID);
 
-                if (indexCancelOrder > 0)
-                    sid = code.Substring(indexArroba, indexCancelOrder - indexArroba);
+                if (indexTableCode > 0)
+                    sid = code.Substring(indexStoreID, indexTableCode - indexStoreID);
                 else if (indexOrderTransaction > 0)
-                    sid = code.Substring(indexArroba, indexOrderTransaction - indexArroba);
+                    sid = code.Substring(indexStoreID, indexOrderTransaction - indexStoreID);
                 else
-                    sid = code.Substring(indexArroba);
+                    sid = code.Substring(indexStoreID);
 
                 if (long.TryParse(sid, out storeID))
                 {
-                    if (indexCancelOrder > 0)
+                    if (indexTableCode > 0)
                     {
-                        this.QRCode = code.Substring(indexCancelOrder + 1);
+                        this.QRCode = code.Substring(indexTableCode + 1);
                         return new QRCodeResult() { Result = QRCodeResult.ErrorResult.QRCodeTable_OK, Store = this.GetStore(storeID), Type = QRCodeResult.TypeResult.QRCodetable };
                     }
                     else if (indexOrderTransaction > 0)
@@ -3637,17 +3637,17 @@ namespace RestaurantApp
                     return Cart.ValidationResult.NoStockAvailable;
                 }
                 var listDailyDone = new List<CartItem>();
-                foreach (var ci in this.CurrentCart.Lines)
+                foreach (var line in this.CurrentCart.Lines)
                 {
-                    var p = prodDailyStock.Find(x => x.ProductID == ci.ProductId);
-                    if (p == null || p.Stock <= 0) // Product not in the same store or product has been removed from the store and stock has not been updated
+                    var productStock = prodDailyStock.Find(x => x.ProductID == line.ProductId);
+                    if (productStock == null || productStock.Stock <= 0) // Product not in the same store or product has been removed from the store and stock has not been updated
                     {
-                        listDailyDone.Add(ci);
+                        listDailyDone.Add(line);
                         result = Cart.ValidationResult.QuantityChanged;
                     }
-                    else if (ci.Quantity > p.Stock)
+                    else if (line.Quantity > productStock.Stock)
                     {
-                        ci.Quantity = p.Stock;
+                        line.Quantity = productStock.Stock;
                         result = Cart.ValidationResult.QuantityChanged;
                     }
                 }
@@ -3738,17 +3738,17 @@ namespace RestaurantApp
 
                 foreach (var item in this.StagingConfigNotifications)
                 {
-                    var query1 = this.StagingConfigNotifications.FirstOrDefault(x => x.StoreID == store.StoreID && x.StagingStatusId == StagingStatusId);
-                    if (query1 != null)
-                        return query1.Text;
+                    var storeNotification = this.StagingConfigNotifications.FirstOrDefault(x => x.StoreID == store.StoreID && x.StagingStatusId == StagingStatusId);
+                    if (storeNotification != null)
+                        return storeNotification.Text;
 
-                    var query2 = this.StagingConfigNotifications.FirstOrDefault(x => x.BrandID == store.BrandID && x.StagingStatusId == StagingStatusId);
-                    if (query2 != null)
-                        return query2.Text;
+                    var brandNotification = this.StagingConfigNotifications.FirstOrDefault(x => x.BrandID == store.BrandID && x.StagingStatusId == StagingStatusId);
+                    if (brandNotification != null)
+                        return brandNotification.Text;
 
-                    var query3 = this.StagingConfigNotifications.FirstOrDefault(x => x.StagingStatusId == StagingStatusId);
-                    if (query3 != null)
-                        return query3.Text;
+                    var statusNotification = this.StagingConfigNotifications.FirstOrDefault(x => x.StagingStatusId == StagingStatusId);
+                    if (statusNotification != null)
+                        return statusNotification.Text;
                 }
                 return null;
             }
