@@ -69,7 +69,7 @@ namespace RestaurantApp.Model
 
             var _PRODUCTS_ = manager._PRODUCTS_[storeID];
             // Exclusion filtering runs before the join, so excluded products never become choices.
-            _PRODUCTS_ = manager.GetFiterExclusionsProducts(storeID, _PRODUCTS_, (int?)cart?.DeliveryType, false, 2);
+            _PRODUCTS_ = manager.GetFiterExclusionsProducts(storeID, _PRODUCTS_, (int?)cart?.DeliveryType, false, (int)Manager.ProductTemplateFilter.ProductsMenu);
 
 
             // LINQ OrderBy is stable, so the second OrderBy wins. Choices follow the menu row's
