@@ -67,14 +67,14 @@ namespace RestaurantApp.Model
             var menuProds = SectionProductMenuProduct.getByProductMenuID(manager, menuId, storeID, level);
             var prodMenu = getById(manager, menuId, storeID);
 
-            var _PRODUCTS_ = manager._PRODUCTS_[storeID];
+            var storeProducts = manager._PRODUCTS_[storeID];
             // Exclusion filtering runs before the join, so excluded products never become choices.
-            _PRODUCTS_ = manager.GetFiterExclusionsProducts(storeID, _PRODUCTS_, (int?)cart?.DeliveryType, false, (int)Manager.ProductTemplateFilter.ProductsMenu);
+            storeProducts = manager.GetFiterExclusionsProducts(storeID, storeProducts, (int?)cart?.DeliveryType, false, (int)Manager.ProductTemplateFilter.ProductsMenu);
 
 
             // LINQ OrderBy is stable, so the second OrderBy wins. Choices follow the menu row's
             // Position, with ties broken by the product's own Position.
-            foreach (var item in _PRODUCTS_.Join(menuProds, prod => prod.product.ProductID, details => details.ProductID, (prod, details) => new { prod = prod, details = details }).ToList().OrderBy(x => x.prod.product.Position).OrderBy(x => x.details.Position).ToList())
+            foreach (var item in storeProducts.Join(menuProds, prod => prod.product.ProductID, details => details.ProductID, (prod, details) => new { prod = prod, details = details }).ToList().OrderBy(x => x.prod.product.Position).OrderBy(x => x.details.Position).ToList())
             {
 
                 List<SectionProductFamilyObject> listPfamily = manager._PRODUCT_ALL_FAMILY_[storeID].Where(a => a.productFamily.ProductFamilyID == item.prod.product.ProductFamilyID).ToList();
@@ -100,12 +100,12 @@ namespace RestaurantApp.Model
 
 
 
-                SectionProductObject p = new SectionProductObject();
-                p = item.prod.Clone();
+                SectionProductObject choice = new SectionProductObject();
+                choice = item.prod.Clone();
                 // Menus with an ExternalId charge only the choice's ExtraCost. Other menus charge
                 // the full product price.
-                p.MenuCost = (prodMenu.ExternalId != null ? item.details.ExtraCost : item.prod.Price);
-                prodReturn.Add(p);
+                choice.MenuCost = (prodMenu.ExternalId != null ? item.details.ExtraCost : item.prod.Price);
+                prodReturn.Add(choice);
 
             }
 
@@ -121,10 +121,10 @@ namespace RestaurantApp.Model
             if (prodReturn == null || prodReturn.Count == 0)
             {
                 //If the menu has no prods check the next level
-                var menus = SectionProductMenuProduct.getByProductMenuID(manager, prodMenu.ProductMenuID, storeID);
+                var allMenuProducts = SectionProductMenuProduct.getByProductMenuID(manager, prodMenu.ProductMenuID, storeID);
                 // The recursion stops once level reaches the highest level among the menu's rows.
                 // Then an empty list is returned for that last level.
-                if (menus != null && menus.Count > 0 && menus.Max(x => x.Level) > level)
+                if (allMenuProducts != null && allMenuProducts.Count > 0 && allMenuProducts.Max(x => x.Level) > level)
                 {
                     //Increment the menu level
                     level += 1;
@@ -146,10 +146,10 @@ namespace RestaurantApp.Model
 
             var levelDescription = "";
 
-            var productMenus = SectionProductMenu.get(manager, productID, storeID);
-            if (productMenus == null) return null;
+            var productMenu = SectionProductMenu.get(manager, productID, storeID);
+            if (productMenu == null) return null;
 
-            var productMenuProducts = SectionProductMenuProduct.getByProductMenuID(manager, productMenus.ProductMenuID, storeID);
+            var productMenuProducts = SectionProductMenuProduct.getByProductMenuID(manager, productMenu.ProductMenuID, storeID);
             if (productMenuProducts == null || productMenuProducts.Count == 0) return null;
 
             // Distinct levels in ascending order, for example rows at levels 2, 1, 2 give 1 then
@@ -159,9 +159,9 @@ namespace RestaurantApp.Model
                 // A copy is needed because the foreach variable cannot be passed by ref. An empty
                 // level resolves to a later one, so two entries can carry the same Level.
                 var currentLevel = level;
-                var prods = GetProductsByMenu(manager, storeID, manager.CurrentCart, productMenus.ProductMenuID, ref currentLevel, out levelDescription, out int minProducts, out int maxProducts);
+                var prods = GetProductsByMenu(manager, storeID, manager.CurrentCart, productMenu.ProductMenuID, ref currentLevel, out levelDescription, out int minProducts, out int maxProducts);
                 // The level number is used as the name when no description exists.
-                menus.Add(new MenuLevel { Name = levelDescription == "" ? level.ToString() : levelDescription, Level = currentLevel, Products = prods, MenuSize = productMenus.SplitMenuBy});
+                menus.Add(new MenuLevel { Name = levelDescription == "" ? level.ToString() : levelDescription, Level = currentLevel, Products = prods, MenuSize = productMenu.SplitMenuBy});
             }
 
          

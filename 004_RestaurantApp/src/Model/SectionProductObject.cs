@@ -171,12 +171,12 @@ namespace RestaurantApp.Model
         {
             var menu = SectionProductMenu.get(_manager, product.ProductID, storeID);
             if (menu == null) return null;
-            int quantity;
-            int formulaID;
+            int minProducts;
+            int maxProducts;
             string menuName;
             // level is passed by reference, so the callee may change it; the other outputs are
             // discarded.
-            return SectionProductMenu.GetProductsByMenu(_manager, storeID, null, menu.ProductMenuID, ref level, out menuName, out quantity, out formulaID);
+            return SectionProductMenu.GetProductsByMenu(_manager, storeID, null, menu.ProductMenuID, ref level, out menuName, out minProducts, out maxProducts);
         }
 
         public List<MenuLevel> GetMenu(long storeID)
@@ -461,16 +461,16 @@ namespace RestaurantApp.Model
         {
             try
             {
-                List<SectionProductIngredient> pI;
+                List<SectionProductIngredient> storeIngredients;
 
-                if (!_manager._PRODUCT_INGREDIENT_.TryGetValue(this.Store.store.StoreID, out pI))
+                if (!_manager._PRODUCT_INGREDIENT_.TryGetValue(this.Store.store.StoreID, out storeIngredients))
                     return null;
 
-                List<SectionProductObject> pS;
-                if (!_manager._PRODUCTS_.TryGetValue(this.Store.store.StoreID, out pS))
+                List<SectionProductObject> storeProducts;
+                if (!_manager._PRODUCTS_.TryGetValue(this.Store.store.StoreID, out storeProducts))
                     return null;
 
-                var ingredients = pI.Where(query => query.ProductID == this.product.ProductID);
+                var ingredients = storeIngredients.Where(query => query.ProductID == this.product.ProductID);
 
                 // The empty match is returned before the template check, so callers get an empty
                 // sequence, not null.
@@ -482,28 +482,28 @@ namespace RestaurantApp.Model
                     return new List<SectionProductIngredient>();
                 }
 
-                List<SectionProductIngredient> re = new List<SectionProductIngredient>();
+                List<SectionProductIngredient> availableIngredients = new List<SectionProductIngredient>();
                 foreach (SectionProductIngredient productIngredient in ingredients)
                 {
                     // Ingredients whose product is not in the store cache are skipped.
-                    SectionProductObject pO = pS.FirstOrDefault(query => query.product.ProductID == productIngredient.ProductIngredientID);
-                    if (pO != null)
+                    SectionProductObject ingredientProduct = storeProducts.FirstOrDefault(query => query.product.ProductID == productIngredient.ProductIngredientID);
+                    if (ingredientProduct != null)
                     {
-                        SectionProductIngredient o = new SectionProductIngredient()
+                        SectionProductIngredient ingredient = new SectionProductIngredient()
                         {
                             ProductID = productIngredient.ProductID,
                             ProductIngredientID = productIngredient.ProductIngredientID,
-                            Ingredient = pO,
+                            Ingredient = ingredientProduct,
                             MaxQuantity = productIngredient.IngredientType == SectionProductIngredient.TypeEnum.Without ? 1 : productIngredient.MaxQuantity,
                             quantity = 0,
                             Type = productIngredient.Type,
                             GroupTag = productIngredient.GroupTag
                         };
 
-                        re.Add(o);
+                        availableIngredients.Add(ingredient);
                     }
                 }
-                return re;
+                return availableIngredients;
             }
             catch (Exception e)
             {

@@ -67,10 +67,10 @@ namespace RestaurantApp.Model
         /// </summary>
         public static List<string> getString(List<StoreBusinessHour> list, string language)
         {
-            StoreBusinessHour temp = null;
+            StoreBusinessHour runStart = null;
             TimeSpan timeFinish;
-            var stringFormat = "{0} a {1} : {2} - {3}";
-            var stringFormat2 = "{0} : {1} - {2}";
+            var dayRangeFormat = "{0} a {1} : {2} - {3}";
+            var singleDayFormat = "{0} : {1} - {2}";
             string day;
             var result = new List<string>();
             var currentIndex = 0;
@@ -85,40 +85,40 @@ namespace RestaurantApp.Model
                 list = list.OrderBy(x => x.DayOfWeek).ToList();
                 for (int i = 0; i < list.Count; i++)
                 {
-                    if (temp == null)
+                    if (runStart == null)
                     {
-                        temp = list[i];
+                        runStart = list[i];
                         continue;
                     }
                     // A change in hours, or a closed day in between, closes the run that began at
                     // currentIndex and ended at i - 1.
-                    if (temp.TimeOpen != list[i].TimeOpen || temp.WorkingTime != list[i].WorkingTime || list[i].DayOfWeek > list[i - 1].DayOfWeek + 1)
+                    if (runStart.TimeOpen != list[i].TimeOpen || runStart.WorkingTime != list[i].WorkingTime || list[i].DayOfWeek > list[i - 1].DayOfWeek + 1)
                     {
-                        timeFinish = new TimeSpan(0, temp.WorkingTime, 0);
+                        timeFinish = new TimeSpan(0, runStart.WorkingTime, 0);
                         // The run holds only one day, so it is written without a range.
                         if (currentIndex == i - 1)
                         {
-                            result.Add(string.Format(stringFormat2, getDayof(temp.DayOfWeek, language), temp.GetTimeOpen().ToString(@"hh\:mm"), temp.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
+                            result.Add(string.Format(singleDayFormat, getDayof(runStart.DayOfWeek, language), runStart.GetTimeOpen().ToString(@"hh\:mm"), runStart.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
                         }
                         else
                         {
-                            result.Add(string.Format(stringFormat, getDayof(list[currentIndex].DayOfWeek, language), getDayof(list[i - 1].DayOfWeek, language), list[i - 1].GetTimeOpen().ToString(@"hh\:mm"), list[i - 1].GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
+                            result.Add(string.Format(dayRangeFormat, getDayof(list[currentIndex].DayOfWeek, language), getDayof(list[i - 1].DayOfWeek, language), list[i - 1].GetTimeOpen().ToString(@"hh\:mm"), list[i - 1].GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
                         }
-                        temp = list[i];
+                        runStart = list[i];
                         currentIndex = i;
                     }
                 }
                 // The last run is never closed inside the loop, so it is written here.
-                timeFinish = new TimeSpan(0, temp.WorkingTime, 0);
+                timeFinish = new TimeSpan(0, runStart.WorkingTime, 0);
                 if ((currentIndex == 0 && list.Count == 1) || currentIndex == list.Count - 1)
                 {
-                    day = getDayof(temp.DayOfWeek, language);
+                    day = getDayof(runStart.DayOfWeek, language);
 
-                    result.Add(string.Format(stringFormat2, day, temp.GetTimeOpen().ToString(@"hh\:mm"), temp.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
+                    result.Add(string.Format(singleDayFormat, day, runStart.GetTimeOpen().ToString(@"hh\:mm"), runStart.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
                 }
                 else
                 {
-                    result.Add(string.Format(stringFormat, getDayof(list[currentIndex].DayOfWeek, language), getDayof(list[list.Count - 1].DayOfWeek, language), temp.GetTimeOpen().ToString(@"hh\:mm"), temp.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
+                    result.Add(string.Format(dayRangeFormat, getDayof(list[currentIndex].DayOfWeek, language), getDayof(list[list.Count - 1].DayOfWeek, language), runStart.GetTimeOpen().ToString(@"hh\:mm"), runStart.GetTimeOpen().Add(timeFinish).ToString(@"hh\:mm")));
                 }
             }
             catch (Exception)
@@ -146,18 +146,18 @@ namespace RestaurantApp.Model
         /// </summary>
         public static StoreBusinessHour isOpen(List<StoreBusinessHour> businessHours, DateTime date)
         {
-            var timeOpen = date.TimeOfDay;
+            var timeOfDay = date.TimeOfDay;
             int dayOfWeek = (int)date.DayOfWeek;
             foreach (var businessHour in businessHours)
             {
-                if (timeOpen >= businessHour.GetTimeOpen() && timeOpen <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == businessHour.DayOfWeek)
+                if (timeOfDay >= businessHour.GetTimeOpen() && timeOfDay <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == businessHour.DayOfWeek)
                 {
                     return businessHour;
                 }
                 // Covers a window that runs past midnight from the previous day. For example,
                 // Friday 22:00 for 240 minutes ends at 26:00, so Saturday 01:00 matches because
                 // 01:00 + 24h = 25:00 <= 26:00. Saturday (6) wraps to Sunday (0).
-                if (timeOpen > new TimeSpan(0, 0, 0) && timeOpen.Add(new TimeSpan(24, 0, 0)) <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == (businessHour.DayOfWeek + 1) % 7)
+                if (timeOfDay > new TimeSpan(0, 0, 0) && timeOfDay.Add(new TimeSpan(24, 0, 0)) <= businessHour.GetTimeOpen().Add(new TimeSpan(0, businessHour.WorkingTime, 0)) && dayOfWeek == (businessHour.DayOfWeek + 1) % 7)
                 {
                     return businessHour;
                 }
@@ -174,7 +174,7 @@ namespace RestaurantApp.Model
         {
             var dayOfNow = DateTime.Now;
             int dayOfWeek = (int)dayOfNow.DayOfWeek;
-            var timeOpen = dayOfNow.TimeOfDay;
+            var timeOfDay = dayOfNow.TimeOfDay;
             if (businessHours == null)
             {
                 return null;
@@ -193,7 +193,7 @@ namespace RestaurantApp.Model
             {
                 var currentBusinessHourStart = item.GetTimeOpen();
 
-                if (timeOpen < currentBusinessHourStart)
+                if (timeOfDay < currentBusinessHourStart)
                 {
                     return item;
                 }
