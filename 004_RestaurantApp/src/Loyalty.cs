@@ -124,7 +124,7 @@ namespace RestaurantApp
                     .Deserialize<Model.LoyaltyClientInfo>();
 
 
-                var c = new Model.Loyalty.LoyaltyClient()
+                var loyaltyClient = new Model.Loyalty.LoyaltyClient()
                 {
                     CodCartao = card.COD_CARTAO,
                     AccessToken = card.AccessToken,
@@ -160,9 +160,9 @@ namespace RestaurantApp
                 // profile data has to be fetched again with GetCardInfo.
                 _Client = new LoyaltyOffline
                 {
-                    CodCartao = c.CodCartao,
-                    AccessToken = c.AccessToken,
-                    Nome = c.Nome,
+                    CodCartao = loyaltyClient.CodCartao,
+                    AccessToken = loyaltyClient.AccessToken,
+                    Nome = loyaltyClient.Nome,
                     DateImported = card.RECUPERADO_DATA,
                 };
 
@@ -171,7 +171,7 @@ namespace RestaurantApp
                 SaveCard(Client);
 
 
-                return c;
+                return loyaltyClient;
             }
             catch (Exception)
             {

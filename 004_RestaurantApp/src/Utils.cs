@@ -73,8 +73,8 @@ namespace RestaurantApp
             byte[] bytes = null;
             try
             {
-                using (HttpClient wc = new HttpClient())
-                    bytes = wc.GetByteArrayAsync(new Uri(url)).Result;
+                using (HttpClient client = new HttpClient())
+                    bytes = client.GetByteArrayAsync(new Uri(url)).Result;
             }
             catch(Exception ex)
             {

@@ -284,11 +284,11 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		#region Get Co-ordinates
 		public static async Task<Location> GetCoordinates(string place)
 		{
-			var cls = await GetGeoCode(place);
+			var geoCode = await GetGeoCode(place);
 			// A failed download deserializes to null or a result without results; both return null
 			// here.
-			if (cls != null && cls.results.Count > 0)
-				return cls.results[0].geometry.location;
+			if (geoCode != null && geoCode.results.Count > 0)
+				return geoCode.results[0].geometry.location;
 			else
 				return null;
 		}
@@ -296,9 +296,9 @@ namespace RestaurantApp.GoogleMapPlaceAPI
 		public static Viewport GetBounds(string place)
 		{
 			// Blocks on the async lookup by reading Result.
-			var cls = GetGeoCode(place).Result;
-			if (cls != null && cls.results.Count > 0)
-				return cls.results[0].geometry.viewport;
+			var geoCode = GetGeoCode(place).Result;
+			if (geoCode != null && geoCode.results.Count > 0)
+				return geoCode.results[0].geometry.viewport;
 			else
 				return null;
 		}

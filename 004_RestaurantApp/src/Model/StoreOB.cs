@@ -84,7 +84,7 @@ namespace RestaurantApp.Model
         /// </summary>
         internal static List<StoreObject> Convert(Manager manager, List<StoreOB> list, List<CharacteristicOption> characteristicOption = null, List<StoreDeliveryProvider> deliveryCosts = null, List<StoreBusinessHour> businessHour = null, List<CharacteristicsFreeText> characteristicsFreeTexts = null, bool cacheResult = true)
         {
-            StoreObject temp = null;
+            StoreObject cachedStore = null;
             List<StoreObject> storeDB = list.Select(x => new StoreObject
             {
                 manager = manager,
@@ -173,9 +173,9 @@ namespace RestaurantApp.Model
                 {
                     // An entry already marked full is kept, so a lighter search result never
                     // replaces a fully loaded store.
-                    if (manager._STORES_.TryGetValue(store.store.StoreID, out temp))
+                    if (manager._STORES_.TryGetValue(store.store.StoreID, out cachedStore))
                     {
-                        if (!temp.full)
+                        if (!cachedStore.full)
                         {
                             manager._STORES_[store.store.StoreID] = store;
                         }
