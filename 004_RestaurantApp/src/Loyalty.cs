@@ -331,8 +331,7 @@ namespace RestaurantApp
                 };
 
 
-                string a = JsonConvert.SerializeObject(card);
-                var httpContent = new StringContent(a, Encoding.UTF8, "application/json");
+                var httpContent = new StringContent(JsonConvert.SerializeObject(card), Encoding.UTF8, "application/json");
                 string res = null;
 
                 if (autocreateCard)
@@ -747,9 +746,8 @@ namespace RestaurantApp
                 url = url + $"&CountryCode={WebUtility.UrlEncode(countrycode)}";
             try
             {
-                var res = http.getRestResponse(url)
+                return http.getRestResponse(url)
                     .Deserialize<string>();
-                return res;
             }
             catch (Exception)
             {
@@ -763,9 +761,8 @@ namespace RestaurantApp
 
             try
             {
-                var res = http.getRestResponse(url)
+                return http.getRestResponse(url)
                     .Deserialize<string>();
-                return res;
             }
             catch (Exception)
             {
@@ -946,9 +943,8 @@ namespace RestaurantApp
         {
             try
             {
-                var res = http.getRestResponse("GetPoints")
+                return http.getRestResponse("GetPoints")
                     .Deserialize<int?>();
-                return res;
             }
             catch (Exception)
             {
@@ -960,9 +956,8 @@ namespace RestaurantApp
         {
             try
             {
-                var res = http.getRestResponse("GetConvertedPoints")
+                return http.getRestResponse("GetConvertedPoints")
                     .Deserialize<decimal?>();
-                return res;
             }
             catch (Exception)
             {

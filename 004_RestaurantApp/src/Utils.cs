@@ -33,8 +33,7 @@ namespace RestaurantApp
             MemoryStream ms = new MemoryStream();
             serializer.WriteObject(ms, obj);
             // The stream holds the UTF-8 JSON the serializer produced.
-            string retVal = Encoding.UTF8.GetString(ms.ToArray(), 0, (int)ms.Length);
-            return retVal;
+            return Encoding.UTF8.GetString(ms.ToArray(), 0, (int)ms.Length);
         }
 
         public static T Deserialize3<T>(string json)
@@ -42,8 +41,7 @@ namespace RestaurantApp
             // The text is turned into UTF-16 bytes before it is read, not UTF-8.
             MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json));
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof (T));
-            T deserializedUser = (T)serializer.ReadObject(ms);
-            return deserializedUser;
+            return (T)serializer.ReadObject(ms);
         }
 
         /// <summary>

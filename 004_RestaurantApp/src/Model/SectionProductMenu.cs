@@ -100,8 +100,7 @@ namespace RestaurantApp.Model
 
 
 
-                SectionProductObject choice = new SectionProductObject();
-                choice = item.prod.Clone();
+                SectionProductObject choice = item.prod.Clone();
                 // Menus with an ExternalId charge only the choice's ExtraCost. Other menus charge
                 // the full product price.
                 choice.MenuCost = (prodMenu.ExternalId != null ? item.details.ExtraCost : item.prod.Price);

@@ -24,8 +24,7 @@ namespace RestaurantApp.Model
             try
             {
                 string url = string.Format("api/query/GetProductStoreTags?storeID={0}", store.store.StoreID);
-                List<SectionProductStoreTags> result = Utils.Deserialize<List<SectionProductStoreTags>>(manager.http.getRestResponse(url));
-                return result;
+                return Utils.Deserialize<List<SectionProductStoreTags>>(manager.http.getRestResponse(url));
             }
             catch (Exception)
             {
