@@ -829,7 +829,7 @@ namespace RestaurantApp
                 // The store list is fetched once for the lifetime of this object and then served
                 // from memory. An exception returns an empty list and does not cache it, so the
                 // next call retries.
-                if (this.stores != null && true)
+                if (this.stores != null)
                 {
                     return this.stores;
                 }
@@ -867,7 +867,7 @@ namespace RestaurantApp
         {
             try
             {
-                if (this.Brands != null && true)
+                if (this.Brands != null)
                 {
                     return this.Brands;
                 }
