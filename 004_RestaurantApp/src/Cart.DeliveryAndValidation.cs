@@ -65,10 +65,10 @@ namespace RestaurantApp
                 var productToInclude = manager.GetProducts(Store, true)
                         .Where(p => p.product.ProductID == deliverySlot.DeliveryProductId).FirstOrDefault();
 
-				var cp = Add(productToInclude, out List<Model.SectionProductObject> subProductsIn, out string currentComment);
+				var feeLine = Add(productToInclude, out List<Model.SectionProductObject> productsAllow, out string levelDescription);
                 // The flag marks the new line so that later calls to SetSlot and CleanSlot can
                 // find it and remove it.
-                cp.DeliveryTax = true;
+                feeLine.DeliveryTax = true;
             }
         }
 
@@ -97,7 +97,7 @@ namespace RestaurantApp
                 // the product.
                 CleanProduct(productID);
                 var productToInclude = manager.GetProduct(Store, productID);
-				Add(productToInclude, out List<Model.SectionProductObject> subProductsIn, out string currentComment);
+				Add(productToInclude, out List<Model.SectionProductObject> productsAllow, out string levelDescription);
             }
             catch 
             {

@@ -84,9 +84,9 @@ namespace RestaurantApp
                 foreach (CartItem item in Lines.ToList())
                 {
 
-                    SectionProductObject _p = products.FirstOrDefault (query => query.product.ProductID == item.ProductId) ;
+                    SectionProductObject product = products.FirstOrDefault (query => query.product.ProductID == item.ProductId) ;
 
-                    if (_p?.ProductPackagings?.Any() == true)
+                    if (product?.ProductPackagings?.Any() == true)
                     {
                         IEnumerable<CartItem> items = Lines.Where (x => x.LinkedLineId == item.Id && x.PackagingTax == true);
 
@@ -94,24 +94,24 @@ namespace RestaurantApp
                         // one, so calling this again does not duplicate packaging lines.
                         if (items?.Any() != true)
                         {
-                            foreach (var packa in _p.ProductPackagings)
+                            foreach (var packaging in product.ProductPackagings)
                             {
-                                var __p = products.FirstOrDefault (query => query.product.ProductID == packa.PackagingProductID);
+                                var packagingProduct = products.FirstOrDefault (query => query.product.ProductID == packaging.PackagingProductID);
 
                                 // The packaging count scales with the line. For example, 2 packs
                                 // per unit on a line of 3 units gives 6, and a fractional line
                                 // quantity is truncated by the cast.
-                                quantity = packa.Quantity * (int)item.Quantity;
+                                quantity = packaging.Quantity * (int)item.Quantity;
 
-                                List<SectionProductObject> suggestedProducts;
-                                string message;
-                                CartItem _i = Add(__p, quantity, out suggestedProducts, out message);
+                                List<SectionProductObject> productsAllow;
+                                string levelDescription;
+                                CartItem packagingLine = Add(packagingProduct, quantity, out productsAllow, out levelDescription);
 
-                                _i.PackagingTax = true;
+                                packagingLine.PackagingTax = true;
                                 // The link ties the packaging line to its source line; the
                                 // duplicate check above and NeedsProductsPackaging both look lines
                                 // up by it.
-                                _i.LinkedLineId = item.Id;
+                                packagingLine.LinkedLineId = item.Id;
 
                                 persist = true;
                             }
@@ -190,13 +190,13 @@ namespace RestaurantApp
 
         public void RecalculateOffers()
         {
-            List<SectionProductObject> sugestions = null;
+            List<SectionProductObject> suggestions = null;
 
             if (Lines?.Any() == true)
             {
                 // The current line and offer quantities go into the suggestion lookup; the casts
                 // drop any fractional part.
-                List<SectionProductSuggestionUsed> Products = Lines.Select
+                List<SectionProductSuggestionUsed> usedProducts = Lines.Select
                     (prod => new SectionProductSuggestionUsed
                     {
                         ProductID = prod.ProductId,
@@ -205,8 +205,8 @@ namespace RestaurantApp
                     })
                     .ToList();
 
-                sugestions = SectionProductSuggestion.GetSugestionsFreeQuantity(
-                    manager, Products, StoreId);
+                suggestions = SectionProductSuggestion.GetSugestionsFreeQuantity(
+                    manager, usedProducts, StoreId);
             }
 
             // Zero all lines (se existir alguma linha com offer)
@@ -220,11 +220,11 @@ namespace RestaurantApp
             }
 
             // se nao existem produtos em estado de oferta, retorna de imediato
-            if (sugestions?.Any() != true) return;
+            if (suggestions?.Any() != true) return;
 
             // Several suggestions can free the same product, so their free quantities are added
             // per product before being spread over that product's lines.
-            var products = from q in sugestions
+            var products = from q in suggestions
                            group q by q.product.ProductID into g
                            select new
                            {
@@ -272,12 +272,12 @@ namespace RestaurantApp
         /// </summary>
         public bool MissingOffers()
         {
-            List<SectionProductSuggestion> sugestions = null;
+            List<SectionProductSuggestion> suggestions = null;
 
             // se nao existem produtos em estado de oferta, retorna de imediato
-            if (sugestions?.Any() != true) return false;
+            if (suggestions?.Any() != true) return false;
 
-            var products = from q in sugestions
+            var products = from q in suggestions
                            group q by q.ProductSuggestionID into g
                            select new
                            {
@@ -287,7 +287,7 @@ namespace RestaurantApp
 
             decimal total;
             List<CartItem> cartItems;
-            int cx = 0;
+            int missingCount = 0;
 
             foreach (var item in products)
             {
@@ -300,16 +300,16 @@ namespace RestaurantApp
                     var sumQuantityOffers = cartItems.Sum(x => (int)x.QuantityOffer);
                     if (total > sumQuantityOffers)
                     {
-                        cx++;
+                        missingCount++;
                     }
                 }
                 else
                 {
-                    cx++;
+                    missingCount++;
                 }
             }
 
-            return cx > 0;
+            return missingCount > 0;
         }
     }
 }

@@ -645,10 +645,10 @@ namespace RestaurantApp
                 var product = products.FirstOrDefault(query => query.product.ProductID == productId);
                 if (product == null) continue;
 
-                List<SectionProductObject> items;
-                string observations;
+                List<SectionProductObject> productsAllow;
+                string levelDescription;
 
-                var item = Add(product, out items, out observations);
+                var item = Add(product, out productsAllow, out levelDescription);
                 // Marks the line as a fee product so ClearAutoproducts can find and remove it.
                 item.DeliveryTax = true;
 

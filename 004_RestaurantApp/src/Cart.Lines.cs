@@ -98,8 +98,8 @@ namespace RestaurantApp
                                     var menuItem = levels[i].Products.Where(x => x.product.ProductID == subProds[i].ProductId).FirstOrDefault();
                                     var productSelected = products.Where(x => x.product.ProductID == subProds[i].ProductId).FirstOrDefault();
 
-                                    var productsPackages2 = transaction.Products.Where(x => x.ParentLine == subProds[i].Line);
-                                    productIngredients = GetIngredientsForReorder(productsPackages2, menuItem);
+                                    var componentPackages = transaction.Products.Where(x => x.ParentLine == subProds[i].Line);
+                                    productIngredients = GetIngredientsForReorder(componentPackages, menuItem);
                                     // Each component takes the quantity of the menu line, not its
                                     // own recorded quantity.
                                     this.Add(menuItem, product.Quantity, ingredients: productIngredients);
@@ -166,12 +166,12 @@ namespace RestaurantApp
         {
             // Adds one unit at the given price with no stock or limit check and no CartChanged
             // event.
-            var line_p = new CartItem(null, product, 1, parentMenuId: null, menuId: null, parentLevel: null, level: null, cart: this, observations: null)
+            var line = new CartItem(null, product, 1, parentMenuId: null, menuId: null, parentLevel: null, level: null, cart: this, observations: null)
             {
                 UnitPrice = PVPvalue,
                 PVPvalue = PVPvalue
             };
-            Lines.Add(line_p);
+            Lines.Add(line);
         }
 
         public CartResourceItem Add(ResourceMatrix resourceMatrix, ResourcePeriod resourcePeriod, DateTime startingTime, DateTime endingTime)
@@ -333,7 +333,7 @@ namespace RestaurantApp
 			this.WinRestRequest = null;
 
             levelDescription = null;
-            List<RestaurantApp.Model.SectionProductObject> nextStaff = null;
+            List<RestaurantApp.Model.SectionProductObject> nextProducts = null;
             removed = null;
             maxProducts = 1;
             minProducts = 1;
@@ -349,7 +349,7 @@ namespace RestaurantApp
                 if (item.ParentId != null)
                 {
                     var level = item.MenuLevel.Value;
-                    nextStaff = this.GetProductsByMenu(item.MenuId.Value, ref level, out levelDescription, out minProducts, out maxProducts);
+                    nextProducts = this.GetProductsByMenu(item.MenuId.Value, ref level, out levelDescription, out minProducts, out maxProducts);
                     foreach (var itemToRemove in Lines.Where(x => x.ParentId == item.Id).ToList())
                     {
                         itemToRemove.Remove();
@@ -377,7 +377,7 @@ namespace RestaurantApp
                 // Unwinding continues while the reopened level offers only one product or the
                 // removed line was at menu level 0, so the user is never left at a step with no
                 // real choice. The out values come from the final call.
-                if ((nextStaff != null && nextStaff.Count == 1) || (item.ParentId != null && item.MenuLevel.Value == 0))
+                if ((nextProducts != null && nextProducts.Count == 1) || (item.ParentId != null && item.MenuLevel.Value == 0))
                     return RemoveLast(out levelDescription, out removed, out minProducts, out maxProducts);
                 {
                     this.OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Removed, item));
@@ -387,7 +387,7 @@ namespace RestaurantApp
             {
             }
 
-            return nextStaff;
+            return nextProducts;
 
         }
         public List<RestaurantApp.Model.SectionProductObject> GetMenuProductsForReplace(CartItem item,
@@ -422,7 +422,7 @@ namespace RestaurantApp
         {
             this.WinRestRequest = null;
 
-            List<RestaurantApp.Model.SectionProductObject> nextStaff = null;
+            List<RestaurantApp.Model.SectionProductObject> nextProducts = null;
             foreach (var itemToRemove in this.Lines.Where(x => x.ParentId == item.Id).ToList())
             {
                 // Each child raises its own Removed event before the Modified event for the item.
@@ -431,7 +431,7 @@ namespace RestaurantApp
             item.Product = newProduct;
             this.OnCartChanged(new CartChangedEventArgs(CartChangedEventArgs.ChangeTypes.Modified, item));
 
-            return nextStaff;
+            return nextProducts;
         }
 
 		public void OnCartChanged(CartChangedEventArgs eventArgs)

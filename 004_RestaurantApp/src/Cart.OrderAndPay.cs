@@ -332,8 +332,8 @@ namespace RestaurantApp
                         // fails to parse, ends as a communication failure.
                         if (errorCode == 210 || errorCode==143) //COFI-Proccessing transaction / COFI-Invalid PIN
                         {
-                            JObject temp = (JObject)json["ErrorObject"];
-                            this.ShortTransactionId = (string)temp["ShortTransactionId"];
+                            JObject errorObject = (JObject)json["ErrorObject"];
+                            this.ShortTransactionId = (string)errorObject["ShortTransactionId"];
                             return ValidationResult.TransactionAlreadyPaid;
                         }
                     }
@@ -427,13 +427,13 @@ namespace RestaurantApp
                     // at the store. The new ids are written back, and a null AddressID becomes 0.
                     if (delivery != null && delivery.Address != null && delivery.Address.AddressID == 0)
                     {
-                        var newClientPCL = manager.CreateClientForStore(this.StoreId, delivery.ClientName,
+                        var newClient = manager.CreateClientForStore(this.StoreId, delivery.ClientName,
                            delivery.ClientEmailAddress, delivery.ClientPhoneNumber, this.ClientTaxNumber,
                            delivery.Address.Street, delivery.Address.ZipCode, delivery.Address.ZipCodeCity);
                         
-                        delivery.Address.AddressID = newClientPCL.AddressID.GetValueOrDefault();
-                        delivery.Address.EntityID = newClientPCL.EntityID;
-                        this.ClientID = newClientPCL.ClientID;
+                        delivery.Address.AddressID = newClient.AddressID.GetValueOrDefault();
+                        delivery.Address.EntityID = newClient.EntityID;
+                        this.ClientID = newClient.ClientID;
                     }
                 }
                 
@@ -571,8 +571,8 @@ namespace RestaurantApp
                     {
                         if (ex.Code == HttpStatusCode.BadRequest)
                         {
-                            JObject json2 = JObject.Parse(ex.MessageException);
-                            var errorCode = (int)json2["ErrorCode"];
+                            JObject errorJson = JObject.Parse(ex.MessageException);
+                            var errorCode = (int)errorJson["ErrorCode"];
                             if (errorCode == 241) //COFI-The QR -Code submited is invalid
                             {
                                 return ValidationResult.InvalidQRCode;

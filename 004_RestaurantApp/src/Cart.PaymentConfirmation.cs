@@ -221,17 +221,17 @@ namespace RestaurantApp
 
             try
             {
-                JObject o = JObject.Parse(http.getRestResponse(getPaymentURL));
+                JObject json = JObject.Parse(http.getRestResponse(getPaymentURL));
 
-                var paid = o["Paid"].ToString();
-                var latestResultCode = o["LatestResultCode"].ToString();
-                ShortTransactionId = o["ShortTransactionId"].ToString();
+                var paid = json["Paid"].ToString();
+                var latestResultCode = json["LatestResultCode"].ToString();
+                ShortTransactionId = json["ShortTransactionId"].ToString();
 
                 try
                 {
                     // A missing Token throws here; it is swallowed so the payment state is still
                     // read.
-                    cardId = o["Token"].ToString();
+                    cardId = json["Token"].ToString();
                 }
                 catch
                 {
@@ -265,16 +265,16 @@ namespace RestaurantApp
                 // seconds of this request halved plus one, e.g. a 7-second reply gives 7/2+1 = 4.
                 if (!attempts.HasValue)
                 {
-                    var remainingSeconds = (DateTime.Now - start).TotalSeconds;
-                    return GetPaymentConfirmation(((int)remainingSeconds / 2) + 1, cardExpiryDate);
+                    var elapsedSeconds = (DateTime.Now - start).TotalSeconds;
+                    return GetPaymentConfirmation(((int)elapsedSeconds / 2) + 1, cardExpiryDate);
                 }
             }
             catch (Exception)
             {
                 if (!attempts.HasValue)
                 {
-                    var remainingSeconds = (DateTime.Now - start).TotalSeconds;
-                    return GetPaymentConfirmation(((int)remainingSeconds / 2) + 1, cardExpiryDate);
+                    var elapsedSeconds = (DateTime.Now - start).TotalSeconds;
+                    return GetPaymentConfirmation(((int)elapsedSeconds / 2) + 1, cardExpiryDate);
                 }
             }
             

@@ -319,9 +319,9 @@ namespace RestaurantApp
 
         public CartItem Add(SectionProductObject product, decimal quantity, out List<SectionProductObject> productsAllow, out string levelDescription, string observations = null, List<SectionProductIngredient> ingredients = null, bool groupLines = false)
         {
-            List<SectionProductObject> s =null;
-            int b =1, min=1;
-            return Add(product, quantity, out productsAllow, out levelDescription, out s, out min, out b, observations, ingredients, groupLines);
+            List<SectionProductObject> suggestionProducts =null;
+            int maxProducts =1, minProducts=1;
+            return Add(product, quantity, out productsAllow, out levelDescription, out suggestionProducts, out minProducts, out maxProducts, observations, ingredients, groupLines);
         }
 
         /// <summary>
@@ -419,8 +419,8 @@ namespace RestaurantApp
                     {
                         // A product that is not offered at the current level of the open menu is
                         // added as a standalone line.
-                        SectionProductMenuProduct menuProductByProuct = SectionProductMenuProduct.getByProductID(manager, product.product.ProductID, currentLevel, storeId).FirstOrDefault();
-                        if (menuProductByProuct == null)
+                        SectionProductMenuProduct menuProductByProduct = SectionProductMenuProduct.getByProductID(manager, product.product.ProductID, currentLevel, storeId).FirstOrDefault();
+                        if (menuProductByProduct == null)
                         {
                             newCartItem = new CartItem(null, product, quantity, null, null, null, null, this, observations);
                         }
@@ -652,9 +652,9 @@ namespace RestaurantApp
             var lastItem = Lines.OrderBy(x => x.Line).LastOrDefault();
             var currentMenu = GetCurrentMenu(lastItem, out currentID, out currentLevel);
 
-            foreach (SectionProductObject o in products)
+            foreach (SectionProductObject product in products)
             {
-                newCartItem = new CartItem(currentID, o, quantity, null, currentMenu.ProductMenuID, 0, currentLevel, this, observations);
+                newCartItem = new CartItem(currentID, product, quantity, null, currentMenu.ProductMenuID, 0, currentLevel, this, observations);
                 var addedItem = newCartItem;
 
                 Lines.Add(newCartItem);

@@ -136,19 +136,19 @@ namespace RestaurantApp {
 				}
 
 				// Check the ingredients for the currentProduct
-				List<SectionProductIngredient> iX = (from x in ingredients
+				List<SectionProductIngredient> ingredientsOfProduct = (from x in ingredients
 													 where x.ProductID == this.Product.product.ProductID
 													 select x).ToList();
-				if (iX == null) {
+				if (ingredientsOfProduct == null) {
 					return;
 				}
 
 				// For each ingredient, create the object
-				foreach (SectionProductIngredient ing in iX) {
+				foreach (SectionProductIngredient ing in ingredientsOfProduct) {
 					// Ingredients whose product cannot be found in the store are skipped rather
 					// than failing the line.
-					SectionProductObject i = cart.manager.GetProduct(cart.Store, ing.ProductIngredientID);
-					if (i == null) {
+					SectionProductObject ingredientProduct = cart.manager.GetProduct(cart.Store, ing.ProductIngredientID);
+					if (ingredientProduct == null) {
 						continue;
 					}
 
@@ -156,7 +156,7 @@ namespace RestaurantApp {
 						Id = cart.ItemsID++,
 						ProductID = ing.ProductID,
 						ProductIngredientID = ing.ProductIngredientID,
-						Ingredient = i,
+						Ingredient = ingredientProduct,
 						MaxQuantity = (ing.IngredientType == SectionProductIngredient.TypeEnum.Without ? 1 : ing.MaxQuantity),
 						quantity = 0,
 						Type = ing.Type,
@@ -187,9 +187,9 @@ namespace RestaurantApp {
 				try {
 					decimal extraValueIngredients = 0;
 					if (this.ProductIngredients != null) {
-						var y = this.ProductIngredients.Where(x => x.IngredientType == SectionProductIngredient.TypeEnum.Extra && x.Quantity > 0);
-						if (y != null) {
-							extraValueIngredients = y.Sum(n => (n.Ingredient.Price * (decimal)n.Quantity)).Value;
+						var extras = this.ProductIngredients.Where(x => x.IngredientType == SectionProductIngredient.TypeEnum.Extra && x.Quantity > 0);
+						if (extras != null) {
+							extraValueIngredients = extras.Sum(n => (n.Ingredient.Price * (decimal)n.Quantity)).Value;
 						}
 					}
 
@@ -237,9 +237,9 @@ namespace RestaurantApp {
 					return;
 				}
 
-				foreach (var X in this.cart.Lines.Where(x => x.ParentId == parentID)) {
-					X.quantity = this.quantity;
-					this.UpdateQuantityMenu(X.Id);
+				foreach (var child in this.cart.Lines.Where(x => x.ParentId == parentID)) {
+					child.quantity = this.quantity;
+					this.UpdateQuantityMenu(child.Id);
 				}
 				// Keeps the offered quantity from exceeding the new quantity.
 				this.QuantityOffer = Math.Min(this.quantity, this.QuantityOffer);
@@ -301,8 +301,8 @@ namespace RestaurantApp {
 				// Add Ingredients
 				if (this.ProductIngredients != null) {
 					// Has Extra Ingredients
-					var hasExtras = (from x in this.ProductIngredients where x.quantity > 0 select x).Count();
-					if (hasExtras > 0) {
+					var chosenIngredientCount = (from x in this.ProductIngredients where x.quantity > 0 select x).Count();
+					if (chosenIngredientCount > 0) {
 						name += " (";
 						foreach (SectionProductIngredient ingr in this.ProductIngredients) {
 							if (ingr.quantity != 0) {
@@ -391,8 +391,8 @@ namespace RestaurantApp {
 		internal void Load(Cart cart) {
 			try {
 				this.cart = cart;
-				var Products = cart.manager.GetProducts(cart.Store, true, false);
-				var Product = Products.Where(x => x.product.ProductID == productId).FirstOrDefault();
+				var products = cart.manager.GetProducts(cart.Store, true, false);
+				var Product = products.Where(x => x.product.ProductID == productId).FirstOrDefault();
 				this.Product = Product;
 			} catch {
 			}

@@ -49,8 +49,8 @@ namespace RestaurantApp {
 			set {
 				discount = value;
 				if (Extras != null && Extras.Count > 0) {
-					foreach (var X in this.Extras) {
-						X.Discount = this.discount;
+					foreach (var extra in this.Extras) {
+						extra.Discount = this.discount;
 					}
 				}
 			}
@@ -63,20 +63,20 @@ namespace RestaurantApp {
 		/// </summary>
 		public decimal Total {
 			get {
-				decimal Extra = 0;
+				decimal extrasTotal = 0;
 				if (Extras != null && Extras.Count > 0) {
-					Extra = Extras.Select(x => x.Resource.Price.GetValueOrDefault() * x.Quantity).Sum();
+					extrasTotal = Extras.Select(x => x.Resource.Price.GetValueOrDefault() * x.Quantity).Sum();
 				}
 
-				decimal Val = 0;
+				decimal total = 0;
 				if (this.UnitPrice == null) {
-					Val = Extra;
+					total = extrasTotal;
 				} else {
-					var TD = (EndingTime.Subtract(StartingTime));
-					Val = ((int)TD.TotalDays + 1) * Extra + ((int)TD.TotalDays + 1) * this.UnitPrice.Value;
+					var duration = (EndingTime.Subtract(StartingTime));
+					total = ((int)duration.TotalDays + 1) * extrasTotal + ((int)duration.TotalDays + 1) * this.UnitPrice.Value;
 				}
 				// Discount is a percentage; 10 on 24.00 leaves 21.60.
-				return Val - ((Val * this.Discount) / 100);
+				return total - ((total * this.Discount) / 100);
 			}
 		}
 
