@@ -141,10 +141,8 @@ namespace RestaurantApp
         /// </summary>
         public bool HaveProductsWithPackaging ()
         {
-            bool response = false;
-
             if (DeliveryType != DeliveryTypeEnum.TakeAway)
-                return response;
+                return false;
 
             if (Lines?.Any() == true)
             {
@@ -161,7 +159,7 @@ namespace RestaurantApp
                 }
             }
 
-            return response;
+            return false;
         }
 
         /// <summary>

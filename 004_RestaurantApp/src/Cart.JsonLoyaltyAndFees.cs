@@ -570,11 +570,7 @@ namespace RestaurantApp
         // Validates and sents cart but no payment it's processed here
         public ValidationResult ApplyLoyalty(bool isClientUser= true)
         {
-        
-           ValidationResult result= Validate(isClientUser);
-           
-           return result;
-
+            return Validate(isClientUser);
         }
 
         // Validates and sents cart but no payment it's processed here

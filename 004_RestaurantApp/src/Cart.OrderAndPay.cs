@@ -204,9 +204,8 @@ namespace RestaurantApp
             try
             {
                 StatusCart = StatusCartEnum.WaitingForPayment;
-                long? id = null;
                 PayMethod = payMethod;
-                ValidationResult res = OrderAndPay(orderTime == null ? DateTime.Now : orderTime, null, id, false, workstation);
+                ValidationResult res = OrderAndPay(orderTime == null ? DateTime.Now : orderTime, null, null, false, workstation);
                 if (res != ValidationResult.OK)
                     return res;
 
@@ -257,9 +256,8 @@ namespace RestaurantApp
         {
             StatusCart = StatusCartEnum.WaitingForPayment;
 
-            long? id = null;
             PayMethod = payMethod;
-            ValidationResult res = OrderAndPay(orderTime == null ? DateTime.Now : orderTime, token, id, IsClientUser, workstation);
+            ValidationResult res = OrderAndPay(orderTime == null ? DateTime.Now : orderTime, token, null, IsClientUser, workstation);
             if (res != ValidationResult.OK)
                 return res;
 

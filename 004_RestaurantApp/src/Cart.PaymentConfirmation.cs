@@ -24,10 +24,9 @@ namespace RestaurantApp
                     var loyaltyCardInformation = JsonConvert.DeserializeObject<CardInformation>(JsonConvert.SerializeObject(loyaltyCard.LoyaltyCardInformation));
                     if (loyaltyCardInformation != null)
                     {
-                        var loyaltyCardInformationToken = loyaltyCardInformation.Token;
                         // Only a card carrying a token is applied; otherwise the reset values
                         // stay.
-                        if (loyaltyCardInformationToken != null)
+                        if (loyaltyCardInformation.Token != null)
                         {
                             LoyaltyCard = loyaltyCardInformation.CardNumber;
                             LoyaltyToken = loyaltyCardInformation.Token;
@@ -76,8 +75,7 @@ namespace RestaurantApp
         public ValidationResult OrderAndPaySeqr(DateTime? orderTime = null)
         {
             StatusCart = StatusCartEnum.WaitingForPayment;
-            var result = (GetPaymentConfirmation() == PaymentResult.success) ? ValidationResult.OK : ValidationResult.PaymentFailed;
-            return result;
+            return (GetPaymentConfirmation() == PaymentResult.success) ? ValidationResult.OK : ValidationResult.PaymentFailed;
         }
 
         public string GetSibsURL(PaymentMethodStore payMethod, DateTime date)
@@ -101,7 +99,7 @@ namespace RestaurantApp
                 return ValidationResult.OK;
 
             this.PayMethod = payMethod;
-            var creditCardTokens = (string)null;
+            string creditCardTokens = null;
 
             if (PayMethod.MethodType == PaymentMethodStore.PayMethodType.CREDIT_CARD_SIBS)
             {
@@ -164,7 +162,7 @@ namespace RestaurantApp
                 return ValidationResult.StoreCommunicationFailure;
             }
 
-            return ValidationResult.OK;;
+            return ValidationResult.OK;
         }
 
         public ValidationResult OrderAndPaySibs(DateTime? orderTime = null, DateTime? cardExpiryDate = null)

@@ -439,7 +439,7 @@ namespace RestaurantApp
                             }
                             // Menu components are priced at the product price, or 0 when the
                             // product has none.
-                            newCartItem.UnitPrice = product.Price?? (decimal)0;
+                            newCartItem.UnitPrice = product.Price?? 0;
                         }
                     }
 

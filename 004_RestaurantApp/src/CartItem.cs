@@ -189,7 +189,7 @@ namespace RestaurantApp {
 					if (this.ProductIngredients != null) {
 						var extras = this.ProductIngredients.Where(x => x.IngredientType == SectionProductIngredient.TypeEnum.Extra && x.Quantity > 0);
 						if (extras != null) {
-							extraValueIngredients = extras.Sum(n => (n.Ingredient.Price * (decimal)n.Quantity)).Value;
+							extraValueIngredients = extras.Sum(n => (n.Ingredient.Price * n.Quantity)).Value;
 						}
 					}
 
@@ -392,8 +392,7 @@ namespace RestaurantApp {
 			try {
 				this.cart = cart;
 				var products = cart.manager.GetProducts(cart.Store, true, false);
-				var Product = products.Where(x => x.product.ProductID == productId).FirstOrDefault();
-				this.Product = Product;
+				this.Product = products.Where(x => x.product.ProductID == productId).FirstOrDefault();
 			} catch {
 			}
 		}
