@@ -174,7 +174,7 @@ namespace RestaurantApp
                     var result = JObject.Parse(htmlResponse);
                     // Starts at 2 (NOK), but TryParse writes 0 when parsing fails, so an
                     // unreadable result becomes 0, which is not a named status.
-                    int intPaymentStatus = 2;
+                    int intPaymentStatus = (int)PaymentStatusEnum.NOK;
                     int.TryParse(result["result"].ToString(), out intPaymentStatus);
                     // The status is set before the event fires, so handlers can read it.
                     PaymentStatus = (PaymentStatusEnum)intPaymentStatus;
